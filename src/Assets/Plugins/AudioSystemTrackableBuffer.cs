@@ -1,0 +1,7 @@
+namespace Drasaren.FFT
+{
+    internal static class DllConfig
+    {
+        internal const string LibraryName = "__Internal";
+    }
+}

@@ -1,0 +1,7 @@
+namespace Drasaren.WelEvaluator
+{
+    internal static class Constants
+    {
+        public const int chordSizes = 5;
+    }
+}

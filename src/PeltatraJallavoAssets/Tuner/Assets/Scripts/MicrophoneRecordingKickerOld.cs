@@ -1,0 +1,50 @@
+using Drasaren;
+using Drasaren.MicrophoneOld;
+using UnityEngine;
+
+public class MicrophoneRecordingKickerOld : MonoBehaviour
+{
+	public MicSignalFeederOld mic;
+
+	int framesToKickRecording;
+
+	bool shouldBeRecording = true;
+
+	void Update()
+	{
+		if (shouldBeRecording)
+		{
+			++framesToKickRecording;
+		}
+		else
+		{
+			framesToKickRecording = 0;
+		}
+		if (framesToKickRecording > 60 && shouldBeRecording && mic != null)
+		{
+			if (!mic.IsStillRecording())
+			{
+				bool microphoneSuccessfullyStartedRecording = mic.RestartRecordingSession();
+				Debug.Log("MicrophoneRecordingKicker, microphoneSuccessfullyStartedRecording = " + microphoneSuccessfullyStartedRecording);
+			}
+			framesToKickRecording = 0;
+		}
+	}
+
+	void OnApplicationPause(bool applicationPaused)
+	{
+		HandleApplicationFocusAndPause(!applicationPaused);
+	}
+
+	void HandleApplicationFocusAndPause(bool aShouldBeRecording)
+	{
+		shouldBeRecording = aShouldBeRecording;
+		Debug.Log("MicrophoneRecordingKicker status changed, should be recording = " + aShouldBeRecording);
+		framesToKickRecording = 0;
+		if (!shouldBeRecording && mic != null)
+		{
+			Debug.Log("MicrophoneRecordingKicker stopping recording");
+			mic.StopMicCapture();
+		}
+	}
+}

@@ -1,0 +1,5 @@
+public enum LyricsModeEnum
+{
+    Karaoke, // original lyrics karaoke
+    Scrolling // Privaren-version of karaoke
+}

@@ -1,0 +1,3 @@
+using SkillTest;
+
+public enum TextEventType { notUsed = -1, partChange, lyrics }

@@ -1,0 +1,104 @@
+using UnityEngine;
+
+public class YSMainScreen : MonoBehaviour
+{
+	private YSPauseMenu pauseMenu;
+
+	private YSEndScreen endScreen;
+
+	private YSMainGamePlay ys3dPart;
+
+	private ScoringHandler scoringHandler;
+
+	public UISprite handIcon;
+
+	public GameObject[] hearts;
+
+	public bool loadingSong;
+
+	private int oldHearts;
+
+	private int newHearts;
+
+	public void Init(YSMainGamePlay ys3d, YSPauseMenu pause, YSEndScreen end)
+	{
+		pauseMenu = pause;
+		endScreen = end;
+		ys3dPart = ys3d;
+	}
+
+	private void Start()
+	{
+		SetHearts(10);
+		if (!TunerGUI.rightHand && handIcon != null)
+		{
+			handIcon.flip = UIBasicSprite.Flip.Horizontally;
+		}
+		scoringHandler = SingletonBehaviour<ScoringHandler>.Instance;
+	}
+
+	private void Update()
+	{
+		newHearts = scoringHandler.scoreCalculator.Lives;
+		if (oldHearts != newHearts)
+		{
+			SetHearts(newHearts);
+		}
+		if (SingletonBehaviour<MainGameplayController>.Instance.InSongEndScreen)
+		{
+			endScreen.ShowEndScreen(true);
+		}
+	}
+
+	public void PausePressed()
+	{
+		if (!ys3dPart.loadingSong)
+		{
+			SingletonBehaviour<MainGameplayController>.Instance.Pause();
+			pauseMenu.ShowPauseMenu(true);
+		}
+	}
+
+	public void ResetHearts()
+	{
+		SetHearts(10);
+		for (int i = 0; i < 10; i++)
+		{
+			ResetHeartAnimation(hearts[i]);
+		}
+	}
+
+	public void SetHearts(int amount)
+	{
+		oldHearts = amount;
+		for (int i = 0; i < hearts.Length; i++)
+		{
+			if (i >= amount)
+			{
+				PlayLoseHeartAnimation(hearts[i]);
+			}
+			else
+			{
+				PlayGetHeartAnimation(hearts[i]);
+			}
+		}
+	}
+
+	private void ResetHeartAnimation(GameObject heartGO)
+	{
+		LoseHeartAnimation component = heartGO.GetComponent<LoseHeartAnimation>();
+		component.ResetHeart();
+	}
+
+	private void PlayLoseHeartAnimation(GameObject heartGO)
+	{
+		LoseHeartAnimation component = heartGO.GetComponent<LoseHeartAnimation>();
+		component.PlayLoseHeart();
+	}
+
+	private void PlayGetHeartAnimation(GameObject heartGO)
+	{
+		LoseHeartAnimation component = heartGO.GetComponent<LoseHeartAnimation>();
+		component.PlayGetHeart();
+	}
+}
