@@ -214,7 +214,7 @@ public class ChordLibrary {
 		result.Add( new ChordNotesPrototype( ChordType.Seventh, (int)ChordPcs.R, (int)ChordPcs.M3, (int)ChordPcs.P5, (int)ChordPcs.m7 ) ); // C, E, G, Bb
 		result.Add( new ChordNotesPrototype( ChordType.MajorSeventh, (int)ChordPcs.R, (int)ChordPcs.M3, (int)ChordPcs.P5, (int)ChordPcs.M7 ) ); // C, E, G, B
 		result.Add( new ChordNotesPrototype( ChordType.MinorSeventh, (int)ChordPcs.R, (int)ChordPcs.m3, (int)ChordPcs.P5, (int)ChordPcs.m7 ) ); // C, Eb, G, Bb
-		result.Add( new ChordNotesPrototype( ChordType.SeventhSharp9, (int)ChordPcs.R, (int)ChordPcs.M3, (int)ChordPcs.P5, (int)ChordPcs.M7, (int)ChordPcs.m3 ) );
+		result.Add( new ChordNotesPrototype( ChordType.SeventhSharp9, (int)ChordPcs.R, (int)ChordPcs.M3, (int)ChordPcs.P5, (int)ChordPcs.m7, (int)ChordPcs.m3 ) );
 		result.Add( new ChordNotesPrototype( ChordType.Sus2, (int)ChordPcs.R, (int)ChordPcs.M2, (int)ChordPcs.P5 ) );
 		result.Add( new ChordNotesPrototype( ChordType.Sus4, (int)ChordPcs.R, (int)ChordPcs.P4, (int)ChordPcs.P5 ) );
 		return result;

@@ -86,7 +86,7 @@ public class PriceConverter : MonoBehaviour
 		_p = Regex.Replace(_p, reg, string.Empty);
 		_p = _p.Replace(".", string.Empty);
 		_p = _p.Replace(",", string.Empty);
-		_p = _p.Replace(' ', '\0');
+		_p = _p.Replace(" ", string.Empty);
 		_p = _p.Replace("?", string.Empty);
 
 		return _p;

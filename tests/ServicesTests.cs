@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// J24: message bus and web-view message parsing
+public class ServicesTests
+{
+	[Fact]
+	public void MessagesReachTheirListenersUntilUnregistered()
+	{
+		var heard = new List<string>();
+		MessageHandler.EventSignature listener = (sender, info) => heard.Add(info);
+		MessageHandler.Register(MessageHandler.MessageType.SongStarted, listener);
+		MessageHandler.Send(MessageHandler.MessageType.SongStarted, null, "one");
+		MessageHandler.Send(MessageHandler.MessageType.SongPaused, null, "other type");
+		MessageHandler.Unregister(MessageHandler.MessageType.SongStarted, listener);
+		MessageHandler.Send(MessageHandler.MessageType.SongStarted, null, "two");
+		// Dummy is never delivered
+		MessageHandler.Register(MessageHandler.MessageType.Dummy, listener);
+		MessageHandler.Send(MessageHandler.MessageType.Dummy, null, "dummy");
+		Assert.Equal(new[] { "one" }, heard);
+	}
+
+	[Fact]
+	public void WebViewMessageParsesSchemePathAndArguments()
+	{
+		var message = new UniWebViewMessage("uniwebview://close?reason=video%20ended&x=1");
+		Assert.Equal("uniwebview", message.scheme);
+		Assert.Equal("close", message.path);
+		Assert.Equal("video ended", message.args["reason"]);
+		Assert.Equal("1", message.args["x"]);
+		var bad = new UniWebViewMessage("no scheme here");
+		Assert.Null(bad.scheme);
+		Assert.Null(bad.args);
+	}
+
+	[Fact]
+	public void DestroyItRemovesItsParentAfterFiveSeconds()
+	{
+		TestEngine.Fresh();
+		var popup = new GameObject("Popup");
+		var closer = new GameObject("Closer");
+		closer.transform.parent = popup.transform;
+		closer.AddComponent<DestroyIt>().killItIn10Sec = true;
+		Engine.Run(4.9f);
+		Assert.True(popup != null);
+		Engine.Run(0.2f);
+		Assert.True(popup == null);
+		Assert.True(closer == null);
+		TestEngine.Assert.NoErrors();
+	}
+}
