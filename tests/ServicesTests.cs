@@ -49,4 +49,24 @@ public class ServicesTests
 		Assert.True(closer == null);
 		TestEngine.Assert.NoErrors();
 	}
+
+	[Fact]
+	public void InternetCheckFollowsReachability()
+	{
+		TestEngine.Fresh();
+		Application.internetReachability = NetworkReachability.NotReachable;
+		InternetChecker.isConnection = true;
+		new GameObject("Checker").AddComponent<InternetChecker>();
+		Engine.Run(4f);
+		Assert.False(InternetChecker.isConnection);
+
+		TestEngine.Fresh();
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		new GameObject("Checker").AddComponent<InternetChecker>();
+		Engine.Run(2f);
+		Assert.False(InternetChecker.isConnection);
+		Engine.Run(1.5f);
+		Assert.True(InternetChecker.isConnection);
+		TestEngine.Assert.NoErrors();
+	}
 }

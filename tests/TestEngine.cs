@@ -12,9 +12,21 @@ static class TestEngine
 		UnityEngine.Debug.Verbose = false;
 		var folder = Path.Combine(Path.GetTempPath(), "guitar-app-tests", Guid.NewGuid().ToString("N"));
 		Application.SetDataPath(folder);
+		Environment.SetEnvironmentVariable("UNITY_WWW_ROOT", Path.Combine(RepoRoot, "stubs", "www"));
 		Engine.Reset();
 		Assert.NoErrors();
 		return folder;
+	}
+
+	/// <summary>The project's root folder (where the solution is).</summary>
+	public static string RepoRoot
+	{
+		get
+		{
+			var dir = new DirectoryInfo(AppContext.BaseDirectory);
+			while (!File.Exists(Path.Combine(dir.FullName, "GuitarApp.slnx"))) dir = dir.Parent;
+			return dir.FullName;
+		}
 	}
 
 	public static class Assert

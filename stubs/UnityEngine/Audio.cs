@@ -99,6 +99,7 @@ namespace UnityEngine
 		public bool ignoreListenerVolume { get; set; }
 		public int priority { get; set; } = 128;
 		public float panStereo { get; set; }
+		public float pan { get { return panStereo; } set { panStereo = value; } }
 		public float spatialBlend { get; set; }
 		public float dopplerLevel { get; set; } = 1f;
 		public float minDistance { get; set; } = 1f;

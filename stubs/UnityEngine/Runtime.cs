@@ -280,3 +280,36 @@ namespace UnityEngine.Profiling
 		public static void EndSample() { }
 	}
 }
+
+namespace UnityEngine
+{
+	/// <summary>Reaches no address: it is done at once when Application.internetReachability says the device is on line.</summary>
+	public sealed class Ping
+	{
+		public Ping(string address) { ip = address; }
+		public string ip { get; private set; }
+		public bool isDone { get { return Application.internetReachability != NetworkReachability.NotReachable; } }
+		public int time { get { return isDone ? 1 : -1; } }
+	}
+
+	/// <summary>iOS local notifications (Unity 4): kept in a list, nothing is shown.</summary>
+	public sealed class LocalNotification
+	{
+		public DateTime fireDate { get; set; }
+		public string alertBody { get; set; }
+		public string alertAction { get; set; }
+		public int applicationIconBadgeNumber { get; set; }
+		public bool hasAction { get; set; } = true;
+		public string soundName { get; set; }
+	}
+
+	public static class NotificationServices
+	{
+		static readonly List<LocalNotification> scheduled = new List<LocalNotification>();
+		public static LocalNotification[] scheduledLocalNotifications { get { return scheduled.ToArray(); } }
+		public static int localNotificationCount { get { return 0; } }
+		public static void ScheduleLocalNotification(LocalNotification notification) { scheduled.Add(notification); }
+		public static void CancelAllLocalNotifications() { scheduled.Clear(); }
+		public static void ClearLocalNotifications() { }
+	}
+}

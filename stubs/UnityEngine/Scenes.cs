@@ -17,6 +17,14 @@ namespace UnityEngine
 		public static void UnloadAsset(Object asset) { }
 	}
 
+	public class TextAsset : Object
+	{
+		public TextAsset(string text) { this.text = text; bytes = System.Text.Encoding.UTF8.GetBytes(text); }
+		public TextAsset(byte[] bytes) { this.bytes = bytes; text = System.Text.Encoding.UTF8.GetString(bytes); }
+		public string text { get; private set; }
+		public byte[] bytes { get; private set; }
+	}
+
 	public static class GUI
 	{
 		internal static readonly HashSet<string> pressed = new HashSet<string>();
