@@ -86,7 +86,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class AudioSource : Behaviour, IEngineAware
+	public class AudioSource : Behaviour, IEngineAware, IAfterClone
 	{
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
@@ -155,6 +155,7 @@ namespace UnityEngine
 		}
 		internal float[] lastOutput = new float[0];
 
+		void IAfterClone.AfterClone(Component source) { playing = paused = false; position = 0; oneShots.Clear(); }
 		void IEngineAware.OnEngineEnable() { if (playOnAwake && clip != null) Play(); }
 		void IEngineAware.OnEngineDisable() { playing = false; oneShots.Clear(); }
 	}
@@ -302,7 +303,7 @@ namespace UnityEngine
 				wav = new BinaryWriter(File.Create(path));
 				Wav.WriteHeader(wav, sr, Channels, 0);
 			}
-			foreach (var s in mix) wav.Write((short)Mathf.Clamp(s * 32767f, -32768f, 32767f));
+			foreach (var s in mix) wav.Write((short)Mathf.Clamp(Mathf.Round(s * 32768f), -32768f, 32767f));
 			wavFrames += mix.Length / Channels;
 			wav.Flush();
 			long pos = wav.BaseStream.Position;
@@ -361,7 +362,7 @@ namespace UnityEngine
 			using (var w = new BinaryWriter(File.Create(path)))
 			{
 				WriteHeader(w, sampleRate, channels, interleaved.Length / channels);
-				foreach (var s in interleaved) w.Write((short)Mathf.Clamp(s * 32767f, -32768f, 32767f));
+				foreach (var s in interleaved) w.Write((short)Mathf.Clamp(Mathf.Round(s * 32768f), -32768f, 32767f));
 			}
 		}
 	}

@@ -144,6 +144,7 @@ namespace UnityEngine
 		// ---- objects ----
 
 		internal static void RegisterGameObject(GameObject go) { all.Add(go); }
+		internal static void ForgetGameObject(GameObject go) { all.Remove(go); }
 		internal static void RegisterRoot(GameObject go) { if (!roots.Contains(go)) roots.Add(go); }
 		internal static void UnregisterRoot(GameObject go) { roots.Remove(go); }
 		internal static IEnumerable<GameObject> Roots() { return roots.Where(r => !r.destroyed).ToArray(); }

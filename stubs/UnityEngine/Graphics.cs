@@ -326,7 +326,7 @@ namespace UnityEngine
 	/// Play runs a clip in virtual time: isPlaying until its length has passed, its events sent on time.
 	/// A clip that is not declared ends at once.
 	/// </summary>
-	public class Animation : Behaviour, IEnumerable, IEngineAware
+	public class Animation : Behaviour, IEnumerable, IEngineAware, IAfterClone
 	{
 		readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
 		readonly List<AnimationState> playing = new List<AnimationState>();
@@ -415,6 +415,15 @@ namespace UnityEngine
 				s.time = s.clip.length;
 				playing.Remove(s);
 			}
+		}
+
+		void IAfterClone.AfterClone(Component source)
+		{
+			var own = new Dictionary<string, AnimationState>();
+			foreach (var pair in ((Animation)source).states) own[pair.Key] = new AnimationState { clip = pair.Value.clip };
+			typeof(Animation).GetField("states", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(this, own);
+			playing.Clear();
+			hooked = false;
 		}
 
 		void IEngineAware.OnEngineEnable() { if (playAutomatically && clip != null && !isPlaying) Play(clip.name); }

@@ -139,10 +139,9 @@ namespace UnityEngine
 
 		static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
 		{
-			for (var type = src.GetType(); type != null && type != typeof(Component) && type != typeof(Object); type = type.BaseType)
+			for (var type = src.GetType(); type != typeof(MonoBehaviour) && type != typeof(Behaviour) && type != typeof(Component); type = type.BaseType)
 				foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.Name == "<gameObject>k__BackingField") continue;
 					f.SetValue(dst, Remap(f.GetValue(src), map));
 				}
 			if (src is Behaviour b) ((Behaviour)dst).SetEnabledRaw(b.enabled);

@@ -131,6 +131,16 @@ namespace UnityEngine
 		public static void Quit() { PlayerPrefs.Save(); QuitRequested = true; }
 		public static bool QuitRequested { get; set; }
 		public static string loadedLevelName { get; internal set; } = "";
+		/// <summary>Unloads the running scene (but what DontDestroyOnLoad kept) and loads the scene file.</summary>
+		public static void LoadLevel(string name)
+		{
+			Engine.UnloadScene();
+			loadedLevelName = name;
+			Engine.levelLoadTime = Engine.time;
+			ResourceFiles.LoadScene(name);
+		}
+		public static void LoadLevelAdditive(string name) { ResourceFiles.LoadScene(name); }
+		public static AsyncOperation LoadLevelAdditiveAsync(string name) { ResourceFiles.LoadScene(name); return new AsyncOperation(); }
 		public static int loadedLevel { get { return 0; } }
 		public static void ExternalCall(string functionName, params object[] args) { }
 	}
