@@ -22,9 +22,9 @@ public class MicrophoneRecordingKickerOld : MonoBehaviour
 		}
 		if (framesToKickRecording > 60 && shouldBeRecording && mic != null)
 		{
-			if (!mic.IsStillRecording())
+			if (!mic.IsRecording())
 			{
-				bool microphoneSuccessfullyStartedRecording = mic.RestartRecordingSession();
+				bool microphoneSuccessfullyStartedRecording = mic.StartRecording();
 				Debug.Log("MicrophoneRecordingKicker, microphoneSuccessfullyStartedRecording = " + microphoneSuccessfullyStartedRecording);
 			}
 			framesToKickRecording = 0;
@@ -44,7 +44,7 @@ public class MicrophoneRecordingKickerOld : MonoBehaviour
 		if (!shouldBeRecording && mic != null)
 		{
 			Debug.Log("MicrophoneRecordingKicker stopping recording");
-			mic.StopMicCapture();
+			mic.StopRecording();
 		}
 	}
 }
