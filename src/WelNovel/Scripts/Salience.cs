@@ -458,7 +458,7 @@ namespace Drasaren.WelEvaluator
             for (int i = 0; i < m_taajuusryhmienMaksimi; i++)
             {
                 m_LH[i] = 0.0f;
-                m_oleelistenTaajuuksienLuettelo[i].tyhjennaLuettelo();
+                m_oleelistenTaajuuksienLuettelo[i].Reset();
                 m_EStest[i] = 0;
             }
             m_LH_arvioija = 0.0f;
@@ -502,10 +502,10 @@ namespace Drasaren.WelEvaluator
                     EST = EST + m_temp2[j] * m_temp2[j]; // energy of the cb
                 }
                 m_LH[ctb] = alfa * m_LH[ctb] + (1 - alfa) * EST;
-                m_oleelistenTaajuuksienLuettelo[ctb].lisaaArvot(m_temp1[InstTln] / (masker_level + m_pieniArvo), EST, m_LH[ctb] * CGx);
-                if (m_oleelistenTaajuuksienLuettelo[ctb].mittaaLuettelo() > 0)
+                m_oleelistenTaajuuksienLuettelo[ctb].AddValueAndRemoveOldest(m_temp1[InstTln] / (masker_level + m_pieniArvo), EST, m_LH[ctb] * CGx);
+                if (m_oleelistenTaajuuksienLuettelo[ctb].GetCurrentBufferSize() > 0)
                 {
-                    m_EStest[ctb] = m_oleelistenTaajuuksienLuettelo[ctb].haeLahimmanArvot(m_kvantiili);
+                    m_EStest[ctb] = m_oleelistenTaajuuksienLuettelo[ctb].GetAggregateFromWindowAtTimestamp(m_kvantiili);
                 }
                 ll = hl;
             }

@@ -43,7 +43,7 @@ public class Chroma
         }
 
         salienceExtractor_ = new Salience(Fs, win_size);
-        salienceExtractor_.amb(0f);
+        salienceExtractor_.muutaPaivityksenRajaTaajuustasoa(0f);
 
         int two_bins = (2 * number_of_bins_per_tone_) - 1;
         weights = new float[two_bins];
@@ -71,7 +71,7 @@ public class Chroma
             win_size = window_size;
             data_segment = new float[win_size];
 
-            salienceExtractor_.aly(Fs, win_size);
+            salienceExtractor_.OminaisuuksienArvot(Fs, win_size);
         }
 
         int n = 12;
@@ -88,7 +88,7 @@ public class Chroma
             }
             // spectrum computation and salience estimation
             int s = -1;
-            salienceExtractor_.tnsz6smam7o(CQTSpec, data_segment, win_size, null, CQTfreq, s, 0, 0);
+            salienceExtractor_.KaynnistaAnalyysi(CQTSpec, data_segment, win_size, null, CQTfreq, s, 0, 0);
 
             // postprocess CQTSpec to get chroma by summation
             for (int t = min_pitch_tone_; t <= max_pitch_tone_; t++)

@@ -1,0 +1,32 @@
+using System;
+using System.Linq;
+using Drasaren.WelEvaluator;
+using Xunit;
+
+// J21: chroma and salience
+public class ChromaTests
+{
+	static float[] Tone(double hz, int rate, int length)
+	{
+		// a string-like tone: the fundamental and falling harmonics
+		return Enumerable.Range(0, length).Select(i => (float)Enumerable.Range(1, 5).Sum(h => Math.Sin(2 * Math.PI * hz * h * i / rate) / h) * 0.3f).ToArray();
+	}
+
+	static int Peak(float[,] chroma, int frame)
+	{
+		int best = 0;
+		for (int c = 1; c < 12; c++) if (chroma[c, frame] > chroma[best, frame]) best = c;
+		return best;
+	}
+
+	[Fact]
+	public void ChromaOfAStringTonePeaksAtItsPitchClass()
+	{
+		var chroma = new Chroma(22050, 2048);
+		var a = chroma.Extract(Tone(220, 22050, 8192), 22050, 2048, 1024);
+		Assert.Equal(7, a.GetLength(1));
+		Assert.Equal(9, Peak(a, 3));   // A
+		var e = chroma.Extract(Tone(164.81, 22050, 4096), 22050, 2048, 1024);
+		Assert.Equal(4, Peak(e, 1));   // E
+	}
+}
