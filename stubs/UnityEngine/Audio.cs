@@ -225,12 +225,8 @@ namespace UnityEngine
 			}
 			for (int i = 0; i < mix.Length; i++) mix[i] *= AudioListener.volume;
 			if (listener != null) RunFilters(listener.gameObject, mix);
-			LastMix = mix;
 			Write(mix, sr);
 		}
-
-		/// <summary>The last frame's mix, interleaved stereo.</summary>
-		internal static float[] LastMix = new float[0];
 
 		static bool HasFilter(GameObject go) { return go.GetComponents<MonoBehaviour>().Any(m => m.enabled && Messages.Has(m, "OnAudioFilterRead")); }
 

@@ -38,9 +38,6 @@ namespace UnityEngine
 		/// <summary>Called by Reset, so that devices and caches start anew.</summary>
 		public static event Action Resetting;
 
-		public static int FrameCount { get { return frameCount; } }
-		public static double TimeNow { get { return time; } }
-
 		/// <summary>Forgets every object, the time and the pending work: a fresh start of the player.</summary>
 		public static void Reset()
 		{
