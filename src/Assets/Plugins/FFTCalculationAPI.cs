@@ -9,7 +9,7 @@ namespace Drasaren.FFT
 	public static class FFTCalculationAPI
 	{
 		static int size;
-		static double[] re, im;
+		static double[] re, im, cos, sin;
 
 		public static void init(int n)
 		{
@@ -17,6 +17,10 @@ namespace Drasaren.FFT
 			size = n;
 			re = new double[n];
 			im = new double[n];
+			// the twiddle factors, once per length
+			cos = new double[n / 2];
+			sin = new double[n / 2];
+			for (int k = 0; k < n / 2; k++) { cos[k] = Math.Cos(-2 * Math.PI * k / n); sin[k] = Math.Sin(-2 * Math.PI * k / n); }
 		}
 
 		/// <summary>Forward real FFT of the first init(n) samples, in place.</summary>
@@ -33,11 +37,11 @@ namespace Drasaren.FFT
 			}
 			for (int len = 2; len <= n; len <<= 1)
 			{
-				double angle = -2 * Math.PI / len;
+				int step = n / len;
 				for (int i = 0; i < n; i += len)
 					for (int k = 0; k < len / 2; k++)
 					{
-						double wr = Math.Cos(angle * k), wi = Math.Sin(angle * k);
+						double wr = cos[k * step], wi = sin[k * step];
 						int a = i + k, b = a + len / 2;
 						double xr = re[b] * wr - im[b] * wi, xi = re[b] * wi + im[b] * wr;
 						re[b] = re[a] - xr; im[b] = im[a] - xi;
