@@ -214,6 +214,9 @@ public class UICenterOnChild : MonoBehaviour
 	public SpringPanel.OnFinished onFinished;
 	public GameObject centeredObject { get; private set; }
 
+	/// <summary>As NGUI's Recenter at start: the list starts on its first child.</summary>
+	void Start() { if (centeredObject == null && transform.childCount > 0) CenterOn(transform.GetChild(0)); }
+
 	public void CenterOn(Transform target)
 	{
 		if (target == null) return;

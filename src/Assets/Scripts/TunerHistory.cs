@@ -245,8 +245,8 @@ public class TunerHistory : MonoBehaviour
         if (!IsWrongStringDetected())
             return false;
 
-        if (previousSetWrongStringId < 0 && previousSetWrongStringId > tuningsAndInstruments.HowManyStrings() &&
-            notePressed < 0 && notePressed > tuningsAndInstruments.HowManyStrings())
+        if (previousSetWrongStringId < 0 || previousSetWrongStringId > tuningsAndInstruments.HowManyStrings() ||
+            notePressed < 0 || notePressed > tuningsAndInstruments.HowManyStrings())
         {
             framesHearingWrongNote = 0;
             return false;

@@ -711,7 +711,7 @@ public class TuningsAndInstruments : MonoBehaviour
     {
         int newMin = 40;
         int newMax = 64;
-        foreach (int check in midi)
+        foreach (int check in System.Linq.Enumerable.Take(midi, HowManyStrings()))
         {
             if(check < newMin)
             {

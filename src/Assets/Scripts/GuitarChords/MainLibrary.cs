@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Drasaren.WelEvaluator.Tuner;
+using static Drasaren.WelEvaluator.Tuner;
 
 public class MainLibrary : MonoBehaviour
 {

@@ -5,6 +5,7 @@ using Drasaren.MicrophoneOld;
 
 namespace Drasaren.MicrophoneOld
 {
+	using Microphone = UnityEngine.Microphone;
 	/**	<summary>Provides a signal that is the builting microphone signal</summary>
 	 *	<remarks>It is important to ensure that the Signal Sinks that get
 	 *	added have tags that are unique, otherwise the AddAudioSignalSink

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 public class HotSpotChecker : MonoBehaviour {
-    private const int max = 7;
+    private const int max = 8;
 
     public RedDots id = RedDots.Games;
 
@@ -33,7 +33,7 @@ public class HotSpotChecker : MonoBehaviour {
                 return 5;
 
  	        case RedDots.Game6:
-                return 8;
+                return 7;
             case RedDots.GameYS:
                 return 6;
             
@@ -66,6 +66,7 @@ public class HotSpotChecker : MonoBehaviour {
         gameRedDots[Converter(RedDots.Game3)] = PlayerPrefs.GetInt("Game3Click", 0);
         gameRedDots[Converter(RedDots.Game4)] = PlayerPrefs.GetInt("Game4Click", 0);
         gameRedDots[Converter(RedDots.Game5)] = PlayerPrefs.GetInt("Game5Click", 0);
+        gameRedDots[Converter(RedDots.Game6)] = PlayerPrefs.GetInt("Game6Click", 0);
         gameRedDots[Converter(RedDots.Game7)] = PlayerPrefs.GetInt("Game7Click", 0);
 
         gameRedDots[Converter(RedDots.GameYS)] = PlayerPrefs.GetInt("GameYSClick", 0);
