@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using UnityEngine;
 using Xunit;
 
 // J13: price parsing and the receipt check
@@ -18,7 +19,7 @@ public class ShopTests
 		Assert.Equal("kr", PriceConverter.CurrencyConvert("12,00 kr"));
 	}
 
-	static string Receipt(string productId, string environment)
+	internal static string Receipt(string productId, string environment)
 	{
 		string purchase = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\n\t\"product-id\" = \"" + productId + "\";\n\t\"quantity\" = \"1\";\n}"));
 		return Convert.ToBase64String(Encoding.UTF8.GetBytes("{\n\t\"purchase-info\" = \"" + purchase + "\";\n\t\"environment\" = \"" + environment + "\";\n}"));
@@ -36,5 +37,52 @@ public class ShopTests
 		Assert.True(decoder.isTesting());
 		Assert.False(decoder.isLegitPurchase("", "com.example.tuner.chords"));
 		Assert.False(decoder.isLegitPurchase(Convert.ToBase64String(Encoding.UTF8.GetBytes("no receipt")), "x"));
+	}
+
+	// the test's own purchase, answered by the store stand-in in the next frame
+	internal static void Buy(string productId, string receiptFor)
+	{
+		StoreKitManager.DeliverTestTransaction(new StoreKitTransaction { productIdentifier = productId, base64EncodedTransactionReceipt = Receipt(receiptFor, "Production") });
+		Engine.Run(0.1f);
+	}
+
+	[Fact]
+	public void TheShopListsPricesTheStoreAnswersUnpaidAndOnlyAVerifiedPurchaseUnlocks()
+	{
+		TestEngine.Fresh();
+		PlayerPrefs.SetInt("sessionCount", 5);
+		// a hand-set key without its token unlocks nothing
+		PlayerPrefs.SetInt("Ukulele1Open", 1);
+		ShellTests.StartApp();
+		Assert.False(SaveShop.ukulele1Open);
+
+		GUIChooser.Instance.OpenShopTab(0);
+		Engine.Run(1.5f);
+		var item = ShellTests.At("Shop(Clone)/Items/com.drasaren.guitartuna.ukulele");
+		Assert.Equal("0.99", item.transform.Find("PriceBox/Price").GetComponent<UILabel>().text);
+		Assert.Null(ShellTests.At("Shop(Clone)/Items").transform.Find("com.drasaren.guitartuna.chordsall"));
+
+		UICamera.Click(item.transform.Find("PriceBox/Buy").gameObject);
+		Engine.Run(0.1f);
+		Assert.Equal("Cancelled", ShellTests.At("Warnings/Warning(Clone)/Text").GetComponent<UILabel>().text);
+		Assert.False(SaveShop.ukulele1Open);
+
+		// a receipt for another product is refused
+		Buy("com.drasaren.guitartuna.ukulele", "com.drasaren.guitartuna.bass");
+		Assert.Equal("The purchase could not be verified", ShellTests.At("Warnings/Warning(Clone)/Text").GetComponent<UILabel>().text);
+		Assert.False(SaveShop.ukulele1Open);
+
+		Buy("com.drasaren.guitartuna.ukulele", "com.drasaren.guitartuna.ukulele");
+		Assert.True(SaveShop.ukulele1Open && SaveShop.cavaquinho1Open);
+		Assert.False(SaveShop.bass41Open);
+		Assert.False(item.transform.Find("PriceBox").gameObject.activeSelf);
+		UICamera.Click(ShellTests.At("Warnings/Warning(Clone)/Button"));
+		TestEngine.Assert.NoErrors();
+
+		// the unlock and its token are kept
+		Engine.Reset();
+		SaveShop.ukulele1Open = false;
+		ShellTests.StartApp();
+		Assert.True(SaveShop.ukulele1Open);
 	}
 }

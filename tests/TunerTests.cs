@@ -92,6 +92,9 @@ public class TunerTests
 			Engine.Run(1f);
 			Assert.True(tuner.autoMode);
 			Assert.Equal(1, tuner.tunerHistory.tunerObject.ExtractStringIndex());
+			// the first use of auto explains it once
+			Assert.Equal("Tap a peg to tune one string, or Auto to detect it", ShellTests.At("Warnings/Warning(Clone)/Text").GetComponent<UILabel>().text);
+			UICamera.Click(ShellTests.At("Warnings/Warning(Clone)/Button"));
 			TestEngine.Assert.NoErrors();
 		}
 		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }

@@ -12,6 +12,8 @@ public class DecodeiOS{
 	public string premiumId(){
 		return _premium;
 	}
+
+	public string riuarbzg5d1() { return premiumId(); }
 	
 	public bool isTesting(){
 		return _isForTesting;

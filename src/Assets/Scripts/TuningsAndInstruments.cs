@@ -515,7 +515,7 @@ public class TuningsAndInstruments : MonoBehaviour
         PlayerPrefs.SetInt("CustomT_" + index + "_Midi4", midis[4]);
         PlayerPrefs.SetInt("CustomT_" + index + "_Midi5", midis[5]);
         PlayerPrefs.Save();
-        midi = midis;
+        System.Array.Copy(midis, midi, midis.Length);
         choosedTuning = tuningName;
         GameObject.Destroy(tunerGUI.tuningWindow.gameObject);
         tunerGUI.tuningWindow = null;

@@ -908,7 +908,7 @@ public class ShopWindow : MonoBehaviour
 					if (product != null)
 					{
 						float price = PriceConverter.Convert(string.Empty + product.price);
-						if (decodeiOS != null && !decodeiOS.vlj7honf75g())
+						if (decodeiOS != null && !decodeiOS.isTesting())
 						{
 							API.Business.NewEvent(product.productIdentifier, product.currencyCode, (int)(price * 100));
 						}
@@ -1032,7 +1032,7 @@ public class ShopWindow : MonoBehaviour
 	private void purchaseSuccessfulE(StoreKitTransaction transaction)
 	{
 		Debug.Log("purchased product: " + transaction);
-		if (decodeiOS != null && decodeiOS.sj9px5mf2v9(transaction.base64EncodedTransactionReceipt, transaction.productIdentifier))
+		if (decodeiOS != null && decodeiOS.isLegitPurchase(transaction.base64EncodedTransactionReceipt, transaction.productIdentifier))
 		{
 			PurchaseSuccess(transaction.productIdentifier);
 		}

@@ -43,6 +43,7 @@ public class GUIChooser : SingletonBehaviour<GUIChooser>
         gameObject.AddComponent<ABTests>();
         gameObject.AddComponent<InternetChecker>();
         gameObject.AddComponent<SaveShop>();
+        gameObject.AddComponent<ShopWindow>();
         bool firstRun = PlayerPrefs.GetInt("sessionCount", 0) == 0;
         ShowOnly(null);
         if (firstRun && intro != null)
@@ -122,8 +123,10 @@ public class GUIChooser : SingletonBehaviour<GUIChooser>
                 return;
             }
             shop = NGUITools.AddChild(GameObject.Find("UI Root (2D)/Camera/Anchor"), prefab as GameObject);
+            shop.name = "Shop(Clone)";
         }
         shop.SetActive(true);
+        GetComponent<ShopWindow>().ShowShopWindow(tab);
     }
 
     // A song from the songs screen: indexOfSong 0..2, 3 = the skill test.

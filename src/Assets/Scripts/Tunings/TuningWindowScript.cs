@@ -45,6 +45,7 @@ public class TuningWindowScript : MonoBehaviour
     };
 
     public GameObject itemPrefab;
+    public GameObject newItemPrefab;
     public Transform grid;
     public GameObject deleteWindow;
 
@@ -72,14 +73,17 @@ public class TuningWindowScript : MonoBehaviour
                     for (int i = 0; i < 6; i++) midi[i] = PlayerPrefs.GetInt("CustomT_" + slot + "_Midi" + i, 40);
                     AddItem(id).SetSubCustom(name.Equals("empty") ? name : id, open, midi, 6);
                 }
-                AddItem(alphabet[g] + "0z_new").SetSubNewCustom(open);
-                continue;
+                AddItem(alphabet[g] + "0z_new", newItemPrefab).SetSubNewCustom(open);
             }
-            for (int t = 0; t < group.tunings.Length; t++)
+            for (int t = 0; group.tunings != null && t < group.tunings.Length; t++)
             {
                 string id = alphabet[g] + "0" + alphabet[t + 1] + "_" + group.tunings[t];
                 tuningMidis[id] = group.midis[t];
                 AddItem(id).SetSubLevel(group.tunings[t], open, group.midis[t], group.midis[t].Length);
+            }
+            if (open)
+            {
+                ShowTuningSubLevel(alphabet[g] + "0__" + group.key, false);
             }
         }
         tuningMidis[TuningsAndInstruments.DEFAULT_GUITAR_TUNING] = new[] { 40, 45, 50, 55, 59, 64 };
@@ -91,9 +95,9 @@ public class TuningWindowScript : MonoBehaviour
         ChooseItem(choosedTemp);
     }
 
-    private TuningListItem AddItem(string id)
+    private TuningListItem AddItem(string id, GameObject prefab = null)
     {
-        GameObject item = NGUITools.AddChild(grid.gameObject, itemPrefab);
+        GameObject item = NGUITools.AddChild(grid.gameObject, prefab != null ? prefab : itemPrefab);
         item.name = id;
         return item.GetComponent<TuningListItem>();
     }
@@ -152,6 +156,11 @@ public class TuningWindowScript : MonoBehaviour
     {
         itemToDelete = itemName;
         deleteWindow.SetActive(show);
+    }
+
+    public void CancelDelete()
+    {
+        ShowDeleteWindow(false, null);
     }
 
     // The delete window's yes button.
