@@ -39,11 +39,23 @@ public class ShopTests
 		Assert.False(decoder.isLegitPurchase(Convert.ToBase64String(Encoding.UTF8.GetBytes("no receipt")), "x"));
 	}
 
-	// the test's own purchase, answered by the store stand-in in the next frame
-	internal static void Buy(string productId, string receiptFor)
+	// the test's own transaction, answered by the store stand-in in the next frame
+	static void Deliver(string productId, string receiptFor)
 	{
 		StoreKitManager.DeliverTestTransaction(new StoreKitTransaction { productIdentifier = productId, base64EncodedTransactionReceipt = Receipt(receiptFor, "Production") });
 		Engine.Run(0.1f);
+	}
+
+	// the shop's buy button (the store stand-in cancels it), then the test's own transaction completes it
+	internal static void Buy(string productId)
+	{
+		GUIChooser.Instance.OpenShopTab(productId.Contains("chords") ? 1 : 0);
+		Engine.Run(1.5f);
+		UICamera.Click(ShellTests.At("Shop(Clone)/Items/" + productId + "/PriceBox/Buy"));
+		Engine.Run(0.1f);
+		UICamera.Click(ShellTests.At("Warnings/Warning(Clone)/Button"));
+		Deliver(productId, productId);
+		UICamera.Click(ShellTests.At("Warnings/Warning(Clone)/Button"));
 	}
 
 	[Fact]
@@ -68,11 +80,11 @@ public class ShopTests
 		Assert.False(SaveShop.ukulele1Open);
 
 		// a receipt for another product is refused
-		Buy("com.drasaren.guitartuna.ukulele", "com.drasaren.guitartuna.bass");
+		Deliver("com.drasaren.guitartuna.ukulele", "com.drasaren.guitartuna.bass");
 		Assert.Equal("The purchase could not be verified", ShellTests.At("Warnings/Warning(Clone)/Text").GetComponent<UILabel>().text);
 		Assert.False(SaveShop.ukulele1Open);
 
-		Buy("com.drasaren.guitartuna.ukulele", "com.drasaren.guitartuna.ukulele");
+		Deliver("com.drasaren.guitartuna.ukulele", "com.drasaren.guitartuna.ukulele");
 		Assert.True(SaveShop.ukulele1Open && SaveShop.cavaquinho1Open);
 		Assert.False(SaveShop.bass41Open);
 		Assert.False(item.transform.Find("PriceBox").gameObject.activeSelf);
