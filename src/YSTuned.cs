@@ -37,7 +37,7 @@ public class YSTuned : MonoBehaviour
 
 	public void ButtonPressed()
 	{
-		PlayerPrefs.GetInt("TunedYS", 1);
+		PlayerPrefs.SetInt("TunedYS", 1);
 		PlayerPrefs.Save();
 		boxCollider.enabled = false;
 		base.gameObject.SetActive(false);

@@ -8,7 +8,7 @@ using Xunit;
 // J2: tune by microphone; J3: pick a string by hand, auto mode, reference tone
 public class TunerTests
 {
-	static TunerGUI StartTuner(float hz, float seconds = 4f)
+	internal static TunerGUI StartTuner(float hz, float seconds = 4f)
 	{
 		var folder = TestEngine.Fresh();
 		var wav = Path.Combine(folder, "string.wav");

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
+[System.Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();
@@ -14,6 +15,7 @@ public class EventDelegate
 	public MonoBehaviour target;
 	public string methodName;
 
+	public EventDelegate() { }
 	public EventDelegate(Callback call) { callback = call; }
 	public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
 

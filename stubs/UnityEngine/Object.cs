@@ -166,6 +166,15 @@ namespace UnityEngine
 				foreach (var item in (IList)value) list.Add(Remap(item, map));
 				return list;
 			}
+			if (type.IsClass && type.IsSerializable && !(value is string) && !(value is Delegate))
+			{
+				// a [Serializable] class is held by value, as Unity serializes it
+				var copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+				for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						if (!f.IsInitOnly) f.SetValue(copy, Remap(f.GetValue(value), map));
+				return copy;
+			}
 			return value;
 		}
 	}
