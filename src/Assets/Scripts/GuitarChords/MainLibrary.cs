@@ -140,7 +140,7 @@ public class MainLibrary : MonoBehaviour
             script.id = i;
             if (i == 0)
             {
-                quality = script.chordQuality;
+                quality = (ChordLibrary.ChordType)i;
                 script.HighLightButton();
             }
             script.Generate((ChordLibrary.ChordType)i);

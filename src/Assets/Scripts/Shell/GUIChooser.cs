@@ -88,8 +88,13 @@ public class GUIChooser : SingletonBehaviour<GUIChooser>
         HotSpotChecker.Recalculate(RedDots.Games);
     }
 
+    // The library is made again when it is gone (the tuner drops it when the hand changes).
     public void OpenLibrary()
     {
+        if (lib == null)
+        {
+            lib = NGUITools.AddChild(GameObject.Find("UI Root (2D)/Camera/Anchor"), Resources.Load("Prefabs/Menu/Library") as GameObject).GetComponent<MainLibrary>();
+        }
         Open(ToolType.Library, lib != null ? lib.gameObject : null);
         HotSpotChecker.Recalculate(RedDots.Library);
     }
