@@ -261,6 +261,9 @@ public class UIRoot : MonoBehaviour
 	public int minimumHeight = 320;
 	public int maximumHeight = 1536;
 	public int activeHeight { get { return manualHeight; } }
+
+	/// <summary>As NGUI does: the UI's pixels are scaled so that the active height fills the screen's two units.</summary>
+	void Awake() { transform.localScale = Vector3.one * (2f / activeHeight); }
 }
 
 public class UIButton : UIWidget

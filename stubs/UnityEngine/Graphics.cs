@@ -223,8 +223,9 @@ namespace UnityEngine
 				tmin = Mathf.Max(tmin, Mathf.Min(t1, t2));
 				tmax = Mathf.Min(tmax, Mathf.Max(t1, t2));
 			}
-			if (tmax < Mathf.Max(tmin, 0f)) return -1f;
-			return Vector3.Distance(ray.origin, t.TransformPoint(o + center + d * Mathf.Max(tmin, 0f)));
+			// as in Unity, a ray that starts inside the collider does not hit it
+			if (tmax < tmin || tmin < 0f) return -1f;
+			return Vector3.Distance(ray.origin, t.TransformPoint(o + center + d * tmin));
 		}
 	}
 

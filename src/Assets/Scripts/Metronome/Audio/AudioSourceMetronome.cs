@@ -10,13 +10,19 @@ public class AudioSourceMetronome : MonoBehaviour
 
     public AudioSource accentSource;
     public AudioSource clickSource;
-    public int timeSignatureNumerator = 4;
     public int timeSignatureDenominator = 4;
 
     public event Action<int, double> OnNextBeatWillPlay;
 
     private AudioBeatTimer timer;
     private double lastScheduledBeat;
+
+    // The bar is the beat clock's loop.
+    public int timeSignatureNumerator
+    {
+        get { return (int)Timer.LoopLengthInBeats; }
+        set { Timer.LoopLengthInBeats = value; }
+    }
 
     public double tempoBPM
     {
@@ -36,7 +42,6 @@ public class AudioSourceMetronome : MonoBehaviour
 
     void Update()
     {
-        Timer.LoopLengthInBeats = timeSignatureNumerator;
         if (!Timer.doPlay)
         {
             return;
