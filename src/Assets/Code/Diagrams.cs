@@ -686,7 +686,7 @@ public class Diagrams : MonoBehaviour {
 			case 7:
 				output.Add (new Chords (6, ChordLibrary.ChordType.Fifth, "F#5", -1, -1, -1, -1, 4, 2, 0, 0));
 				output.Add (new Chords (1, ChordLibrary.ChordType.Fifth, "C#5", -1, -1, -1, 3, 1, -1, 4, 0));
-				output.Add (new Chords (7, ChordLibrary.ChordType.Fifth, "G#5", -1, -1, -1, -1, 3, 1, 4, 0));
+				output.Add (new Chords (8, ChordLibrary.ChordType.Fifth, "G#5", -1, -1, -1, -1, 3, 1, 4, 0));
 				output.Add (new Chords (11, ChordLibrary.ChordType.Fifth, "B5", -1, -1, -1, 4, 2, -1, 0, 0));
 				output.Add (new Chords (4, ChordLibrary.ChordType.Fifth, "E5(7th)", -1, -1, -1, 3, 1, -1, 7, 0));
 				break;	
@@ -697,7 +697,7 @@ public class Diagrams : MonoBehaviour {
 				output.Add (new Chords(0, ChordLibrary.ChordType.Major, "C", 1, 3, 3, 3, 1, -1, 3, 0));
 				output.Add (new Chords(0, ChordLibrary.ChordType.Minor, "Cm", 1, 2, 3, 3, 1, -1, 3, 0));
 				output.Add (new Chords(2, ChordLibrary.ChordType.Major, "D", 1, 3, 3, 3, 1, -1, 5, 0));
-				output.Add (new Chords(2, ChordLibrary.ChordType.Major, "D#", 1, 3, 3, 3, 1, -1, 6, 0));
+				output.Add (new Chords(3, ChordLibrary.ChordType.Major, "D#", 1, 3, 3, 3, 1, -1, 6, 0));
 				break;	
 
 			case 9:
@@ -718,8 +718,8 @@ public class Diagrams : MonoBehaviour {
 			case 11:
 				output.Add (new Chords(6, ChordLibrary.ChordType.Major, "F#", 1, 1, 2, 3, 3, 1, 2, 0));
 				output.Add (new Chords(6, ChordLibrary.ChordType.Minor, "F#m", 1, 1, 1, 3, 3, 1, 2, 0));
-				output.Add (new Chords(7, ChordLibrary.ChordType.Major, "G#", 1, 1, 2, 3, 3, 1, 4, 0));
-				output.Add (new Chords(7, ChordLibrary.ChordType.Minor, "G#m", 1, 1, 1, 3, 3, 1, 4, 0));
+				output.Add (new Chords(8, ChordLibrary.ChordType.Major, "G#", 1, 1, 2, 3, 3, 1, 4, 0));
+				output.Add (new Chords(8, ChordLibrary.ChordType.Minor, "G#m", 1, 1, 1, 3, 3, 1, 4, 0));
 				output.Add (new Chords(9, ChordLibrary.ChordType.Major, "A", 1,1, 2, 3, 3, 1, 5, 0));
 				break;	
 

@@ -22,10 +22,12 @@ public class GuitarSignalProcessor : MonoBehaviour
     private int filled;
     private int sameFrames;
     private string lastHeard;
+    private string answered;
 
     public void Init(Diagrams.GuitarSignal guitarSignal)
     {
         signal = guitarSignal;
+        answered = null;
         SignalSinkRemove();
         GameObject go = GameObject.Find("MicSignalProcessor");
         feeder = go != null ? go.GetComponent<MicSignalFeeder>() : null;
@@ -80,14 +82,19 @@ public class GuitarSignalProcessor : MonoBehaviour
         }
     }
 
+    // The chroma of the window above its mean, scaled to 1 at its peak.
     private float[] Chromagram()
     {
         float[,] frames = chroma.Extract(window, feeder.GetRecordingSampleRate(), windowSize, windowSize);
         float[] pitchClasses = new float[12];
-        float max = 0f;
+        float mean = 0f, max = 0f;
         for (int pc = 0; pc < 12; pc++)
         {
-            pitchClasses[pc] = frames[pc, 0];
+            mean += frames[pc, 0] / 12f;
+        }
+        for (int pc = 0; pc < 12; pc++)
+        {
+            pitchClasses[pc] = Mathf.Max(0f, frames[pc, 0] - mean);
             max = Mathf.Max(max, pitchClasses[pc]);
         }
         for (int pc = 0; pc < 12 && max > 0f; pc++)
@@ -100,6 +107,10 @@ public class GuitarSignalProcessor : MonoBehaviour
     private void Decide(float[] heard)
     {
         Diagrams.Chords present = signal.presentChord;
+        if (present.strings == null || present.name == answered)
+        {
+            return; // no chord presented yet, or the right one was heard and the next is still to come
+        }
         for (int s = 0; s < 6; s++)
         {
             bool sounding = present.strings[s] >= 0 && heard[Note(present, s) % 12] > 0.5f;
@@ -125,6 +136,7 @@ public class GuitarSignalProcessor : MonoBehaviour
         sameFrames = 0;
         if (best == present.name)
         {
+            answered = present.name;
             signal.Correct();
         }
         else

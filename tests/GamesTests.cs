@@ -1,0 +1,164 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// J10: chord games; J11: the custom game
+public class GamesTests
+{
+	const string Game = "Games/Root/Diagrams/Game/";
+
+	static Diagrams StartGames(string micWav = null)
+	{
+		TestEngine.Fresh();
+		Environment.SetEnvironmentVariable("UNITY_MICROPHONE", micWav);
+		PlayerPrefs.SetInt("sessionCount", 5);
+		ShellTests.StartApp();
+		UICamera.Click(ShellTests.At("MainMenu/Games"));
+		Engine.Step();
+		return ShellTests.At("Games/Root/Diagrams").GetComponent<Diagrams>();
+	}
+
+	static void StartLevel(int gameType, int level)
+	{
+		UICamera.Click(ShellTests.At("Games/PackScreen/Packs/Types/" + gameType));
+		UICamera.Click(ShellTests.At("Games/PackScreen/Packs/Levels/" + level));
+		Engine.Run(2f);
+	}
+
+	static string Label(string path) { return ShellTests.At(path).GetComponent<UILabel>().text; }
+
+	// The chord of pack 0 that game 1's diagram shows (its x/o marks and dot heights).
+	static string ShownChord(Diagrams diagrams)
+	{
+		var board = ShellTests.At(Game + "Diagram1/Board").transform;
+		int[] frets = Enumerable.Range(0, 6).Select(i =>
+		{
+			string top = board.Find("Top/" + i).GetComponent<UILabel>().text;
+			return top == "x" ? -1 : top == "o" ? 0 : 1 + Mathf.RoundToInt((265 - board.Find("Dots/" + i).localPosition.y) / 170);
+		}).ToArray();
+		return Enumerable.Range(1, 4).Select(c => diagrams.GetChord(0, c)).First(c => c.strings.SequenceEqual(frets)).name;
+	}
+
+	static void Answer(Diagrams diagrams, bool right)
+	{
+		string shown = ShownChord(diagrams);
+		var button = Enumerable.Range(0, 4).Select(i => ShellTests.At(Game + "Buttons/" + i))
+			.First(b => b.activeSelf && (Label(Game + "Buttons/" + b.name + "/Label") == shown) == right);
+		UICamera.Click(button);
+	}
+
+	[Fact]
+	public void Game1RoundsScoreCostAndAddTimeAndTheEndShowsTheWinScreen()
+	{
+		var diagrams = StartGames();
+		StartLevel(1, 0);
+		Assert.Equal("G", Label("Games/Root/Present/Title"));
+		UICamera.Click(ShellTests.At("Games/Root/Present"));
+		Assert.Equal("D", Label("Games/Root/Present/Title"));
+		UICamera.Click(ShellTests.At("Games/Root/Present"));
+		Engine.Run(0.5f);
+
+		Answer(diagrams, true);
+		Assert.Equal("1", Label(Game + "UpPanel/Score"));
+		Assert.Contains(GameObject.Find("Synthesizer").GetComponentsInChildren<AudioSource>(), s => s.isPlaying);
+		Engine.Run(0.5f);
+		int time = int.Parse(Label(Game + "UpPanel/Time"));
+		Answer(diagrams, false);
+		Assert.Equal(time - 1, int.Parse(Label(Game + "UpPanel/Time")));
+		Assert.Equal("1", Label(Game + "UpPanel/Score"));
+
+		for (int i = 0; i < 3; i++)
+		{
+			time = int.Parse(Label(Game + "UpPanel/Time"));
+			Answer(diagrams, true);
+			Engine.Run(2f);
+		}
+		Assert.Equal("4", Label(Game + "UpPanel/Score"));
+		Assert.InRange(int.Parse(Label(Game + "UpPanel/Time")), time + 2, time + 5);
+
+		// the streak brings the next chord of the pack to learn
+		Assert.True(ShellTests.At("Games/Root/Present").activeSelf);
+		UICamera.Click(ShellTests.At("Games/Root/Present"));
+		Engine.Run(75f);
+		Assert.True(ShellTests.At("Games/Root/Win").activeSelf);
+		Assert.Equal("4", Label("Games/Root/Win/Score"));
+		Assert.Equal(4, PlayerPrefs.GetInt("High_Score_0_0_game_1"));
+		Assert.Equal(HighScore.HowManyStars(1, 4), Enumerable.Range(0, 5).Count(i => ShellTests.At("Games/Root/Win/Stars/" + i).activeSelf));
+		TestEngine.Assert.NoErrors();
+	}
+
+	[Fact]
+	public void ALockedPackOpensTheStore()
+	{
+		StartGames();
+		StartLevel(1, 6);
+		Assert.Equal(GUIChooser.ToolType.Shop, GUIChooser.Instance.GetPressedTool());
+		Assert.False(ShellTests.At("Games").activeSelf);
+	}
+
+	[Fact]
+	public void Game4HearsThePresentedChordFromTheMicrophone()
+	{
+		// D major as the diagram has it: D3 A3 D4 F#4
+		string wav = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wav");
+		int[] notes = { 50, 57, 62, 66 };
+		var chord = Enumerable.Range(0, 44100 * 12).Select(i => (float)notes.Sum(n => 0.12 * Math.Sin(2 * Math.PI * 440 * Math.Pow(2, (n - 69) / 12.0) * i / 44100))).ToArray();
+		Wav.Write(wav, chord, 44100, 1);
+		try
+		{
+			StartGames(wav);
+			StartLevel(4, 0);
+			Assert.Equal("Play the chord on your guitar", Label("Games/Root/Counter/Text"));
+			UICamera.Click(ShellTests.At("Games/Root/Counter"));
+			Engine.Run(0.5f);
+			Assert.Equal("D", Label(Game + "Diagram4/Name"));
+			Engine.Run(0.6f);
+			Assert.Equal("1", Label(Game + "UpPanel/Score"));
+			// the next chord is another one: hearing D again for it is wrong and costs a second
+			Assert.NotEqual("D", Label(Game + "Diagram4/Name"));
+			int time = int.Parse(Label(Game + "UpPanel/Time"));
+			Engine.Run(0.5f);
+			Assert.Equal("1", Label(Game + "UpPanel/Score"));
+			Assert.True(int.Parse(Label(Game + "UpPanel/Time")) < time);
+			TestEngine.Assert.NoErrors();
+		}
+		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
+	}
+
+	[Fact]
+	public void TheCustomGameTakesSixChordsFromOpenPacksAndUnlimitedTimeNeverEnds()
+	{
+		StartGames();
+		const string Custom = "Games/PackScreen/Custom/";
+		foreach (var chord in new[] { "0/1", "0/2", "0/3", "0/4", "1/1", "1/2" })
+			UICamera.Click(ShellTests.At(Custom + chord));
+		UICamera.Click(ShellTests.At(Custom + "1/3"));
+		Assert.Equal("Choose at most 6 chords", Label("Warnings/Warning(Clone)/Text"));
+		UICamera.Click(ShellTests.At("Warnings/Warning(Clone)/Button"));
+
+		UICamera.Click(ShellTests.At(Custom + "Unlimited"));
+		try
+		{
+			UICamera.Click(ShellTests.At(Custom + "Game1"));
+			Engine.Run(2f);
+			Assert.Equal(100, Games.levelNumber);
+			Assert.Equal("Custom pack", Label("Games/Root/Ready/Pack"));
+			Assert.Equal("G", Label("Games/Root/Present/Title"));
+			UICamera.Click(ShellTests.At("Games/Root/Present"));
+			Assert.Equal("D", Label("Games/Root/Present/Title"));
+			UICamera.Click(ShellTests.At("Games/Root/Present"));
+			Engine.Run(90f);
+			Assert.False(ShellTests.At("Games/Root/TimesUp").activeSelf);
+			Assert.False(ShellTests.At("Games/Root/Win").activeSelf);
+			Assert.True(ShellTests.At(Game + "Diagram1").activeSelf);
+		}
+		finally { TimeScript.unlimited = false; }
+
+		// a chord of a locked pack sends to the store
+		UICamera.Click(ShellTests.At(Custom + "6/1"));
+		Assert.Equal(GUIChooser.ToolType.Shop, GUIChooser.Instance.GetPressedTool());
+		TestEngine.Assert.NoErrors();
+	}
+}
