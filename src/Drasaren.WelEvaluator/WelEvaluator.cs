@@ -20,9 +20,11 @@ namespace Drasaren.WelEvaluator
     public enum ActionType : sbyte
     {
         none = -1,
+        Disabled = none,
         strumAny,
         upStrum,
         downStrum,
+        down = downStrum,
         mutedStrum,
         pick,
         trainStrum,

@@ -1,5 +1,6 @@
 using System;
 using Drasaren;
+using WelEvaluator = Drasaren.WelEvaluator;
 
 // Model of the guitar tracks in .ini format.
 public class TrackEvent
@@ -501,6 +502,7 @@ public class TextEvent : TrackEvent
 	{
 		this.text = copy.text;
 		this.duration = copy.duration;
+		this.fduration = copy.fduration;
 		this.type = copy.type;
 	}
 

@@ -1,3 +1,2 @@
-using SkillTest;
 
-public enum TextEventType { notUsed = -1, partChange, lyrics }
+public enum TextEventType { notUsed = -1, partChange, lyrics, instruction }
