@@ -34,6 +34,17 @@ public class iosAudioManager : MonoBehaviour
 
 public static class UniWebViewPlugin
 {
+	/// <summary>The videos the web view was asked to play.</summary>
+	public static readonly List<string> PlayedVideos = new List<string>();
+
+	/// <summary>Nothing is shown here: the video ends at once, and its close is reported in the next frame.</summary>
+	public static void PlayVideo(string url, System.Action closed)
+	{
+		PlayedVideos.Add(url);
+		Engine.FrameStart += Close;
+		void Close() { Engine.FrameStart -= Close; closed(); }
+	}
+
 	public static int ScreenWidth() { return Screen.width; }
 	public static int ScreenHeight() { return Screen.height; }
 }

@@ -103,7 +103,7 @@ public class ABTests : MonoBehaviour {
 			byte[] dataByte = Encoding.UTF8.GetBytes(dataStr);
 			StartCoroutine (SendClickRequest ("https://api.musicapp.example/tuner/click", dataByte, headers, secondUrl));
 
-		} else {
+		} else if (!String.IsNullOrEmpty (secondUrl)) {
 			Application.OpenURL (secondUrl);
 		}
 	}
