@@ -1,5 +1,6 @@
 using UnityEngine;
 using Drasaren;
+using VectorToolsAPI = Drasaren.VectorToolsAPI;
 
 // This class implements a plucked string synthesizer in real-time,
 // based on the C++ implementation of the Julius O. Smith's book "

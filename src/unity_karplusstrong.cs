@@ -1,5 +1,6 @@
 using UnityEngine;
 using Drasaren;
+using VectorToolsAPI = Drasaren.VectorToolsAPI;
 
 public class KarplusStrong : MonoBehaviour
 {

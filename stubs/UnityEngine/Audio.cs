@@ -52,10 +52,13 @@ namespace UnityEngine
 		public static AudioClip Silent(string name) { return Create(name, 44100, 1, 44100, false, false); }
 	}
 
-	public class AudioListener : Behaviour
+	/// <summary>Where there is a listener, the speaker stand-in mixes every frame (generator scripts too).</summary>
+	public class AudioListener : Behaviour, IEngineAware
 	{
 		public static float volume { get; set; } = 1f;
 		public static bool pause { get; set; }
+		void IEngineAware.OnEngineEnable() { AudioMixer.Hook(); }
+		void IEngineAware.OnEngineDisable() { }
 	}
 
 	public class AudioLowPassFilter : Behaviour

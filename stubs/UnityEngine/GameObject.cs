@@ -201,7 +201,13 @@ namespace UnityEngine
 			return cache[(type, name)] = list.ToArray();
 		}
 
-		public static bool Has(object target, string name) { return Find(target.GetType(), name).Length > 0; }
+		/// <summary>Whether the object has a message of that name, whatever its parameters (OnAudioFilterRead has two).</summary>
+		public static bool Has(object target, string name)
+		{
+			for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+				if (t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Any(m => m.Name == name)) return true;
+			return false;
+		}
 
 		/// <summary>Calls the method; a coroutine method is started. Returns whether one was found.</summary>
 		public static bool Invoke(object target, string name, object value = null, bool withValue = false)

@@ -3,15 +3,15 @@ using System;
 namespace Drasaren.FFT
 {
 	/// <summary>
-	/// The FFT and vector calls of the salience analysis, as plain managed code (the iOS build linked them
-	/// natively). rfft packs its result as [0] = DC, [1] = Nyquist, [2k], [2k+1] = Re, Im of bin k.
+	/// A real FFT of one power-of-two length, in place, packed as [0] = DC, [1] = Nyquist, [2k], [2k+1] = Re, Im of
+	/// bin k; the inverse (ࡦ) takes that packing back to the samples.
 	/// </summary>
-	public static class FFTCalculationAPI
+	public class FFTHandle
 	{
-		static int size;
-		static double[] re, im, cos, sin;
+		readonly int size;
+		readonly double[] re, im, cos, sin;
 
-		public static void init(int n)
+		FFTHandle(int n)
 		{
 			if ((n & (n - 1)) != 0) throw new ArgumentException("FFT length must be a power of two: " + n);
 			size = n;
@@ -23,17 +23,45 @@ namespace Drasaren.FFT
 			for (int k = 0; k < n / 2; k++) { cos[k] = Math.Cos(-2 * Math.PI * k / n); sin[k] = Math.Sin(-2 * Math.PI * k / n); }
 		}
 
-		/// <summary>Forward real FFT of the first init(n) samples, in place.</summary>
-		public static void rfft(float[] data)
+		public static FFTHandle Create(int n)
+		{
+			return new FFTHandle(n);
+		}
+
+		/// <summary>Forward real FFT, in place.</summary>
+		public void ࢢ(float[] data)
+		{
+			for (int i = 0; i < size; i++) { re[i] = data[i]; im[i] = 0; }
+			Transform(1);
+			data[0] = (float)re[0];
+			data[1] = (float)re[size / 2];
+			for (int k = 1; k < size / 2; k++) { data[2 * k] = (float)re[k]; data[2 * k + 1] = (float)im[k]; }
+		}
+
+		/// <summary>Inverse real FFT of the packed spectrum, in place: ࢢ then ࡦ gives the samples back.</summary>
+		public void ࡦ(float[] data)
+		{
+			re[0] = data[0]; im[0] = 0;
+			re[size / 2] = data[1]; im[size / 2] = 0;
+			for (int k = 1; k < size / 2; k++)
+			{
+				re[k] = data[2 * k]; im[k] = data[2 * k + 1];
+				re[size - k] = data[2 * k]; im[size - k] = -data[2 * k + 1];
+			}
+			Transform(-1);
+			for (int i = 0; i < size; i++) data[i] = (float)(re[i] / size);
+		}
+
+		// Radix-2 FFT of re/im in place; sign -1 runs the inverse (unscaled).
+		void Transform(int sign)
 		{
 			int n = size;
-			for (int i = 0; i < n; i++) { re[i] = data[i]; im[i] = 0; }
 			for (int i = 1, j = 0; i < n; i++)
 			{
 				int bit = n >> 1;
 				for (; (j & bit) != 0; bit >>= 1) j ^= bit;
 				j ^= bit;
-				if (i < j) { var t = re[i]; re[i] = re[j]; re[j] = t; }
+				if (i < j) { var t = re[i]; re[i] = re[j]; re[j] = t; t = im[i]; im[i] = im[j]; im[j] = t; }
 			}
 			for (int len = 2; len <= n; len <<= 1)
 			{
@@ -41,16 +69,33 @@ namespace Drasaren.FFT
 				for (int i = 0; i < n; i += len)
 					for (int k = 0; k < len / 2; k++)
 					{
-						double wr = cos[k * step], wi = sin[k * step];
+						double wr = cos[k * step], wi = sign * sin[k * step];
 						int a = i + k, b = a + len / 2;
 						double xr = re[b] * wr - im[b] * wi, xi = re[b] * wi + im[b] * wr;
 						re[b] = re[a] - xr; im[b] = im[a] - xi;
 						re[a] += xr; im[a] += xi;
 					}
 			}
-			data[0] = (float)re[0];
-			data[1] = (float)re[n / 2];
-			for (int k = 1; k < n / 2; k++) { data[2 * k] = (float)re[k]; data[2 * k + 1] = (float)im[k]; }
+		}
+	}
+
+	/// <summary>
+	/// The FFT and vector calls of the salience analysis, as plain managed code (the iOS build linked them
+	/// natively). rfft packs its result as FFTHandle does.
+	/// </summary>
+	public static class FFTCalculationAPI
+	{
+		static FFTHandle handle;
+
+		public static void init(int n)
+		{
+			handle = FFTHandle.Create(n);
+		}
+
+		/// <summary>Forward real FFT of the first init(n) samples, in place.</summary>
+		public static void rfft(float[] data)
+		{
+			handle.ࢢ(data);
 		}
 
 		public static void vvsqrtf_Drasaren(float[] source, float[] destination, int count)

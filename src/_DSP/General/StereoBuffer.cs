@@ -111,7 +111,7 @@ public class StereoBuffer
     private static void StereoSum(float[] input, int inputIndex, float[] output, int outputIndex, int numElementsToProcess)
     {
         VA.VectorAdd(input, inputIndex, output, outputIndex, numElementsToProcess);
-        VA.MultiplyArrayByScalar(output, 0.5f, numElementsToProcess);
+        for (int i = outputIndex; i < outputIndex + numElementsToProcess; i++) output[i] *= 0.5f;
     }
     
     private struct MonoReader : IReadableBuffer
