@@ -112,21 +112,26 @@ public class DspTests
 		void OnAudioFilterRead(float[] data, int channels) { for (int i = 0; i < data.Length; i += channels) left.Add(data[i]); }
 	}
 
-	[Fact]
-	public void AKeyPlaysTheKarplusStrongStringAtItsPitch()
+	// The synthesizer alone, one key pressed; what sounds while the key is down (one frame).
+	static List<float> PlayKey<T>(KeyCode key) where T : MonoBehaviour
 	{
 		TestEngine.Fresh();
 		var capture = new GameObject("Listener").AddComponent<Capture>();
 		capture.gameObject.AddComponent<AudioListener>();
 		new GameObject("Keyboard").AddComponent<KeyboardController>();
-		new GameObject("String").AddComponent<KarplusStrong>();
+		new GameObject("String").AddComponent<T>();
 		Engine.Step();
-		// I is the keyboard's 25th key: MIDI 24 + 24 = 48, C3 (130.8 Hz), sounding while the key is down (one frame)
-		Input.PressKey(KeyCode.I);
+		Input.PressKey(key);
 		Engine.Run(0.5f);
-		var note = capture.left.SkipWhile(v => v == 0).Take(700).ToList();
-		Assert.InRange(Frequency(note, AudioSettings.outputSampleRate), 128, 134);
 		TestEngine.Assert.NoErrors();
+		return capture.left.SkipWhile(v => v == 0).Take(700).ToList();
+	}
+
+	[Fact]
+	public void AKeyPlaysTheKarplusStrongStringAtItsPitch()
+	{
+		// I is the keyboard's 25th key: MIDI 24 + 24 = 48, C3 (130.8 Hz)
+		Assert.InRange(Frequency(PlayKey<KarplusStrong>(KeyCode.I), AudioSettings.outputSampleRate), 128, 134);
 	}
 
 	[Fact]
