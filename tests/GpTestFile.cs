@@ -17,6 +17,7 @@ class GpTestFile
 
 	public int Major = 5;
 	public int Tempo = 120;
+	public int Tracks = 1;                          // each plays the same beats
 	public string Lyrics = "";
 	public List<Bar> Bars = new();
 
@@ -47,7 +48,7 @@ class GpTestFile
 		for (int i = 0; i < 64; i++) { w.Write(25); w.Write(new byte[] { 13, 8, 0, 0, 0, 0, 0, 0 }); }
 		if (Major == 5) Zero(19 * 2 + 4);
 		w.Write(Bars.Count);
-		w.Write(1);
+		w.Write(Tracks);
 		for (int m = 0; m < Bars.Count; m++)
 		{
 			var bar = Bars[m];
@@ -59,14 +60,19 @@ class GpTestFile
 			if (bar.Marker != null) { IntByteStr(bar.Marker); Zero(4); }
 			if (Major == 5) { if ((flags & 0x03) != 0) Zero(4); Zero(2); }
 		}
-		if (Major == 5) Zero(1);
-		w.Write((byte)0);
-		Str("Guitar", 40);
-		w.Write(6);
-		foreach (int note in new[] { 64, 59, 55, 50, 45, 40, -1 }) w.Write(note);
-		w.Write(1); w.Write(1); w.Write(2); w.Write(24); w.Write(0); Zero(4);
-		if (Major == 5) Zero(44 + 2);
+		for (int t = 0; t < Tracks; t++)
+		{
+			if (Major == 5) Zero(1);
+			w.Write((byte)0);
+			Str("Guitar " + t, 40);
+			w.Write(6);
+			foreach (int note in new[] { 64, 59, 55, 50, 45, 40, -1 }) w.Write(note);
+			w.Write(1); w.Write(1); w.Write(2); w.Write(24); w.Write(0); Zero(4);
+			if (Major == 5) Zero(44);
+		}
+		if (Major == 5) Zero(2);
 		foreach (var bar in Bars)
+		for (int t = 0; t < Tracks; t++)
 		{
 			w.Write(bar.Beats.Count);
 			foreach (var beat in bar.Beats)

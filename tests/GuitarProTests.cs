@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using PhoneGuitarTab.Tablature.GuitarPro;
@@ -69,5 +70,38 @@ public class GuitarProTests
 		Assert.Contains("not a Guitar Pro file", error.Message);
 		var cut = new MemoryStream(((MemoryStream)Song(5).Build()).ToArray().Take(200).ToArray());
 		Assert.Contains("ends too early", Assert.Throws<InvalidDataException>(() => GpFactory.CreateFile(cut)).Message);
+	}
+
+	static readonly System.Collections.Generic.Dictionary<string, int> SampleNotes = new() { ["E2"] = 40, ["A2"] = 45, ["D3"] = 50, ["G3"] = 55, ["B3"] = 59, ["E4"] = 64, ["Accent"] = 76, ["Click"] = 77 };
+
+	[Fact]
+	public void BackingNotesAndTheCountInPlayAtTheirTimes()
+	{
+		TestEngine.Fresh();
+		new UnityEngine.GameObject("Runner").AddComponent<CoroutineRunner>();
+		var player = new UnityEngine.GameObject("Song").AddComponent<GuitarProFilePlayer>();
+		UnityEngine.Engine.Run(0.1f);
+		var song = Song(5);
+		song.Tracks = 2;
+		player.LoadGuitarProFile(GpFactory.CreateFile(song.Build()), 0);
+		var synth = BackgroundTrackSynthesizer.GetInstance();
+		synth.GetMetronomeTrackSynthesizer().SetDoPlay(true);
+
+		// the song clock from the count-in bar to the second bar's first beat (G2 and B2 at 2 s)
+		var played = new System.Collections.Generic.List<(double at, float midi)>();
+		var sounding = new System.Collections.Generic.HashSet<UnityEngine.AudioSource>();
+		for (double t = -2.05; t < 2.1; t += 1 / 60.0)
+		{
+			player.SetPlaybackTimeSeconds((float)t);
+			UnityEngine.Engine.Step();
+			foreach (var source in synth.GetComponentsInChildren<UnityEngine.AudioSource>())
+				if (source.isPlaying && sounding.Add(source))
+					played.Add((t, (float)Math.Round(SampleNotes[source.clip.name] + 12 * Math.Log(source.pitch, 2))));
+				else if (!source.isPlaying) sounding.Remove(source);
+		}
+		// a sound counts from when it is scheduled, a little ahead of its time
+		Assert.Equal(new float[] { 76, 77, 77, 77 }, played.Where(p => p.at < -0.25).Select(p => p.midi));
+		Assert.Equal(new float[] { 43, 47, 76 }, played.Where(p => p.at > 1.75).Select(p => p.midi).OrderBy(m => m));
+		TestEngine.Assert.NoErrors();
 	}
 }

@@ -54,12 +54,12 @@ public class BackgroundTrackSynthesizer : SingletonBehaviour<BackgroundTrackSynt
 
     public InstrumentSampleCollection GetSampleCollectionForMidiInstrument(int midiInstrument)
     {
-        return null;
+        return sampleCollections.Length > 0 ? sampleCollections[0] : null;
     }
 
     public InstrumentSampleCollection GetDrumSampleCollection()
     {
-        return null;
+        return sampleCollections.Length > 1 ? sampleCollections[1] : null;
     }
 
 	public void SetPlaybackPositionInSeconds(double timeSeconds)

@@ -1,0 +1,12 @@
+/// <summary>
+/// Searches in arrays sorted in increasing order.
+/// </summary>
+public static class ArrayHelpers
+{
+    // The last index whose value is at most the given one; -1 before the first.
+    public static int FindPriorElementIndexInIncreasingArray(this float[] array, float value)
+    {
+        int index = System.Array.BinarySearch(array, value);
+        return index >= 0 ? index : ~index - 1;
+    }
+}
