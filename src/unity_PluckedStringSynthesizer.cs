@@ -225,7 +225,7 @@ public class PluckedStringSynthesizer : MonoBehaviour
 		for (int i = 0; i != dataLength; i = i + channels)
 		{
 			// Read sample from the output of the circular delay line.
-			float currSample = -stringLoop.GetCurrentSample();
+			float currSample = stringLoop.GetCurrentSample();
 
 			// Add excitation to the above, if not end of inpute signal sample array.
 			if (0 <= excitationReadPos && excitationReadPos < excitation.Length)

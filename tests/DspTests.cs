@@ -124,14 +124,16 @@ public class DspTests
 		Input.PressKey(key);
 		Engine.Run(0.5f);
 		TestEngine.Assert.NoErrors();
-		return capture.left.SkipWhile(v => v == 0).Take(700).ToList();
+		return capture.left.SkipWhile(v => v == 0).ToList();
 	}
 
 	[Fact]
-	public void AKeyPlaysTheKarplusStrongStringAtItsPitch()
+	public void AKeyPlaysEachStringSynthesizerAtItsPitch()
 	{
 		// I is the keyboard's 25th key: MIDI 24 + 24 = 48, C3 (130.8 Hz)
-		Assert.InRange(Frequency(PlayKey<KarplusStrong>(KeyCode.I), AudioSettings.outputSampleRate), 128, 134);
+		Assert.InRange(Frequency(PlayKey<KarplusStrong>(KeyCode.I).Take(700).ToList(), AudioSettings.outputSampleRate), 128, 134);
+		// the plucked string rings on after the key; its delay line settles on the note's length after the first pass
+		Assert.InRange(Frequency(PlayKey<PluckedStringSynthesizer>(KeyCode.I).Skip(1400).Take(1400).ToList(), AudioSettings.outputSampleRate), 128, 134);
 	}
 
 	[Fact]
