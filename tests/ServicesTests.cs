@@ -69,4 +69,30 @@ public class ServicesTests
 		Assert.True(InternetChecker.isConnection);
 		TestEngine.Assert.NoErrors();
 	}
+
+	[Fact]
+	public void PrivarenSettingsKeepTheSessionAndTheResolutionAndNameTheSiteOfTheApi()
+	{
+		TestEngine.Fresh();
+		PrivarenSettings.SessionCookie = "abc";
+		Assert.Equal("abc", PrivarenSettings.SessionCookie);
+		PrivarenSettings.SessionCookie = null;
+		Assert.Null(PrivarenSettings.SessionCookie);
+
+		string api = PrivarenSettings.ApiAddress;
+		try
+		{
+			PrivarenSettings.ApiAddress = "https://stagingapi.privaren.com";
+			Assert.Equal("https://staging.privaren.com", PrivarenSettings.WebSiteAddress);
+			PrivarenSettings.ApiAddress = PrivarenSettings.ProdApiAddress;
+			Assert.Equal("https://app.privaren.com", PrivarenSettings.WebSiteAddress);
+		}
+		finally { PrivarenSettings.ApiAddress = api; }
+
+		PrivarenSettings.SetResolution("1024x768", true);
+		Assert.Equal((1024, 768), (Screen.width, Screen.height));
+		Assert.True(PrivarenSettings.SetUserDefaultResolution());
+		Assert.Equal("1024x768", PrivarenSettings.CurrentResolution);
+		Screen.SetResolution(640, 1136, false);
+	}
 }
