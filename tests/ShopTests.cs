@@ -73,6 +73,8 @@ public class ShopTests
 		var item = ShellTests.At("Shop(Clone)/Items/com.drasaren.guitartuna.ukulele");
 		Assert.Equal("0.99", item.transform.Find("PriceBox/Price").GetComponent<UILabel>().text);
 		Assert.Null(ShellTests.At("Shop(Clone)/Items").transform.Find("com.drasaren.guitartuna.chordsall"));
+		// the bundle costs less than its parts
+		Assert.Equal("-27%", ShellTests.At("Shop(Clone)/Items/com.drasaren.guitartuna.custombundle/Saving/Percent").GetComponent<UILabel>().text);
 
 		UICamera.Click(item.transform.Find("PriceBox/Buy").gameObject);
 		Engine.Run(0.1f);
@@ -89,12 +91,27 @@ public class ShopTests
 		Assert.False(SaveShop.bass41Open);
 		Assert.False(item.transform.Find("PriceBox").gameObject.activeSelf);
 		UICamera.Click(ShellTests.At("Warnings/Warning(Clone)/Button"));
+
+		// a restore with no transaction changes nothing; a later purchase is thanked for again
+		UICamera.Click(ShellTests.At("Shop(Clone)/Restore"));
+		Engine.Run(0.1f);
+		Assert.Equal("Your purchases are restored", ShellTests.At("Warnings/Warning(Clone)/Text").GetComponent<UILabel>().text);
+		UICamera.Click(ShellTests.At("Warnings/Warning(Clone)/Button"));
+		Assert.False(SaveShop.bass41Open);
+		UICamera.Click(ShellTests.At("Shop(Clone)/Items/com.drasaren.guitartuna.custombundle/PriceBox/Buy"));
+		Engine.Run(0.1f);
+		UICamera.Click(ShellTests.At("Warnings/Warning(Clone)/Button"));
+		Deliver("com.drasaren.guitartuna.custombundle", "com.drasaren.guitartuna.custombundle");
+		Assert.Equal("Your new tunings are unlocked", ShellTests.At("Warnings/Warning(Clone)/Text").GetComponent<UILabel>().text);
+		UICamera.Click(ShellTests.At("Warnings/Warning(Clone)/Button"));
+		// the custom bundle opens every tuning
+		Assert.True(SaveShop.guitarCustomOpen && SaveShop.bass41Open && SaveShop.violin1Open && SaveShop.guitar121Open);
 		TestEngine.Assert.NoErrors();
 
-		// the unlock and its token are kept
+		// the unlocks and their tokens are kept
 		Engine.Reset();
-		SaveShop.ukulele1Open = false;
+		SaveShop.ukulele1Open = SaveShop.bass41Open = false;
 		ShellTests.StartApp();
-		Assert.True(SaveShop.ukulele1Open);
+		Assert.True(SaveShop.ukulele1Open && SaveShop.bass41Open);
 	}
 }

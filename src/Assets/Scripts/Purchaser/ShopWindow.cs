@@ -797,6 +797,7 @@ public class ShopWindow : MonoBehaviour
 
 	private void PurchaseProduct(string name)
 	{
+		restorePressed = false;
 		if (Application.internetReachability != NetworkReachability.NotReachable)
 		{
 			Block (true);
