@@ -37,6 +37,14 @@ public class MetronomeTests
 		Engine.Step();
 		Assert.Equal("134", ShellTests.At("Metronome/Bpm").GetComponent<UILabel>().text);
 		Assert.Equal(new[] { 134, 3, 4 }, new[] { PlayerPrefs.GetInt("BPM"), PlayerPrefs.GetInt("Metronome1"), PlayerPrefs.GetInt("Metronome2") });
+
+		// taps 0.75 s apart: 80 BPM
+		for (int i = 0; i < 3; i++)
+		{
+			UICamera.Click(ShellTests.At("Metronome/Tap"));
+			Engine.Run(0.75f);
+		}
+		Assert.Equal("80", ShellTests.At("Metronome/Bpm").GetComponent<UILabel>().text);
 		TestEngine.Assert.NoErrors();
 	}
 }
