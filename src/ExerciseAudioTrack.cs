@@ -131,7 +131,7 @@ public class ExerciseAudioTrack : MonoBehaviour {
 
 	double _currentFrameDSPTime;
 
-	double _playbackSpeedInverse;
+	double _playbackSpeedInverse = 1.0;
 
 	public double PlaybackSpeedInverse {
 		get {
@@ -214,8 +214,8 @@ public class ExerciseAudioTrack : MonoBehaviour {
 
 	public void SetStartPositionSec(float startTime) {
 		ExerciseSong exerciseSong = LanleTor.ExerciseAPI.GetExerciseSong();
-		float ExerciseStartTime = exerciseSong.GetEventTimeStartX(0);
-		float ExerciseEndTime = exerciseSong.GetEventTimeEndX(exerciseSong.GetTimedEventCount() - 1);
+		float ExerciseStartTime = exerciseSong.getExerciseEventStartTime(0);
+		float ExerciseEndTime = exerciseSong.getExerciseEventEndTime(exerciseSong.getNumberOfTrackEvents() - 1);
 		startTime = Mathf.Clamp(startTime, ExerciseStartTime, ExerciseEndTime - 4f);
 		TempoTrack track = LanleTor.ExerciseAPI.GetTempoTrack();
 		if (track != null)
@@ -230,8 +230,8 @@ public class ExerciseAudioTrack : MonoBehaviour {
 
 	public void SetEndPositionSec(float endTime) {
 		ExerciseSong exerciseSong = LanleTor.ExerciseAPI.GetExerciseSong();
-		float ExerciseStartTime = exerciseSong.GetEventTimeStartX(0);
-		float ExerciseEndTime = exerciseSong.GetEventTimeEndX(exerciseSong.GetTimedEventCount() - 1);
+		float ExerciseStartTime = exerciseSong.getExerciseEventStartTime(0);
+		float ExerciseEndTime = exerciseSong.getExerciseEventEndTime(exerciseSong.getNumberOfTrackEvents() - 1);
 		endTime = Mathf.Clamp(endTime, ExerciseStartTime + 4f, ExerciseEndTime);
 		TempoTrack track = LanleTor.ExerciseAPI.GetTempoTrack();
 		if (track != null)
@@ -427,7 +427,7 @@ public class ExerciseAudioTrack : MonoBehaviour {
 		_audioSource.time = newSongPosition;
 		ExerciseSong exercise = LanleTor.ExerciseAPI.GetExerciseSong();
 		if (exercise != null)
-			exercise.RestartAtExerciseStart();
+			exercise.resetExerciseEvaluation();
 		this.ReEstimateStartTimeNextFrame();
 		if (OnSongPositionInSecondsSet != null) {
 			OnSongPositionInSecondsSet(newSongPosition);
@@ -480,4 +480,10 @@ public class ExerciseAudioTrack : MonoBehaviour {
 	public float GetPlaybackSpeed() {
 		return _audioSource.pitch;
 	}
+
+	public bool hasAudio() { return IsAudioClipAssigned(); }
+	public float getAudioLengthSeconds() { return GetSongLengthInSeconds(); }
+	public float getAudioSampleRateHz() { return IsAudioClipAssigned() ? _audioClip.frequency : 44100f; }
+	public PlaybackStatus getPlaybackStatus() { return GetPlaybackStatus(); }
+	public double audioInputLatencySeconds { get { return InputAudioManagerLatencySec; } set { InputAudioManagerLatencySec = value; } }
 }

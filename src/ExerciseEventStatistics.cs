@@ -21,9 +21,9 @@ public class ExerciseEventStatistics : MonoBehaviour {
 		var eventCount = currentExerciseSong.GetEventCount();
 
 		for(int i = 0; i < eventCount; i++) {
-			sbyte[] frets = currentExerciseSong.GetEventFrets(i);
-			var fretCount = currentExerciseSong.GetEventFretCount(i);
-			var eventText = currentExerciseSong.GetEventText(i);
+			sbyte[] frets = currentExerciseSong.getFrets(i);
+			var fretCount = currentExerciseSong.getNumberOfPlayedStringsInEvent(i);
+			var eventText = currentExerciseSong.getExerciseEventShortName(i);
 
 			if (fretCount > 1 && singleNotesOnly && !string.IsNullOrEmpty(eventText)) {
 				continue; // exclude labels when computing statistics

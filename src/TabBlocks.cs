@@ -812,7 +812,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 
 	private void UpdateCameraPosition ()
     {
-		BlocksPlaybackPositionTime = exerciseAudioTrack.GetSongPositionInSeconds();
+		BlocksPlaybackPositionTime = exerciseAudioTrack.CurrentSongPositionSec();
 		float cameraPositionX = TimeToPositionMapper.GetPositionForPlaybackTime(BlocksPlaybackPositionTime);
 
 		SetCameraPositionX(cameraPositionX + cameraPositionLookaheadPositionOffset);

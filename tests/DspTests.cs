@@ -106,7 +106,7 @@ public class DspTests
 	}
 
 	// The mix the listener hears.
-	class Capture : MonoBehaviour
+	internal class Capture : MonoBehaviour
 	{
 		public readonly List<float> left = new List<float>();
 		void OnAudioFilterRead(float[] data, int channels) { for (int i = 0; i < data.Length; i += channels) left.Add(data[i]); }

@@ -37,7 +37,8 @@ namespace Drasaren.WelEvaluator
 
     public enum EvaluationMode
     {
-        performingExercise, waitForNote
+        performingExercise, waitForNote,
+        advanceAlways = performingExercise
     }
 
     public enum BendEvaluationMode

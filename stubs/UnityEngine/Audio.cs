@@ -122,13 +122,13 @@ namespace UnityEngine
 		}
 		public int timeSamples { get { return (int)position; } set { position = value; } }
 
-		public void Play() { PlayScheduled(AudioSettings.dspTime); position = 0; }
+		public void Play() { PlayScheduled(AudioSettings.dspTime); }
 		public void Play(ulong delaySamples) { PlayScheduled(AudioSettings.dspTime + (double)delaySamples / AudioSettings.outputSampleRate); }
 		public void PlayDelayed(float delay) { PlayScheduled(AudioSettings.dspTime + delay); }
 		public void PlayScheduled(double dspTime)
 		{
 			AudioMixer.Hook();
-			if (!playing || paused) position = paused ? position : 0;
+			if (playing && !paused) position = 0;
 			playing = true; paused = false;
 			scheduledStart = dspTime; scheduledEnd = double.MaxValue;
 		}

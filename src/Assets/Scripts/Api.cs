@@ -28,7 +28,7 @@ namespace LanleTor
             songObject.name = "ExerciseSongObject";
             song = songObject.AddComponent<ExerciseSong>();
             exeSong = songObject.GetComponent<ExerciseAudioTrack>();
-            tempoTrack = song.Tempo();
+            tempoTrack = song.getTempoTrack();
 
             if (exeSong == null)
                 Debug.LogError("Could not initialize ExerciseAudioTrack reference");
@@ -93,5 +93,18 @@ namespace LanleTor
         public static MicSignalFeeder parentGetMicSignalFeeder() {
             return (MicSignalFeeder)getMicSignalFeeder();
         }
+
+        public static ExerciseSong GetExerciseSong() { return song; }
+        public static ExerciseSong GetSong() { return song; }
+        public static ExerciseSong CurrentExerciseDefinition() { return song; }
+        public static ExerciseAudioTrack GetExerciseAudioTrack() { return exeSong; }
+        public static ExerciseAudioTrack CurrentExerciseAudioTrack() { return exeSong; }
+        public static TempoTrack GetTempoTrack() { return tempoTrack; }
+        public static TempoTrack GetCurrentExerciseTempoTrack() { return tempoTrack; }
+        public static TempoTrack GetActiveTrack() { return tempoTrack; }
+        public static MicSignalFeeder GetMicFeeder() { return audioPro; }
+        public static bool IsInitialized() { return microphoneIsInitialized(); }
+        public static bool IsExercisePlaying() { return isPlaying(); }
+        public static ExerciseSong GetInstance() { return song; }
     }
 }

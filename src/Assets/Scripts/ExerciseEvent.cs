@@ -5,7 +5,7 @@ namespace Drasaren
     namespace WelEvaluator
     {
         // Each note in the exercise corresponds to an instance of an ExerciseEvent
-        public class ExerciseEvent
+        public partial class ExerciseEvent
         {
             // Identitfiers for debugging
             public string expressionIdAsInSource;

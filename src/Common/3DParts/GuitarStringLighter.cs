@@ -94,7 +94,7 @@ public class GuitarStringLighter : SingletonBehaviour<GuitarStringLighter>
 		{
 			float eventStartTime = exerciseSong.getEventStartTime(activeBallEventId);
 			ExerciseAudioTrack track = LanleTor.ExerciseAPI.CurrentExerciseAudioTrack();
-			float glowRatio = (track.GetCurrentPlaybackTime() - eventStartTime) * 2f;
+			float glowRatio = (track.CurrentSongPositionSec() - eventStartTime) * 2f;
 			glowRatio = Mathf.Clamp(glowRatio, 0f, 0.8f);
 			sbyte[] ballCenterStringIds = exerciseSong.getBallHitStringIdsForStandardGuitar(activeBallEventId);
 			Color targetColor = Color.Lerp(lightUpColor, clearColor, glowRatio);

@@ -58,7 +58,7 @@ public class Lyrics3D : MonoBehaviour
 		}
 
 		ExerciseAudioTrack exerciseAudioTrack = ExerciseAPI.CurrentExerciseAudioTrack();
-		float currentPlaybackTime = exerciseAudioTrack.GetCurrentPlaybackTime();
+		float currentPlaybackTime = exerciseAudioTrack.CurrentSongPositionSec();
 
 		int index = textTimesInSeconds.BinarySearch(currentPlaybackTime);
 		int nextProcessedId = ~index;

@@ -233,8 +233,8 @@ public class ExerciseSong : MonoBehaviour
 		}
 
 		if(getNumberOfSongParts() > 0) {
-			songTrack_.setLoopStartSeconds(getSongPartStartTime(0));
-			songTrack_.setLoopEndSeconds(getSongPartEndTime(0));
+			songTrack_.SetStartPositionSec(getSongPartStartTime(0));
+			songTrack_.SetEndPositionSec(getSongPartEndTime(0));
 		}
 
 		if(Debug.isDebugBuild) {
@@ -866,7 +866,7 @@ public class ExerciseSong : MonoBehaviour
 
 		Awake_LocalDetectionVars(); 
 
-		defaultMicSignalFeeder_.addMicSignalReceiver(updateAnalysisWithAudioEvidence);
+		defaultMicSignalFeeder_.AddAudioSignalSink(updateAnalysisWithAudioEvidence);
 
 		MessageHandler.Register(MessageHandler.MessageType.ExerciseAudioTrackChanged, delOnExerciseAudioTrackChanged);
 	}
@@ -874,7 +874,7 @@ public class ExerciseSong : MonoBehaviour
 	void Awake_LocalDetectionVars()
 	{
 		// analyzer for real-time user feedback
-		mainEvaluator = new Drasaren.WelEvaluator.WelEvaluator(defaultMicSignalFeeder_.getDefaultMicSamplingRate(), 
+		mainEvaluator = new Drasaren.WelEvaluator.WelEvaluator(defaultMicSignalFeeder_.GetSamplingRateHz(), 
 			                                                 defaultMicMarginOfErrorSeconds_, 
 			                                                 defaultMicSpottingDistanceTime_, 
 			                                                 defaultMicSpottingDistanceTimeExtra_, false);
@@ -882,7 +882,7 @@ public class ExerciseSong : MonoBehaviour
 		tuner = new Drasaren.WelEvaluator.Tuner();
 		tuner.Evaluator = mainEvaluator;
 
-		lastMicSamplingRate_ = defaultMicSignalFeeder_.CurrentMicSamplingRate;		
+		lastMicSamplingRate_ = defaultMicSignalFeeder_.GetSamplingRateHz();		
 	}
 
 	public float[] getExerciseEventAnalysisHistory(int trackEventId)
@@ -934,7 +934,7 @@ public class ExerciseSong : MonoBehaviour
 	void Update()
 	{
 		// make sure if users disables the audio within a track the evaluator is also updated accordingly
-		if(lastMicSamplingRate_ != defaultMicSignalFeeder_.CurrentMicSamplingRate) {
+		if(lastMicSamplingRate_ != defaultMicSignalFeeder_.GetSamplingRateHz()) {
 			Awake_LocalDetectionVars();
 			return;
 		}
@@ -943,7 +943,7 @@ public class ExerciseSong : MonoBehaviour
 		float exerciseEndTime   = 1.0f;
 		
 		// see if exercise part changed
-		float songPositionSeconds = songTrack_.getPlaybackPositionSeconds();
+		float songPositionSeconds = songTrack_.CurrentSongPositionSec();
 		getSongTimeRange(out exerciseStartTime, out exerciseEndTime);
 		int currentSongPart = findCurrentExercisePart(songPositionSeconds);
 		if (currentSongPart != songPartForBackingAudio_) {
@@ -957,7 +957,7 @@ public class ExerciseSong : MonoBehaviour
 
 		if(applySongFixes_) { // undesirable to have them in this case, but no choice now
 			if (songPositionSeconds < exerciseStartTime || songPositionSeconds > exerciseEndTime)	{
-				songTrack_.seekToSeconds(exerciseStartTime + 0.01f);
+				songTrack_.SetSongPositionSec(exerciseStartTime + 0.01f);
 			}
 			
 			if (songTrack_.getPlaybackStatus() == ExerciseAudioTrack.PlaybackStatus.Playing && songPositionSeconds > exerciseEndTime) {
@@ -1000,8 +1000,8 @@ public class ExerciseSong : MonoBehaviour
 
 	public IEnumerator startExercise(bool fadeIn = false)
 	{
-		if(!defaultMicSignalFeeder_.isRecording()) {
-			defaultMicSignalFeeder_.startRecording();
+		if(!defaultMicSignalFeeder_.IsRecording()) {
+			defaultMicSignalFeeder_.StartRecording();
 		}
 		yield return null;
 
@@ -1012,7 +1012,7 @@ public class ExerciseSong : MonoBehaviour
 
 		float playbackStartTime = exerciseStartTime;
 		if(songTrack_.Loop) {
-			playbackStartTime = songTrack_.getLoopStartSeconds();
+			playbackStartTime = songTrack_.GetStartPositionSec();
 			playbackStartTime -= 2f;
 			if(playbackStartTime < exerciseStartTime) {
 				playbackStartTime = exerciseStartTime;
@@ -1020,14 +1020,14 @@ public class ExerciseSong : MonoBehaviour
 		}
 
 		Debug.Log("Exercise start time " + exerciseStartTime + ", end time " + exerciseEndTime + ", starting the song from " + playbackStartTime);
-		songTrack_.seekToSeconds(playbackStartTime);
+		songTrack_.SetSongPositionSec(playbackStartTime);
 		tempoTrack_.UpdateBeatIndex(playbackStartTime);
 		mainEvaluator.reset();
-		songTrack_.play(fadeIn);
+		songTrack_.PlayBackAudioTrack(fadeIn);
 
 		if(IngameSongEditor.IsEditorActive()) {
 			SingletonBehaviour<IngameSongEditor>.GetInstance().PassEditorSongToExerciseSong();
-			songTrack_.pause();
+			songTrack_.PausePlayback();
 		}
 		yield return null;
 	}
@@ -1046,12 +1046,12 @@ public class ExerciseSong : MonoBehaviour
 		if(exerciseDifficulty_ == null) {
 			exerciseDifficulty_ = new ExerciseDifficulty(6, defaultMicSpottingDistanceTime_, defaultMicSpottingDistanceTimeExtra_);
 		}
-		return exerciseDifficulty_.estimateDifficulty(mainEvaluator.chordInfos, mainEvaluator.numChordInfos);
+		return exerciseDifficulty_.ProcessExercise(mainEvaluator.chordInfos, mainEvaluator.numChordInfos);
 	}
 
 	public void stopExercise()
 	{
-		songTrack_.stop();
+		songTrack_.StopPlayback();
 	}
 
 	public bool isExerciseReady()
@@ -1083,13 +1083,13 @@ public class ExerciseSong : MonoBehaviour
 		}
 
 		if (tuningInsteadOfAnalyzing) {
-			tuner.updateWithLatestAudio(signal, numSamples, numChannels, micTimeStampAbsolute);
+			tuner.ProcessAudio(signal, numSamples, numChannels, micTimeStampAbsolute);
 			return;
 		}
 
 		double playbackTimeAbsolute;
 		if(songTrack_.getPlaybackStatus() == ExerciseAudioTrack.PlaybackStatus.Playing) { // use stored time at playback change
-			playbackTimeAbsolute = songTrack_.getAbsoluteTimeAtPlaybackChange();
+			playbackTimeAbsolute = songTrack_._songStartTimeSec;
 		}
 		else { // there is supposedly no playback, so static time with some amount of margin 
 			playbackTimeAbsolute = micTimeStampAbsolute - 1;
@@ -1151,7 +1151,7 @@ public class ExerciseSong : MonoBehaviour
 			   isExerciseEventEvaluated(stepModeEventIndex_) && 
                !isExerciseEventCorrect(stepModeEventIndex_, true))  {
 				if(songTrack_.getPlaybackStatus() == ExerciseAudioTrack.PlaybackStatus.Playing) {
-					songTrack_.pause();
+					songTrack_.PausePlayback();
 				}
 
 				stepModeEventIdsForAnalysis_[0] = stepModeEventIndex_;
@@ -1174,7 +1174,7 @@ public class ExerciseSong : MonoBehaviour
 				stepWasSuccessful = false;
 				if(songTrack_.getPlaybackStatus() != ExerciseAudioTrack.PlaybackStatus.Playing && gameMainInstance != null && gameMainInstance.MayResumePlayback()) { 
 					// resume from manual pause
-					songTrack_.play(/*withFadein*/ true);
+					songTrack_.PlayBackAudioTrack(/*withFadein*/ true);
 				}
 
 				mainEvaluator.updateWithLatestMicAudio( signal, numSamples, micToPlaybackDelaySamples, 
@@ -1199,4 +1199,8 @@ public class ExerciseSong : MonoBehaviour
 		timeInsideExerciseProcessing_ = 0.9f * timeInsideExerciseProcessing_ + 
 			0.1f * (Time.realtimeSinceStartup - startTimeInner);
 	}
+
+	public string getInstrumentType() { return PrivarenSettings.Instrument.ToString(); }
+	public int GetEventCount() { return getNumberOfTrackEvents(); }
+	public RuntimeAccountant GetRuntimeAccountant() { return new RuntimeAccountant(timeInsideExerciseProcessing_ + timeOutsideExerciseProcessing_); }
 }

@@ -129,7 +129,7 @@ public class DSPSettingsHandler : MonoBehaviour
         }
         if (defaultPlaybackToMicDelayPerDeviceModel.ContainsKey(deviceModel))
         {
-            var welEvaluator = LanleTor.ExerciseAPI.GetExerciseSong().GetWelEvaluator();
+            var welEvaluator = LanleTor.ExerciseAPI.GetExerciseSong().getMainEvaluator();
             welEvaluator.defaultPlaybackToMicDelaySec = (float) defaultPlaybackToMicDelayPerDeviceModel[deviceModel];
             FoundDevicePlaybackToMicDelayFromServer = true;
         }
@@ -151,7 +151,7 @@ public class DSPSettingsHandler : MonoBehaviour
             exerciseTrack.audioInputLatencySeconds = GUILayout.HorizontalSlider((float)exerciseTrack.audioInputLatencySeconds, -0.4f, 0.4f);
         }
 
-        var welEvaluator = LanleTor.ExerciseAPI.GetExerciseSong().GetWelEvaluator();
+        var welEvaluator = LanleTor.ExerciseAPI.GetExerciseSong().getMainEvaluator();
         if (welEvaluator != null)
         {
             var source = " (est. " + (int)(1000.0 * welEvaluator.estimatedPlaybackToMicDelaySec + 0.5) + " rel. " + (int)(1000.0 * welEvaluator.relativePlaybackToMicDelaySec + 0.5) + ")";

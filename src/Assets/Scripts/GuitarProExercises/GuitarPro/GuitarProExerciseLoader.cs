@@ -534,7 +534,7 @@ public class GuitarProExerciseLoader
 	public static void ReassignFingeringsForExerciseData()
 	{
 		ExerciseSong exerciseSong = ExerciseAPI.GetSong();
-		WelEvaluator wel = exerciseSong.GetEvaluator();
+		WelEvaluator wel = exerciseSong.getMainEvaluator();
 		
 		int chordCount = exerciseSong.GetChordCount();
 		int firstMusicalNoteIndex = -1;

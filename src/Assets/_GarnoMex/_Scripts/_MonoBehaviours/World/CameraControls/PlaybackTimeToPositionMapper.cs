@@ -46,7 +46,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 		float noteSpeedMaximum = 6.5f;
 		
 		// speed setting based on beat positions
-		TempoTrack tempoTrackRef = exerciseSongRef.GetTempoTrack();
+		TempoTrack tempoTrackRef = exerciseSongRef.getTempoTrack();
 		int[] barStartIndices = tempoTrackRef.GetBarStartIndices();
 		float[] beatPositions = tempoTrackRef.GetBeatPositions();
 		int numberOfBars = barStartIndices.Length;

@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Drasaren.WelEvaluator
+{
+    // The evaluator's exercise: its events, and deciding from the microphone's audio whether each was played:
+    // once the song is past an event, the audio around its start is checked for the expected notes (the pitch of a
+    // single note, the chroma of a chord) and for the onset.
+    public partial class WelEvaluator
+    {
+        // Seconds of audio looked at before and after an event's start.
+        private const float windowBefore = 0.15f, windowAfter = 0.45f;
+        private const int chromaWindow = 2048;
+
+        public class EvaluationHistory
+        {
+            public int evaluatedCount;
+            public void reset() { evaluatedCount = 0; }
+        }
+
+        public ExerciseEvent[] chordInfos = new ExerciseEvent[0];
+        public int numChordInfos;
+        public EvaluationHistory evaluationHistory = new EvaluationHistory();
+        public sbyte[] openStringMidiNotes = { 40, 45, 50, 55, 59, 64 };
+        public string instrumentType = "guitar";
+
+        // Delays between the speaker and the microphone (seconds): the device's default, from the DSP settings or the
+        // platform's estimate, is the one used (no estimate is made here from the song's own output).
+        public float defaultPlaybackToMicDelaySec, deviceMicOffsetAfterPlaybackEnds, estimatedPlaybackToMicDelaySec, relativePlaybackToMicDelaySec, playbackToMicDelaySec;
+        public float playbackToMicDelay_;
+        public float PlaybackToMicDelay { get { return playbackToMicDelaySec; } set { defaultPlaybackToMicDelaySec = value; } }
+        public float AudioInputLatencySeconds { get; set; }
+
+        // The microphone's last seconds and the song time of the newest sample.
+        private readonly float[] micHistory = new float[48000 * 3];
+        private int micWritten;
+        private float micSongTimeAtEnd;
+        private Chroma chroma;
+
+        public void addChord(float time, float duration, sbyte[] frets, ActionType[] actions, sbyte[] fingers, string shortName, string longName, Expression[] bends, bool ignore)
+        {
+            if (numChordInfos == chordInfos.Length)
+            {
+                Array.Resize(ref chordInfos, Math.Max(16, chordInfos.Length * 2));
+            }
+            ExerciseEvent e = new ExerciseEvent(frets.Length);
+            e.startTime = e.timeInFile = time;
+            e.duration = e.displayDuration = duration;
+            e.frets = (sbyte[])frets.Clone();
+            e.actions = (ActionType[])actions.Clone();
+            e.fingers = (sbyte[])fingers.Clone();
+            e.shortName = shortName;
+            e.longName = longName;
+            e.ignore = ignore;
+            e.expressionsForPadding = bends;
+            Array.Copy(e.frets, e.midiNoteValues, e.frets.Length);
+            Array.Copy(e.actions, e.actionType, e.actions.Length);
+            e.updateChordChipAndActiveStringCount(openStringMidiNotes, new sbyte[openStringMidiNotes.Length]);
+            chordInfos[numChordInfos++] = e;
+        }
+
+        public void setInstrumentType(string type) { instrumentType = type; }
+
+        public void setOpenStringMidiNotes(sbyte[] notes) { openStringMidiNotes = (sbyte[])notes.Clone(); }
+
+        public void clear()
+        {
+            numChordInfos = 0;
+            reset();
+        }
+
+        public void reset()
+        {
+            for (int i = 0; i < numChordInfos; i++) chordInfos[i].reset();
+            evaluationHistory.reset();
+            micWritten = 0;
+        }
+
+        // The song's own output: with no backing audio played there is nothing to take out of the microphone.
+        public void updateWithLatestRefAudio(float[] samples, int count, int outputSampleRate, float delaySamples)
+        {
+        }
+
+        // Microphone audio whose newest sample is micToPlaybackDelaySamples after the song's start (at rateHz).
+        public void updateWithLatestMicAudio(float[] signal, int count, float micToPlaybackDelaySamples, EvaluationMode mode, int[] eventIds, float rateHz)
+        {
+            for (int i = 0; i < count; i++) micHistory[(micWritten + i) % micHistory.Length] = signal[i];
+            micWritten += count;
+            playbackToMicDelaySec = playbackToMicDelay_ = defaultPlaybackToMicDelaySec;
+            micSongTimeAtEnd = micToPlaybackDelaySamples / rateHz - AudioInputLatencySeconds - playbackToMicDelaySec;
+            for (int i = 0; i < numChordInfos; i++)
+            {
+                ExerciseEvent e = chordInfos[i];
+                bool wanted = eventIds == null || Array.IndexOf(eventIds, i) >= 0;
+                if (!wanted || e.evaluated || e.ignore || micSongTimeAtEnd < e.startTime + windowAfter) continue;
+                if (mode == EvaluationMode.waitForNote && !Evaluate(e)) continue;
+                if (mode == EvaluationMode.performingExercise) Evaluate(e);
+                e.evaluated = true;
+                evaluationHistory.evaluatedCount++;
+            }
+        }
+
+        // The samples between two song times, if the history still holds them.
+        private float[] Window(float from, float to)
+        {
+            int end = micWritten - Mathf.RoundToInt((micSongTimeAtEnd - to) * sampleRate);
+            int start = end - Mathf.RoundToInt((to - from) * sampleRate);
+            if (start < 0 || start < micWritten - micHistory.Length || end > micWritten) return null;
+            float[] window = new float[end - start];
+            for (int i = 0; i < window.Length; i++) window[i] = micHistory[(start + i) % micHistory.Length];
+            return window;
+        }
+
+        // True when the expected notes were heard.
+        private bool Evaluate(ExerciseEvent e)
+        {
+            e.score = 0f;
+            float[] audio = Window(e.startTime - windowBefore, e.startTime + windowAfter);
+            if (audio == null) return false;
+            List<int> notes = new List<int>();
+            for (int s = 0; s < e.frets.Length; s++)
+            {
+                if (e.frets[s] >= 0 && e.actions[s] != ActionType.none) notes.Add(openStringMidiNotes[s] + e.frets[s]);
+            }
+            int onset = Onset(audio);
+            if (onset < 0 || notes.Count == 0) return false;
+            e.detectedOnsetTime = e.startTime - windowBefore + onset / sampleRate;
+            float[] after = new float[Mathf.Min(chromaWindow, audio.Length - onset)];
+            Array.Copy(audio, onset, after, 0, after.Length);
+            if (notes.Count == 1)
+            {
+                int midi = notes[0];
+                setMinAndMaxLevels(midi - 2, midi + 2);
+                if (!AddAudio(after, after.Length, 1) || periodicity < 0.5f) return false;
+                float heard = 69f + 12f * Mathf.Log(pitchHz / 440f, 2f);
+                e.detectedPitchOffset = Mathf.RoundToInt(heard - midi);
+                e.score = Mathf.Clamp01(1f - Mathf.Abs(heard - midi)) * 100f;
+            }
+            else
+            {
+                if (chroma == null) chroma = new Chroma(sampleRate, chromaWindow);
+                float[] frame = new float[chromaWindow];
+                Array.Copy(after, frame, after.Length);
+                float[,] c = chroma.Extract(frame, sampleRate, chromaWindow, chromaWindow);
+                float mean = 0f, max = 0f;
+                for (int pc = 0; pc < 12; pc++) mean += c[pc, 0] / 12f;
+                for (int pc = 0; pc < 12; pc++) max = Mathf.Max(max, c[pc, 0] - mean);
+                int found = 0;
+                HashSet<int> classes = new HashSet<int>();
+                foreach (int n in notes) classes.Add(n % 12);
+                foreach (int pc in classes) if (max > 0f && (c[pc, 0] - mean) / max > 0.3f) found++;
+                e.score = 100f * found / classes.Count;
+            }
+            e.pfGetData_ = new[] { e.score, e.detectedOnsetTime };
+            return e.score > 70f;
+        }
+
+        // The first 10 ms block whose level rises well above the quietest before it; -1 if none is loud enough.
+        private int Onset(float[] audio)
+        {
+            int block = Mathf.Max(1, Mathf.RoundToInt(sampleRate * 0.01f));
+            float quietest = float.MaxValue;
+            for (int start = 0; start + block <= audio.Length; start += block)
+            {
+                float energy = 0f;
+                for (int i = start; i < start + block; i++) energy += audio[i] * audio[i];
+                float rms = Mathf.Sqrt(energy / block);
+                if (rms > 0.02f && rms > 4f * quietest) return start;
+                quietest = Mathf.Min(quietest, rms + 1e-4f);
+            }
+            return -1;
+        }
+    }
+}

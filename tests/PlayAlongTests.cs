@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Linq;
+using LanleTor;
+using UnityEngine;
+using Xunit;
+
+// J16's core: a song's notes evaluated from the microphone; J19: the song clock; J22: the fretboard heat map
+public class PlayAlongTests
+{
+	const string Head = "[format]\nversionMajor=2\n[song]\nbeatLength=192\nstartTime=0\nendTime=4\ntuning=40,45,50,55,59,64\n[event0]\ntype=3\ntime=0\ntempo=120\n";
+
+	// A note on one string (0 = low E) at a beat (half a second at 120 BPM).
+	static string Note(int n, int beat, int stringIndex, int fret)
+	{
+		string frets = string.Join(",", Enumerable.Range(0, 6).Select(s => s == stringIndex ? fret : -1));
+		return "[event" + n + "]\ntype=1\ntime=" + beat * 192 + "\nduration=192\nLH=" + frets + "\nRH=" + frets.Replace(fret.ToString(), "3") + "\nF=" + frets + "\n";
+	}
+
+	static ExerciseSong Start(string ini)
+	{
+		ExerciseAPI.uninitializeMicAudioProcessing(); // the last test's objects are gone with its engine
+		ExerciseAPI.initializeMicAudioProcessing();
+		Engine.Step();
+		ExerciseSong song = ExerciseAPI.GetExerciseSong();
+		ExerciseAPI.GetExerciseAudioTrack().SetAudioSourceClip(null);
+		Assert.True(song.loadExerciseDefinition(ini));
+		song.applyExerciseDefinition();
+		return song;
+	}
+
+	// The song clock follows the system clock, as on a device: frames are run at their real pace.
+	static DateTime paceStart;
+	static int pacedFrames;
+	static void RunInRealTime(float seconds)
+	{
+		for (int i = 0; i < Mathf.RoundToInt(seconds / Engine.FrameDelta); i++)
+		{
+			if (pacedFrames++ == 0) paceStart = DateTime.Now;
+			Engine.Step();
+			TimeSpan wait = paceStart.AddSeconds(pacedFrames * Engine.FrameDelta) - DateTime.Now;
+			if (wait > TimeSpan.Zero) System.Threading.Thread.Sleep(wait);
+		}
+	}
+
+	[Fact]
+	public void NotesPlayedRightAreEvaluatedCorrectWithTheirOnsetsAndAWrongNoteIsNot()
+	{
+		TestEngine.Fresh();
+		pacedFrames = 0;
+		// G2, A2, B2, C3 expected at 1, 1.5, 2 and 2.5 s; the third is played as E3
+		int[] played = { 43, 45, 52, 48 };
+		const int rate = 44100;
+		var samples = new float[rate * 5];
+		for (int k = 0; k < played.Length; k++)
+		{
+			int from = (int)((1.1 + 0.5 * k) * rate);
+			for (int i = 0; i < rate / 2; i++)
+				samples[from + i] = (float)(0.5 * Math.Exp(-3.0 * i / rate) * Math.Sin(2 * Math.PI * 440 * Math.Pow(2, (played[k] - 69) / 12.0) * i / rate));
+		}
+		string wav = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wav");
+		Wav.Write(wav, samples, rate, 1);
+		Environment.SetEnvironmentVariable("UNITY_MICROPHONE", wav);
+		try
+		{
+			ExerciseSong song = Start(Head + Note(1, 2, 0, 3) + Note(2, 3, 1, 0) + Note(3, 4, 1, 2) + Note(4, 5, 1, 3));
+			song.StartCoroutine(song.startExercise());
+			RunInRealTime(3.3f);
+			Assert.Equal(4, song.getNumberOfTrackEvents());
+			Assert.Equal(new[] { true, true, false, true }, Enumerable.Range(0, 4).Select(i => song.isExerciseEventCorrect(i)));
+			Assert.All(Enumerable.Range(0, 4), i => Assert.True(song.isExerciseEventEvaluated(i)));
+			foreach (int i in new[] { 0, 1, 3 })
+				Assert.InRange(song.getExerciseEventDetectedOnsetTime(i) - song.getExerciseEventStartTime(i), -0.15f, 0.15f);
+			TestEngine.Assert.NoErrors();
+		}
+		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
+	}
+
+	[Fact]
+	public void TheSongClockPlaysPausesSeeksLoopsOnMeasuresAndPlaysSlowerAtTheSamePitch()
+	{
+		TestEngine.Fresh();
+		pacedFrames = 0;
+		var capture = new GameObject("Listener").AddComponent<DspTests.Capture>();
+		capture.gameObject.AddComponent<AudioListener>();
+		string ini = Head.Replace("endTime=4", "endTime=16");
+		for (int n = 1; n <= 8; n++) ini += Note(n, (n - 1) * 4, 0, 3);
+		ExerciseSong song = Start(ini);
+		ExerciseAudioTrack track = ExerciseAPI.GetExerciseAudioTrack();
+		var clip = AudioClip.Create("A4", 44100 * 20, 1, 44100, false);
+		clip.SetData(Enumerable.Range(0, 44100 * 20).Select(i => (float)(0.5 * Math.Sin(2 * Math.PI * 440 * i / 44100))).ToArray(), 0);
+		track.SetAudioSourceClip(clip);
+		song.StartCoroutine(song.startExercise());
+		RunInRealTime(1f);
+		Assert.Equal(ExerciseAudioTrack.PlaybackStatus.Playing, track.getPlaybackStatus());
+		Assert.InRange(track.CurrentSongPositionSec(), 0.9f, 1.05f);
+
+		track.PausePlayback();
+		RunInRealTime(0.1f);
+		float pausedAt = track.CurrentSongPositionSec();
+		RunInRealTime(0.5f);
+		Assert.Equal(pausedAt, track.CurrentSongPositionSec(), 2);
+		track.SetSongPositionSec(5f);
+		track.PlayBackAudioTrack();
+		RunInRealTime(0.5f);
+		Assert.InRange(track.CurrentSongPositionSec(), 5.4f, 5.55f);
+
+		// a loop from 2.3 to 6.6 s snaps to the measures (2 s each), and playing past its end goes back 2 s before its start
+		track.SetStartPositionSec(2.3f);
+		track.SetEndPositionSec(6.6f);
+		Assert.Equal(2f, track.GetStartPositionSec());
+		Assert.Equal(6f, track.GetEndPositionSec());
+		track.Loop = true;
+		track.SetSongPositionSec(5.8f);
+		RunInRealTime(0.5f);
+		Assert.InRange(track.CurrentSongPositionSec(), 0.2f, 0.4f);
+		track.Loop = false;
+
+		track.SetPlaybackSpeed(0.5f);
+		RunInRealTime(0.5f);
+		float before = track.CurrentSongPositionSec();
+		capture.left.Clear();
+		RunInRealTime(1f);
+		Assert.InRange(track.CurrentSongPositionSec() - before, 0.45f, 0.55f);
+		Assert.InRange(DspTests.Frequency(capture.left.Skip(capture.left.Count / 2).ToList(), 44100), 430, 450);
+		TestEngine.Assert.NoErrors();
+	}
+
+	[Fact]
+	public void TheHeatMapCountsTheFretsPlayedOnEachString()
+	{
+		TestEngine.Fresh();
+		ExerciseSong song = Start(Head + Note(1, 0, 0, 3) + Note(2, 1, 0, 3) + Note(3, 2, 1, 2)
+			+ "[event4]\ntype=1\ntime=576\nduration=192\nLH=-1,3,2,0,1,0\nRH=3,3,3,3,3,3\nF=-1,3,2,-1,1,-1\nname=C\n");
+		var statistics = new GameObject("Statistics").AddComponent<ExerciseEventStatistics>();
+		Engine.Step();
+		statistics.UpdateFretboardHeatMap();
+		Assert.Equal(2, statistics.eventFretsHeatMap[0][3]);
+		Assert.Equal(1, statistics.eventFretsHeatMap[1][2]);
+		Assert.Equal(1, statistics.eventFretsHeatMap[1][3]);
+		Assert.Equal(1, statistics.eventFretsHeatMap[5][0]);
+		TestEngine.Assert.NoErrors();
+	}
+}
