@@ -14,7 +14,16 @@ public class PlayAlongTests
 	static string Note(int n, int beat, int stringIndex, int fret)
 	{
 		string frets = string.Join(",", Enumerable.Range(0, 6).Select(s => s == stringIndex ? fret : -1));
-		return "[event" + n + "]\ntype=1\ntime=" + beat * 192 + "\nduration=192\nLH=" + frets + "\nRH=" + frets.Replace(fret.ToString(), "3") + "\nF=" + frets + "\n";
+		string downStroke = string.Join(",", Enumerable.Range(0, 6).Select(s => s == stringIndex ? 2 : -1));
+		return "[event" + n + "]\ntype=1\ntime=" + beat * 192 + "\nduration=192\nLH=" + frets + "\nRH=" + downStroke + "\nF=" + frets + "\n";
+	}
+
+	// Adds a plucked note (half a second) to the samples at the given second.
+	static void Pluck(float[] samples, int rate, int midi, double at)
+	{
+		int from = (int)(at * rate);
+		for (int i = 0; i < rate / 2; i++)
+			samples[from + i] += (float)(0.5 * Math.Exp(-3.0 * i / rate) * Math.Sin(2 * Math.PI * 440 * Math.Pow(2, (midi - 69) / 12.0) * i / rate));
 	}
 
 	static ExerciseSong Start(string ini)
@@ -50,16 +59,10 @@ public class PlayAlongTests
 		pacedFrames = 0;
 		// G2, A2, B2, C3 expected at 1, 1.5, 2 and 2.5 s; the third is played as E3
 		int[] played = { 43, 45, 52, 48 };
-		const int rate = 44100;
-		var samples = new float[rate * 5];
-		for (int k = 0; k < played.Length; k++)
-		{
-			int from = (int)((1.1 + 0.5 * k) * rate);
-			for (int i = 0; i < rate / 2; i++)
-				samples[from + i] = (float)(0.5 * Math.Exp(-3.0 * i / rate) * Math.Sin(2 * Math.PI * 440 * Math.Pow(2, (played[k] - 69) / 12.0) * i / rate));
-		}
+		var samples = new float[44100 * 5];
+		for (int k = 0; k < played.Length; k++) Pluck(samples, 44100, played[k], 1.1 + 0.5 * k);
 		string wav = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wav");
-		Wav.Write(wav, samples, rate, 1);
+		Wav.Write(wav, samples, 44100, 1);
 		Environment.SetEnvironmentVariable("UNITY_MICROPHONE", wav);
 		try
 		{
@@ -74,6 +77,29 @@ public class PlayAlongTests
 			TestEngine.Assert.NoErrors();
 		}
 		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
+	}
+
+	[Fact]
+	public void TheSongsOwnOutputThatTheMicrophoneHearsIsNotTakenForThePlayer()
+	{
+		foreach (bool playerPlays in new[] { false, true })
+		{
+			// A2 expected at 1 s; the speakers play it too, and the microphone hears them (and the player 30 ms later)
+			var evaluator = new Drasaren.WelEvaluator.WelEvaluator(24000f);
+			var none = Drasaren.WelEvaluator.ActionType.none;
+			evaluator.addChord(1f, 0.5f, new sbyte[] { -1, 0, -1, -1, -1, -1 }, new[] { none, Drasaren.WelEvaluator.ActionType.down, none, none, none, none }, new sbyte[6], "", "", null, false);
+			float[] speakers = new float[44100 * 2], microphone = new float[24000 * 2];
+			Pluck(speakers, 44100, 45, 1.0);
+			Pluck(microphone, 24000, 45, 1.0);
+			if (playerPlays) Pluck(microphone, 24000, 45, 1.03);
+			for (int chunk = 0; chunk < 100; chunk++)
+			{
+				evaluator.updateWithLatestRefAudio(speakers.Skip(chunk * 882).Take(882).ToArray(), 882, 44100, (chunk + 1) * 882);
+				evaluator.updateWithLatestMicAudio(microphone.Skip(chunk * 480).Take(480).ToArray(), 480, (chunk + 1) * 882, Drasaren.WelEvaluator.EvaluationMode.performingExercise, null, 44100);
+			}
+			Assert.True(evaluator.chordInfos[0].evaluated);
+			Assert.Equal(playerPlays, evaluator.chordInfos[0].score > 70f);
+		}
 	}
 
 	[Fact]
@@ -131,7 +157,7 @@ public class PlayAlongTests
 	{
 		TestEngine.Fresh();
 		ExerciseSong song = Start(Head + Note(1, 0, 0, 3) + Note(2, 1, 0, 3) + Note(3, 2, 1, 2)
-			+ "[event4]\ntype=1\ntime=576\nduration=192\nLH=-1,3,2,0,1,0\nRH=3,3,3,3,3,3\nF=-1,3,2,-1,1,-1\nname=C\n");
+			+ "[event4]\ntype=1\ntime=576\nduration=192\nLH=-1,3,2,0,1,0\nRH=2,2,2,2,2,2\nF=-1,3,2,-1,1,-1\nshortName=C\n");
 		var statistics = new GameObject("Statistics").AddComponent<ExerciseEventStatistics>();
 		Engine.Step();
 		statistics.UpdateFretboardHeatMap();

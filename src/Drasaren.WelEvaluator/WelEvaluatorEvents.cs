@@ -36,6 +36,10 @@ namespace Drasaren.WelEvaluator
         private readonly float[] micHistory = new float[48000 * 3];
         private int micWritten;
         private float micSongTimeAtEnd;
+        // The song's output of the last seconds, and the song time of its newest sample.
+        private readonly float[] refHistory = new float[48000 * 3];
+        private int refWritten, refRate = 44100;
+        private float refSongTimeAtEnd;
         private Chroma chroma;
 
         public void addChord(float time, float duration, sbyte[] frets, ActionType[] actions, sbyte[] fingers, string shortName, string longName, Expression[] bends, bool ignore)
@@ -74,12 +78,38 @@ namespace Drasaren.WelEvaluator
         {
             for (int i = 0; i < numChordInfos; i++) chordInfos[i].reset();
             evaluationHistory.reset();
-            micWritten = 0;
+            micWritten = refWritten = 0;
         }
 
-        // The song's own output: with no backing audio played there is nothing to take out of the microphone.
+        // The song's own output, whose newest sample is delaySamples after the song's start: what of it the
+        // microphone picks up is taken out of the microphone's audio before an event is decided.
         public void updateWithLatestRefAudio(float[] samples, int count, int outputSampleRate, float delaySamples)
         {
+            for (int i = 0; i < count; i++) refHistory[(refWritten + i) % refHistory.Length] = samples[i];
+            refWritten += count;
+            refRate = outputSampleRate;
+            refSongTimeAtEnd = delaySamples / outputSampleRate;
+        }
+
+        // Subtracts from the microphone's audio, which starts at the song time from, the reference at the same
+        // times, scaled by how much of it the audio holds (least squares).
+        private void RemoveReference(float[] audio, float from)
+        {
+            float[] reference = new float[audio.Length];
+            double both = 0.0, energy = 0.0;
+            for (int i = 0; i < audio.Length; i++)
+            {
+                double at = refWritten - (refSongTimeAtEnd - (from + i / sampleRate)) * refRate;
+                if (refWritten == 0 || at < Math.Max(0, refWritten - refHistory.Length) || at >= refWritten - 1) continue;
+                int index = (int)at;
+                float fraction = (float)(at - index);
+                reference[i] = Mathf.Lerp(refHistory[index % refHistory.Length], refHistory[(index + 1) % refHistory.Length], fraction);
+                both += audio[i] * reference[i];
+                energy += reference[i] * reference[i];
+            }
+            if (energy <= 0.0) return;
+            float gain = (float)(both / energy);
+            for (int i = 0; i < audio.Length; i++) audio[i] -= gain * reference[i];
         }
 
         // Microphone audio whose newest sample is micToPlaybackDelaySamples after the song's start (at rateHz).
@@ -118,10 +148,11 @@ namespace Drasaren.WelEvaluator
             e.score = 0f;
             float[] audio = Window(e.startTime - windowBefore, e.startTime + windowAfter);
             if (audio == null) return false;
+            RemoveReference(audio, e.startTime - windowBefore);
             List<int> notes = new List<int>();
             for (int s = 0; s < e.frets.Length; s++)
             {
-                if (e.frets[s] >= 0 && e.actions[s] != ActionType.none) notes.Add(openStringMidiNotes[s] + e.frets[s]);
+                if (e.frets[s] >= 0 && e.actions[s] != ActionType.none && e.actions[s] != ActionType.mutedStrum && e.actions[s] != ActionType.percussiveEvent) notes.Add(openStringMidiNotes[s] + e.frets[s]);
             }
             int onset = Onset(audio);
             if (onset < 0 || notes.Count == 0) return false;
