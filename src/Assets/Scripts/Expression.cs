@@ -8,6 +8,8 @@ namespace Drasaren
         public class Expression
         {
             public ExpressionType expressionType;
+            public ExpressionType type { get { return expressionType; } set { expressionType = value; } }
+            public float semitones; // how far the bend goes
             public float displayDuration;
             public float timeBeginEval;
 

@@ -28,7 +28,7 @@ public class GuitarProExerciseLoader
 		
 		int stringCount = ExerciseDataTools.CountEntriesGreaterThan<sbyte>(-1, tuning);
 		
-		wel.SetTuning(tuning);
+		wel.setOpenStringMidiNotes(tuning);
 		
 		// iterate all events
 		var measureTrackPairs = gpFile.Body.MeasureTrackPairs;
@@ -149,7 +149,7 @@ public class GuitarProExerciseLoader
 				}
 			}
 			
-			wel.AddChordEvent (ce.ftime, ce.fduration, ce.frets, ce.actions, ce.fingers, ce.shortName, ce.longName, bendExpressions, false);
+			wel.addChord (ce.ftime, ce.fduration, ce.frets, ce.actions, ce.fingers, ce.shortName, ce.longName, bendExpressions, false);
 		}
 		
 		return guitarProBeats;
@@ -536,14 +536,14 @@ public class GuitarProExerciseLoader
 		ExerciseSong exerciseSong = ExerciseAPI.GetSong();
 		WelEvaluator wel = exerciseSong.getMainEvaluator();
 		
-		int chordCount = exerciseSong.GetChordCount();
+		int chordCount = exerciseSong.getNumberOfTrackEvents();
 		int firstMusicalNoteIndex = -1;
 		for (int chordIndex = 0; chordIndex < chordCount; chordIndex++)
 		{
 			int numNotes = 0;
 			int musicalNoteValue = -1;
 			
-			sbyte[] frets = exerciseSong.GetFrets(chordIndex);
+			sbyte[] frets = exerciseSong.getFrets(chordIndex);
 			foreach (sbyte fret in frets)
 			{
 				if (fret != -1)
@@ -559,7 +559,7 @@ public class GuitarProExerciseLoader
 				{
 					int prevNumNotes = 0;
 					int prevMusicalNoteValue = -1;
-					sbyte[] prevFrets = exerciseSong.GetFrets(firstMusicalNoteIndex);
+					sbyte[] prevFrets = exerciseSong.getFrets(firstMusicalNoteIndex);
 					foreach (sbyte fret in prevFrets)
 					{
 						if (fret != -1)
@@ -572,8 +572,8 @@ public class GuitarProExerciseLoader
 					if (prevNumNotes == 1 && prevMusicalNoteValue > 0)
 					{
 						int valueDifference = musicalNoteValue - prevMusicalNoteValue;
-						sbyte[] fingers = exerciseSong.GetFingers(chordIndex);
-						sbyte[] prevFingers = exerciseSong.GetFingers(firstMusicalNoteIndex);
+						sbyte[] fingers = exerciseSong.getFingers(chordIndex);
+						sbyte[] prevFingers = exerciseSong.getFingers(firstMusicalNoteIndex);
 						
 						for (int i = 0; i < frets.Length; i++)
 						{
@@ -599,7 +599,7 @@ public class GuitarProExerciseLoader
 							}
 						}
 						
-						System.Array.Copy(fingers, wel.EvaluatorFrames[chordIndex].Fingers, fingers.Length);
+						System.Array.Copy(fingers, wel.chordInfos[chordIndex].fingers, fingers.Length);
 					}
 				}
 				
