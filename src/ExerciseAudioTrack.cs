@@ -481,6 +481,8 @@ public class ExerciseAudioTrack : MonoBehaviour {
 		return _audioSource.pitch;
 	}
 
+	// Back to playing the song straight through, without the A-B loop.
+	public void ResetTransform() { Loop = false; }
 	public bool hasAudio() { return IsAudioClipAssigned(); }
 	public float getAudioLengthSeconds() { return GetSongLengthInSeconds(); }
 	public float getAudioSampleRateHz() { return IsAudioClipAssigned() ? _audioClip.frequency : 44100f; }

@@ -246,7 +246,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
         int highestStringPlayedInChord = 5;
 
         sbyte[] assignedFretNumbers = exerciseSong.GetAssignedFretNumbers(eventId);
-        exerciseSong.GetLowestAndHighestPlayedString(assignedFretNumbers, out lowestStringPlayedInChord, out highestStringPlayedInChord);
+        exerciseSong.getStringRangeInChord(assignedFretNumbers, out lowestStringPlayedInChord, out highestStringPlayedInChord);
 
         bool chordIsUsed = ShouldUseChord(eventId);
 
@@ -271,16 +271,16 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 			return;
 		}
 
-		List<int> incorrectEventIds = exerciseSong.GetEvaluationChangedEventIds();
+		List<int> incorrectEventIds = exerciseSong.getTrackEventIndicesEvaluated();
 		int evalChangeCount = incorrectEventIds.Count;
 
 		for (int i = 0 ; i < evalChangeCount ; ++i) {
 			
 			int evalChangeEventId = incorrectEventIds[i];
-			bool hasPendingEvaluation = exerciseSong.HasEvaluation(evalChangeEventId);
+			bool hasPendingEvaluation = exerciseSong.isExerciseEventEvaluated(evalChangeEventId);
 
 			if (hasPendingEvaluation) {
-				bool noteWasCorrectlyPlayed = exerciseSong.IsEventPlayedCorrectly(evalChangeEventId, true);
+				bool noteWasCorrectlyPlayed = exerciseSong.isExerciseEventCorrect(evalChangeEventId, true);
 
 				Color blockColor = (noteWasCorrectlyPlayed)? (tabColors.successfullChordBlockColor) : (tabColors.failedChordBlockColor);
 
@@ -429,7 +429,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 		
 		sbyte[] assignedFretNumbers = exerciseSong.GetAssignedFretNumbers(eventId);
 		
-		int noteCount = exerciseSong.GetPlayedNoteCount(assignedFretNumbers);
+		int noteCount = exerciseSong.getNumberOfPlayedStrings(assignedFretNumbers);
 		int currentNoteIndex = 0;
 		
 		GameObject[] gtrStrings = gtrStringsRef.GetGuitarStringObjects();
@@ -552,7 +552,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 			int currentNoteColorIndex = 0;
 
 			sbyte[] assignedFretNumbers = exerciseSong.GetAssignedFretNumbers(eventId);
-			sbyte[] assignedFingerNumbers = exerciseSong.GetAssignedFingerNumbers(eventId);
+			sbyte[] assignedFingerNumbers = exerciseSong.getFingers(eventId);
 
 			for (int i = 0; i < assignedFretNumbers.Length; ++i) {
 				
@@ -587,7 +587,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 
 		sbyte[] assignedFretNumbers = exerciseSong.GetAssignedFretNumbers(eventId);
 
-		exerciseSong.GetLowestAndHighestPlayedString(assignedFretNumbers, out lowestFretInChord, out highestFretInChord);
+		exerciseSong.getStringRangeInChord(assignedFretNumbers, out lowestFretInChord, out highestFretInChord);
 
 		float chordStringSpanWidth = 1;
 		float blockDepthPosition = 0;
@@ -642,7 +642,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 	public float GetBlockWidth (int eventId)
     {
 		float playbackTime = exerciseSong.GetEventStartTime(eventId);
-		float duration = exerciseSong.GetEventDuration(eventId);
+		float duration = exerciseSong.getExerciseEventDuration(eventId);
 		
 		float currentPositionX = TimeToPositionMapper.GetPositionForPlaybackTime(playbackTime);
 		float nextPositionX = TimeToPositionMapper.GetPositionForPlaybackTime(playbackTime + duration);
@@ -657,7 +657,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 		string chord = exerciseSong.GetChordName(eventId);
 		
 		// Get number of notes in an event
-		int notesInChord = exerciseSong.GetNoteCountInEvent(eventId);
+		int notesInChord = exerciseSong.getNumberOfPlayedStringsInEvent(eventId);
         
         bool hasChord = notesInChord > 1 && chord.Length > 0;
         
@@ -738,7 +738,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 
 	private int GetFirstEventIdToShow ()
     {
-		int firstId = exerciseSong.GetCurrentEventId();
+		int firstId = exerciseSong.getLastStartedExerciseEventIndex();
 
 		if (firstId == -1) {
 			return 0;
@@ -748,7 +748,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 
 		while (firstId > 0) {
 
-			float eventPositionX = TimeToPositionMapper.GetPositionForPlaybackTime( exerciseSong.GetEventEndTime(firstId) );
+			float eventPositionX = TimeToPositionMapper.GetPositionForPlaybackTime( exerciseSong.getExerciseEventEndTime(firstId) );
 			if (eventPositionX < firstPositionX) {
 				break;
 			}
@@ -761,7 +761,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 
 	private int GetLastEventIdToShow ()
     {
-		int lastId = exerciseSong.GetNextEventId();
+		int lastId = exerciseSong.getNextExerciseEventIndex();
 		int lastEventId = exerciseSong.GetEventCount() - 1;
 
 		if (lastId == -1) {
@@ -793,7 +793,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 			return;
 		}
 
-		int visualEventId = exerciseSong.GetCurrentEventId();
+		int visualEventId = exerciseSong.getLastStartedExerciseEventIndex();
 
 		if (visualEventId == lastBouncedEventId) {
 			return;

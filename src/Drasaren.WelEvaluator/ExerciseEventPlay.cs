@@ -20,7 +20,7 @@ namespace Drasaren
             public float score;
             // song time of the heard onset (0 = none heard)
             public float detectedOnsetTime;
-            // semitones the heard note was off (single notes)
+            // semitones the heard note was below the expected one (single notes)
             public int detectedPitchOffset;
             // the evaluation's analysis of the event, for display
             public float[] pfGetData_ = new float[0];

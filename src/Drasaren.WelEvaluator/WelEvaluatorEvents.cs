@@ -165,7 +165,7 @@ namespace Drasaren.WelEvaluator
                 setMinAndMaxLevels(midi - 2, midi + 2);
                 if (!AddAudio(after, after.Length, 1) || periodicity < 0.5f) return false;
                 float heard = 69f + 12f * Mathf.Log(pitchHz / 440f, 2f);
-                e.detectedPitchOffset = Mathf.RoundToInt(heard - midi);
+                e.detectedPitchOffset = Mathf.RoundToInt(midi - heard);
                 e.score = Mathf.Clamp01(1f - Mathf.Abs(heard - midi)) * 100f;
             }
             else

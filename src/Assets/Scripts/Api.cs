@@ -106,5 +106,8 @@ namespace LanleTor
         public static bool IsInitialized() { return microphoneIsInitialized(); }
         public static bool IsExercisePlaying() { return isPlaying(); }
         public static ExerciseSong GetInstance() { return song; }
+        public static ExerciseSong ExerciseSong { get { return song; } }
+        public static ExerciseAudioTrack ExerciseAudioTrack { get { return exeSong; } }
+        public static TempoTrack ExerciseTempoTrack { get { return tempoTrack; } }
     }
 }

@@ -63,10 +63,10 @@ public class GuitarStringLighter : SingletonBehaviour<GuitarStringLighter>
 		}
 
 		// Mark the strings of the upcoming ball event.
-		int upcomingBallEventId = exerciseSong.getClosestBallEvent();
+		int upcomingBallEventId = exerciseSong.getNextExerciseEventIndex();
 		if(upcomingBallEventId >= 0)
 		{
-			sbyte[] upcomingStringIds = exerciseSong.getBallHitStringIdsForStandardGuitar(upcomingBallEventId);
+			sbyte[] upcomingStringIds = exerciseSong.getFrets(upcomingBallEventId);
 			for(int i = 0; i < upcomingStringIds.Length; i++)
 			{
 				if( i != currentWrongStringId )
@@ -88,15 +88,15 @@ public class GuitarStringLighter : SingletonBehaviour<GuitarStringLighter>
 		}
 
 		// Light up the strings of the currently active ball event.
-		int[] activeBallEventIds = exerciseSong.getHitBarIds();
+		int[] activeBallEventIds = exerciseSong.getTrackEventIndicesBeingPlayed();
 		int activeBallEventId = activeBallEventIds[0];
 		if(activeBallEventId >= 0)
 		{
-			float eventStartTime = exerciseSong.getEventStartTime(activeBallEventId);
+			float eventStartTime = exerciseSong.getExerciseEventStartTime(activeBallEventId);
 			ExerciseAudioTrack track = LanleTor.ExerciseAPI.CurrentExerciseAudioTrack();
 			float glowRatio = (track.CurrentSongPositionSec() - eventStartTime) * 2f;
 			glowRatio = Mathf.Clamp(glowRatio, 0f, 0.8f);
-			sbyte[] ballCenterStringIds = exerciseSong.getBallHitStringIdsForStandardGuitar(activeBallEventId);
+			sbyte[] ballCenterStringIds = exerciseSong.getFrets(activeBallEventId);
 			Color targetColor = Color.Lerp(lightUpColor, clearColor, glowRatio);
 
 			for(int i = 0; i < ballCenterStringIds.Length; i++)
@@ -113,7 +113,7 @@ public class GuitarStringLighter : SingletonBehaviour<GuitarStringLighter>
 			ClearAllStrings();
 		}
 
-		int highlighterWrongStringEventId = exerciseSong.getHighlightWrongStringEventId();
+		int highlighterWrongStringEventId = exerciseSong.getLastEvaluatedExerciseEventIndex();
 		if(previousHighlighterWrongStringEventId != highlighterWrongStringEventId)
 		{
 			// Highlight string as wrong.
@@ -125,7 +125,7 @@ public class GuitarStringLighter : SingletonBehaviour<GuitarStringLighter>
 			currentWrongStringId = -1;
 
 			int guitarType, wrongStringId;
-			if(exerciseSong.getHighlightWrongString(highlighterWrongStringEventId, out guitarType, out wrongStringId))
+			if(exerciseSong.isPlayedOnWrongString(highlighterWrongStringEventId, out guitarType, out wrongStringId))
 			{
 				SetColorsForString(wrongStringId, wrongStringColor);
 				currentWrongStringId = wrongStringId;

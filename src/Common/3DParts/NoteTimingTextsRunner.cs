@@ -26,13 +26,13 @@ public class NoteTimingTextsRunner : MonoBehaviour
 
 		ExerciseSong exerciseSong = sender as ExerciseSong;
 
-		List<int> gradedEventIds = exerciseSong.getEvaluationEventIds();
+		List<int> gradedEventIds = exerciseSong.getTrackEventIndicesEvaluated();
 		int eventCount = gradedEventIds.Count;
 
 		for(int i = 0; i < eventCount; i++)
 		{
 			int evaluationEventId = gradedEventIds[i];
-			bool eventHasEvaluation = exerciseSong.getEvaluationEventHasEvaluation(evaluationEventId);
+			bool eventHasEvaluation = exerciseSong.isExerciseEventEvaluated(evaluationEventId);
 			if(!eventHasEvaluation)
 			{
 				continue;
@@ -43,7 +43,7 @@ public class NoteTimingTextsRunner : MonoBehaviour
 			bool isNearlyOnTime = false;
 			bool isGood = false;
 			float grade = 0;
-			bool isAvailable = exerciseSong.getEvaluationEvent(evaluationEventId, out isPerfect, out isNearlyOnTime, out isGood, out grade);
+			bool isAvailable = exerciseSong.getExerciseEventOnsetTiming(evaluationEventId, out isPerfect, out isNearlyOnTime, out isGood, out grade);
 			if(displayText && isAvailable)
 			{
 				string boxText = "Perfect!";

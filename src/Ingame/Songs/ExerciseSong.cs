@@ -1202,5 +1202,20 @@ public class ExerciseSong : MonoBehaviour
 
 	public string getInstrumentType() { return PrivarenSettings.Instrument.ToString(); }
 	public int GetEventCount() { return getNumberOfTrackEvents(); }
+	public int EventCount { get { return getNumberOfTrackEvents(); } }
+	public void Stop() { stopExercise(); }
+	public void SetTimingThresholds(float perfectChord, float bitLateOrEarlyChord, float perfectNote, float bitLateOrEarlyNote) { SetExerciseEventTimeOnsetThresholds(perfectChord, bitLateOrEarlyChord, perfectNote, bitLateOrEarlyNote); }
+	public int GetNoteCount() { return getNumberOfTrackEvents(); }
+	public float GetEventStartTime(int trackEventIndex) { return getExerciseEventStartTime(trackEventIndex); }
+	public float GetNoteLength(int trackEventIndex) { return getExerciseEventDuration(trackEventIndex); }
+	public string GetChordName(int trackEventIndex) { return getExerciseEventShortName(trackEventIndex); }
+	public sbyte[] GetAssignedFretNumbers(int trackEventIndex) { return getFrets(trackEventIndex); }
+	public float ConvertSecondsToPercentProportion(float songPositionSeconds) { return getPlaybackRatio(songPositionSeconds); }
+
+	// Whether the timing text of an evaluated event is shown: not while the song waits for each note (step mode).
+	public bool getEvaluationEventTextVisible(int trackEventIndex, bool requireEvaluatedFlag)
+	{
+		return !exerciseStepModeEnabled && (!requireEvaluatedFlag || isExerciseEventEvaluated(trackEventIndex));
+	}
 	public RuntimeAccountant GetRuntimeAccountant() { return new RuntimeAccountant(timeInsideExerciseProcessing_ + timeOutsideExerciseProcessing_); }
 }

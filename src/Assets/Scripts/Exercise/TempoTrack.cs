@@ -26,7 +26,12 @@ public class TempoTrack
     // The measure the time falls in (-1 before the first bar).
     public int GetMeasureIndex(float time)
     {
-        int beat = UpdateBeatIndex(time);
+        return GetMeasureIndexForBeatId(UpdateBeatIndex(time));
+    }
+
+    // The measure the beat is in (-1 before the first bar).
+    public int GetMeasureIndexForBeatId(int beat)
+    {
         int measure = -1;
         while (measure + 1 < barStartIndices.Length && barStartIndices[measure + 1] <= beat)
         {

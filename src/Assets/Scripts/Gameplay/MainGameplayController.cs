@@ -66,7 +66,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
         var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
         exerciseAudioTrack.ResetTransform();
-        exerciseAudioTrack.SetPitchShift(1);
+        exerciseAudioTrack.SetPlaybackSpeed(1);
 
         InMainGamePlay = false;
         LoadedSongData = null;
@@ -186,9 +186,9 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         if (IsPlaying())
         {
             var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
-            var playbackTimeSeconds = exerciseAudioTrack.GetPlaybackTimeSeconds();
+            var playbackTimeSeconds = exerciseAudioTrack.CurrentSongPositionSec();
 
-            if (playbackTimeSeconds > ExerciseAPI.ExerciseSong.GetExerciseDuration())
+            if (playbackTimeSeconds > ExerciseAPI.ExerciseSong.getSongPlaybackEndTime())
             {
                 if (InPracticeMode)
                     Restart();
@@ -198,7 +198,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
             if (guitarProFilePlayer != null)
             {
-                var songTimeSeconds = exerciseAudioTrack.GetSongTimeSeconds();
+                var songTimeSeconds = exerciseAudioTrack.CurrentSongPositionSec();
                 guitarProFilePlayer.SetPlaybackTimeSeconds(songTimeSeconds);
             }
         }
@@ -229,7 +229,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public bool Restart()
     {
-        StartCoroutine(ExerciseAPI.ExerciseSong.RestartAtTime(false));
+        StartCoroutine(ExerciseAPI.ExerciseSong.startExercise(false));
 
         if (pauseMenuController.IsOpened())
             pauseMenuController.Close();
@@ -255,7 +255,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         else
         {
             var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
-            exerciseAudioTrack.Play(true);
+            exerciseAudioTrack.PlayBackAudioTrack(true);
 
             if (pauseMenuController.IsOpened())
                 pauseMenuController.Close();
@@ -268,7 +268,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     public void Pause()
     {
         var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
-        exerciseAudioTrack.Pause();
+        exerciseAudioTrack.PausePlayback();
 
         if (!InTuner)
             pauseMenuController.Open();
@@ -280,7 +280,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     public void Stop()
     {
         var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
-        exerciseAudioTrack.Stop();
+        exerciseAudioTrack.StopPlayback();
 
         if (OnPlayStatusChanged != null)
             OnPlayStatusChanged(false);
@@ -291,7 +291,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
     public void ClearSongData()
     {
         var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
-        exerciseAudioTrack.SetClip(null);
+        exerciseAudioTrack.SetAudioSourceClip(null);
 
         guitarProFilePlayer.LoadGuitarProFile(null, 0, 0f);
 
@@ -327,7 +327,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         guitarProFilePlayer.LoadGuitarProFile(songData.GuitarProFile, activeGpTrackNumber, addSilenceAtStart);
 
         var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
-        exerciseAudioTrack.SetClip(songData.SongAudioClip);
+        exerciseAudioTrack.SetAudioSourceClip(songData.SongAudioClip);
 
         var exerciseSong = ExerciseAPI.ExerciseSong;
         exerciseSong.Stop();
@@ -354,7 +354,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             var timeSection = songData.TimeSections[timeSectionIds[iTimeSection]];
             timeSection.FirstExerciseEventIndex = exerciseSong.EventCount;
             var guitarProBeats = exerciseLoader.LoadGuitarProTrackToEvaluator(
-                exerciseSong.EventList,
+                exerciseSong.getMainEvaluator(),
                 songData.GuitarProFile,
                 guitarProFilePlayer.GpTimeGrid,
                 activeGpTrackNumber,
@@ -375,10 +375,10 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
                 timeSection.LastExerciseEventIndex = exerciseSong.EventCount - 1;
             }
 
-            exerciseSong.AddPracticeTimeSection(firstTime, lastTime);
+            exerciseSong.addSongPart(firstTime, lastTime);
         }
 
-        exerciseSong.GetPlaybackTimeSeconds();
+        exerciseSong.updateSongPlaybackRange();
 
         // set difficulty of exercise
         if (songData.Level <= 1)
@@ -452,7 +452,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             var timeSection = songData.TimeSections[timeSectionIds[iTimeSection]];
             timeSection.FirstExerciseEventIndex = exerciseSong.EventCount;
             var guitarProBeats = exerciseLoader.LoadGuitarProTrackToEvaluator(
-                exerciseSong.EventList,
+                exerciseSong.getMainEvaluator(),
                 songData.GuitarProFile,
                 guitarProFilePlayer.GpTimeGrid,
                 activeGpTrackNumber,
@@ -474,13 +474,13 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
                 timeSection.LastExerciseEventIndex = exerciseSong.EventCount - 1;
             }
 
-            exerciseSong.AddPracticeTimeSection(firstTime, lastTime);
+            exerciseSong.addSongPart(firstTime, lastTime);
         }
 
         var diff = 15f;
         try
         {
-            diff = ExerciseAPI.ExerciseSong.GetTrackDifficulty();
+            diff = ExerciseAPI.ExerciseSong.getExerciseDifficultyEstimate();
         }
         catch (Exception)
         {

@@ -11,6 +11,16 @@ public static class GameObjectUtility
     public static void SetTransformLocalScaleX(float x, Transform t) { Vector3 s = t.localScale; s.x = x; t.localScale = s; }
     public static void SetTransformLocalScaleZ(float z, Transform t) { Vector3 s = t.localScale; s.z = z; t.localScale = s; }
 
+    // The object's component of the type, added if it has none.
+    public static void AddComponentIfDoesNotExist<T>(GameObject go, ref T component) where T : Component
+    {
+        component = go.GetComponent<T>();
+        if (component == null)
+        {
+            component = go.AddComponent<T>();
+        }
+    }
+
     public static void DestroyAllInObjectPool(GameObject[] pool)
     {
         if (pool == null)

@@ -42,7 +42,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
 
         ExerciseSong ces = LanleTor.ExerciseAPI.GetExerciseSong();
 
-        List<int> lastUpdatedNotes = ces.GetLastUpdatedNotes();
+        List<int> lastUpdatedNotes = ces.getTrackEventIndicesEvaluated();
 		UpdateAllMarkers(lastUpdatedNotes);
 		
 		float timeNow = Time.time;
@@ -66,10 +66,10 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
         float lineWidth = markersTexture.width;
 		
 		ExerciseSong ces = LanleTor.ExerciseAPI.GetExerciseSong();
-        int numSections = ces.GetNumberOfSections();
+        int numSections = ces.getNumberOfSongParts();
         for (int sectionId = 0; sectionId < numSections; ++ sectionId)
         {
-            float secStartSec = ces.GetSectionStartSeconds(sectionId);
+            float secStartSec = ces.getSongPartStartTime(sectionId);
             float secStartProportion = ces.ConvertSecondsToPercentProportion(secStartSec);
 	        int secStartX = (int) (secStartProportion * lineWidth);
 
@@ -91,7 +91,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
         float texWidthFloat = markersTexture.width;
         if (eventsToUpdate == null)
         {
-            int numEvals = ces.GetNumberOfEvents();
+            int numEvals = ces.getNumberOfTrackEvents();
             for (int evalId = 0; evalId < numEvals; ++evalId)
             {
                 MarkEventId(ces, tabBlocks, evalId, texWidthFloat);
@@ -115,36 +115,36 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
             
     void MarkEventId(ExerciseSong ces, TabBlocks tabBlocks, int eventId, float textureWidthFloat)
     {
-        float startSec = ces.GetEventStartTimeSec(eventId);
-        float endSec = ces.GetEventEndTimeSec(eventId);
+        float startSec = ces.getExerciseEventStartTime(eventId);
+        float endSec = ces.getExerciseEventEndTime(eventId);
         float startProportion = ces.ConvertSecondsToPercentProportion(startSec);
         float endProportion = ces.ConvertSecondsToPercentProportion(endSec);
 
         int minX = (int) (startProportion * textureWidthFloat);
         int maxX = (int) (endProportion * textureWidthFloat);
        
-        sbyte[] notes = ces.GetEventNotesFromGuitarString1(eventId);
+        sbyte[] notes = ces.getFrets(eventId);
         bool isChord = tabBlocks.ShouldUseChord(eventId);
         int numStrings = notes.Length;
 
         TabColors tabColors = tabBlocks.tabColors;
         
-        if (ces.IsEventAChord(eventId))
+        if (ces.getNumberOfPlayedStringsInEvent(eventId) > 1)
         {
-            bool chordEvaluatedAsCorrect = ces.GetEventEvaluation(eventId, true);
+            bool chordEvaluatedAsCorrect = ces.isExerciseEventCorrect(eventId, true);
             Color correctColor = chordEvaluatedAsCorrect ? tabColors.successfullChordBlockColor : tabColors.failedChordBlockColor;
             SetSingleColorToBuffer(colorsPerString, correctColor);
         }
         else if (isChord)
         {
-            Color chordColor = tabColors.GetColorForChordName(ces.GetEventChordName(eventId));
+            Color chordColor = tabColors.GetColorForChordName(ces.getExerciseEventShortName(eventId));
 
             // Use all strings, even unstringed. Otherwise some of the markers in texture would be left undefined.
             SetSingleColorToBuffer(colorsPerString, chordColor);
         }
         else // Color prepared by finger ids
         {
-            sbyte[] noteFingers = ces.GetEventFingerNumbersFromGuitarString1(eventId);
+            sbyte[] noteFingers = ces.getFingers(eventId);
             for (int i = 0; i != numStrings; ++i)
             {
                 colorsPerString[i] = tabColors.GetColorForFingerId(noteFingers[i]);

@@ -49,13 +49,13 @@ public class ScoringHandler : SingletonBehaviour<ScoringHandler> {
 			return;
 
 		ExerciseSong exerciseSong = ExerciseAPI.GetExerciseSong();
-		List<int> eventIndices = exerciseSong.GetEvaluatedEventIndices();
+		List<int> eventIndices = exerciseSong.getTrackEventIndicesEvaluated();
 		bool finishedPartDuringThisCall = false;
 		for (int i = 0; i < eventIndices.Count; ++i) {
 			int eventId = eventIndices[i];
-			if (exerciseSong.IsEvaluatedEvent(eventId)) {
-				bool overall = exerciseSong.GetEvaluatedEventSuccess(eventId);
-				bool haveNoWrongNotes = exerciseSong.GetEvaluatedEventPlayNow(eventId) <= 1;
+			if (exerciseSong.isExerciseEventEvaluated(eventId)) {
+				bool overall = exerciseSong.isExerciseEventCorrect(eventId);
+				bool haveNoWrongNotes = exerciseSong.getNumberOfPlayedStringsInEvent(eventId) <= 1;
 				var timingForEvent = GetTimingForEventId(exerciseSong, eventId);
 				const bool EVENT_CORRECTLY_SKIPPED = false;
 				scoreCalculator.AccumulateScoringEvent(overall, timingForEvent, haveNoWrongNotes, EVENT_CORRECTLY_SKIPPED);
@@ -163,16 +163,16 @@ public class ScoringHandler : SingletonBehaviour<ScoringHandler> {
 		bool evaluatedClearlyOff;
 		float timingMarginSeconds;
 
-		bool eventValid = e.GetEvaluatedEventTiming(eventId, out evaluatedPerfect, out evaluatedSlightlyOff, out evaluatedClearlyOff, out timingMarginSeconds);
+		bool eventValid = e.getExerciseEventOnsetTiming(eventId, out evaluatedPerfect, out evaluatedSlightlyOff, out evaluatedClearlyOff, out timingMarginSeconds);
 		if (!eventValid)
 			return ScoreCalculator.TimingPerNote.NONE;
 
 		if (evaluatedPerfect) {
 			return ScoreCalculator.TimingPerNote.PERFECT;
 		} else if (evaluatedSlightlyOff) {
-			return timingMarginSeconds > 0f ? ScoreCalculator.TimingPerNote.LATE : ScoreCalculator.TimingPerNote.EARLY;
+			return timingMarginSeconds > 0f ? ScoreCalculator.TimingPerNote.A_BIT_LATE : ScoreCalculator.TimingPerNote.A_BIT_EARLY;
 		} else if (evaluatedClearlyOff) {
-			return timingMarginSeconds > 0f ? ScoreCalculator.TimingPerNote.VERY_LATE : ScoreCalculator.TimingPerNote.VERY_EARLY;
+			return timingMarginSeconds > 0f ? ScoreCalculator.TimingPerNote.LATE : ScoreCalculator.TimingPerNote.EARLY;
 		}
 
 		return ScoreCalculator.TimingPerNote.NONE;

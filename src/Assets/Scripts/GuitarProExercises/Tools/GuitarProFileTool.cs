@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PhoneGuitarTab.Tablature.GuitarPro;
 using UnityEngine;
 
-// Reads timing, tempo and tuning out of a Guitar Pro file.
+// Reads timing, tempo, tuning and beats out of a Guitar Pro file, and fills in its fingers and chord names.
 public static class GuitarProFileTool
 {
     // The measures in the order they are played: repeats unrolled, each alternate ending on its pass.
@@ -100,6 +100,84 @@ public static class GuitarProFileTool
             notes[i] = (sbyte)(i < track.StringNumber ? track.StringTuning[i] : -1);
         }
         return notes;
+    }
+
+    // Every beat of a track, measure after measure as written.
+    public static List<Beat> GetAllBeatsFromTrack(GpFile gpFile, int trackId)
+    {
+        List<Beat> beats = new List<Beat>();
+        int trackCount = gpFile.Body.Tracks.Length;
+        for (int m = 0; m < gpFile.Body.Measures.Length; m++)
+        {
+            beats.AddRange(gpFile.Body.MeasureTrackPairs[m * trackCount + trackId].Beats);
+        }
+        return beats;
+    }
+
+    // Gives the fretted notes that have no left-hand finger one: a finger per fret from the beat's lowest
+    // fretted note, which takes the index finger.
+    public static void ProcessFingers(List<Beat> beats)
+    {
+        foreach (Beat beat in beats)
+        {
+            int lowestFret = int.MaxValue;
+            foreach (Note note in beat.Notes)
+            {
+                if (note.FretNumber > 0)
+                {
+                    lowestFret = Mathf.Min(lowestFret, note.FretNumber);
+                }
+            }
+            foreach (Note note in beat.Notes)
+            {
+                if (note.FretNumber > 0 && (note.FingeringLeftHand == Fingering.NoFinger || note.FingeringLeftHand == Fingering.Unknown))
+                {
+                    note.FingeringLeftHand = (Fingering)Mathf.Clamp(note.FretNumber - lowestFret + 1, 1, 4);
+                }
+            }
+        }
+    }
+
+    // Names the chords of the file that have no diagram: a beat of two or more notes that make a known chord
+    // gets a diagram with the chord's name and frets.
+    public static void DetectChordsAndAddDiagrams(GpFile gpFile)
+    {
+        for (int t = 0; t < gpFile.Body.Tracks.Length; t++)
+        {
+            Track track = gpFile.Body.Tracks[t];
+            sbyte[] tuning = GetTuningNotes(track);
+            foreach (Beat beat in GetAllBeatsFromTrack(gpFile, t))
+            {
+                if (beat.ChordDiagram != null || beat.Notes.Length < 2)
+                {
+                    continue;
+                }
+                sbyte[] frets = { -1, -1, -1, -1, -1, -1 };
+                foreach (Note note in beat.Notes)
+                {
+                    if (note.StringIndex < frets.Length && !note.IsDeadNote)
+                    {
+                        frets[note.StringIndex] = (sbyte)note.FretNumber;
+                    }
+                }
+                string name;
+                int hash;
+                Drasaren.WelEvaluator.ChordType diagramIndex, chordStack;
+                int[] differences = null;
+                Drasaren.WelEvaluator.SymbolicChordProcessing.GetChordNameAndHashFromStringArray(frets, tuning, out name, out hash, out diagramIndex, out chordStack, ref differences);
+                if (string.IsNullOrEmpty(name))
+                {
+                    continue;
+                }
+                ChordDiagram diagram = new ChordDiagram();
+                diagram.Name = name;
+                for (int i = 0; i < track.StringNumber && i < diagram.Frets.Length; i++)
+                {
+                    diagram.Frets[i] = i < frets.Length ? frets[track.StringNumber - 1 - i] : -1;
+                }
+                beat.ChordDiagram = diagram;
+            }
+        }
     }
 
     public static string GetChordNameFromDiagram(ChordDiagram diagram)

@@ -75,7 +75,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 			int beatIndex = 0;
 			int unused = 0;
 			ArrayHelpers.FindPriorAndNextElementsInIncreasingArray(beatSpeeds, 
-																	exerciseSongRef.GetNoteStartTime(i), out beatIndex, out unused);
+																	exerciseSongRef.getExerciseEventStartTime(i), out beatIndex, out unused);
 			if(beatIndex >= 0)
 			{
 				if(speed > matchingSpeeds[beatIndex])
@@ -167,7 +167,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 		{
 			float speed = 1f/exerciseSongRef.GetNoteLength(i);
 			speeds[idx] = Mathf.Clamp(speed, noteSpeedMinimum, noteSpeedMaximum);
-			playbackTimes[idx] = exerciseSongRef.GetNoteStartTime(i);
+			playbackTimes[idx] = exerciseSongRef.getExerciseEventStartTime(i);
 			++idx;
 		}
 		speeds[0] = speeds[1];
