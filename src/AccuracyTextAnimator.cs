@@ -5,14 +5,11 @@ public class AccuracyTextAnimator : MonoBehaviour
 {
 	public float countSeconds = 1f;
 
-	private UILabel label;
 	private int percentage;
 	private float shown;
 
-	void Awake()
-	{
-		label = GetComponent<UILabel>();
-	}
+	// Set before the end screen shows, so looked up when needed.
+	private UILabel label { get { return GetComponent<UILabel>(); } }
 
 	public void SetPercentage(int value)
 	{

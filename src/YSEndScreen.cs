@@ -128,6 +128,7 @@ public class YSEndScreen : MonoBehaviour
 				starsSongs[2].SetActive(false);
 				break;
 			case 3:
+			case 4:
 				starsSongs[0].SetActive(true);
 				starsSongs[1].SetActive(true);
 				starsSongs[2].SetActive(true);

@@ -19,7 +19,7 @@ public class PlayAlongTests
 	}
 
 	// Adds a plucked note (half a second) to the samples at the given second.
-	static void Pluck(float[] samples, int rate, int midi, double at)
+	internal static void Pluck(float[] samples, int rate, int midi, double at)
 	{
 		int from = (int)(at * rate);
 		for (int i = 0; i < rate / 2; i++)
@@ -40,8 +40,8 @@ public class PlayAlongTests
 
 	// The song clock follows the system clock, as on a device: frames are run at their real pace.
 	static DateTime paceStart;
-	static int pacedFrames;
-	static void RunInRealTime(float seconds)
+	internal static int pacedFrames;
+	internal static void RunInRealTime(float seconds)
 	{
 		for (int i = 0; i < Mathf.RoundToInt(seconds / Engine.FrameDelta); i++)
 		{

@@ -10,7 +10,7 @@ namespace Drasaren.WelEvaluator
     public partial class WelEvaluator
     {
         // Seconds of audio looked at before and after an event's start.
-        private const float windowBefore = 0.15f, windowAfter = 0.45f;
+        private const float windowBefore = 0.15f, windowAfter = 0.35f;
         private const int chromaWindow = 2048;
 
         public class EvaluationHistory

@@ -72,6 +72,17 @@ namespace UnityEngine
 		internal bool started;
 		public bool useGUILayout { get; set; } = true;
 
+		/// <summary>Unity's serializer gives a script's serialized arrays and lists an empty value, never null.</summary>
+		protected MonoBehaviour()
+		{
+			foreach (var f in GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			{
+				if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(this) != null) continue;
+				if (f.FieldType.IsArray) f.SetValue(this, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+				else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(this, Activator.CreateInstance(f.FieldType));
+			}
+		}
+
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (routine == null) throw new NullReferenceException("routine is null");

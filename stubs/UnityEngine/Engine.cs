@@ -42,6 +42,8 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			Resetting?.Invoke();
+			// as when the player quits: the woken scripts get OnDestroy, then every object is gone
+			foreach (var go in all.ToList()) foreach (var c in go.components.ToList()) if (c is MonoBehaviour mb && mb.awoken && !mb.destroyed) Call(mb, "OnDestroy");
 			foreach (var go in all.ToList()) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
 			roots.Clear(); all.Clear(); live.Clear(); kept.Clear(); pendingDestroy.Clear(); invokes.Clear(); Exceptions.Clear();
 			time = unscaledTime = 0; frameCount = 0; timeScale = 1f;

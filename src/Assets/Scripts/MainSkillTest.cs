@@ -186,7 +186,7 @@ public class MainSkillTest : MonoBehaviour {
 	}
 	
 	private void SetSongs() {
-		if ( songDataManager == null ) {
+		if ( songDataManager == null || songDataManager.SyllabusSongs.Count < 4 ) {
 			return;
 		}
 		
@@ -230,6 +230,7 @@ public class MainSkillTest : MonoBehaviour {
 				songsStars[i*3+2].SetActive(false);
 				break;
 			case 3:
+			case 4:
 				songsStars[i*3].SetActive(true);
 				songsStars[i*3+1].SetActive(true);
 				songsStars[i*3+2].SetActive(true);

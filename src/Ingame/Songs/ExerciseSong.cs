@@ -1204,6 +1204,8 @@ public class ExerciseSong : MonoBehaviour
 	public int GetEventCount() { return getNumberOfTrackEvents(); }
 	public int EventCount { get { return getNumberOfTrackEvents(); } }
 	public void Stop() { stopExercise(); }
+	// The exercise's length: the end of its last part (the playback runs on a second past it).
+	public float GetExerciseDuration() { return getSongPartEndTime(getNumberOfSongParts() - 1); }
 	public void SetTimingThresholds(float perfectChord, float bitLateOrEarlyChord, float perfectNote, float bitLateOrEarlyNote) { SetExerciseEventTimeOnsetThresholds(perfectChord, bitLateOrEarlyChord, perfectNote, bitLateOrEarlyNote); }
 	public int GetNoteCount() { return getNumberOfTrackEvents(); }
 	public float GetEventStartTime(int trackEventIndex) { return getExerciseEventStartTime(trackEventIndex); }

@@ -188,7 +188,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
             var playbackTimeSeconds = exerciseAudioTrack.CurrentSongPositionSec();
 
-            if (playbackTimeSeconds > ExerciseAPI.ExerciseSong.getSongPlaybackEndTime())
+            if (playbackTimeSeconds > ExerciseAPI.ExerciseSong.GetExerciseDuration())
             {
                 if (InPracticeMode)
                     Restart();

@@ -1,5 +1,7 @@
+using System.Collections;
 using UnityEngine;
 using Drasaren.WelEvaluator;
+using LanleTor;
 
 // The app's root: brings up the services the screens use, shows the intro on the first run and the tuner after,
 // and opens one tool at a time from the main menu.
@@ -134,11 +136,41 @@ public class GUIChooser : SingletonBehaviour<GUIChooser>
         GetComponent<ShopWindow>().ShowShopWindow(tab);
     }
 
-    // A song from the songs screen: indexOfSong 0..2, 3 = the skill test.
+    // A song from the songs screen: indexOfSong 0..2, 3 = the skill test. The play-along starts first (its song
+    // clock runs from the next frame); the loading screen shows while the song downloads, then the main screen,
+    // or the songs again when the song cannot be had.
     public void OpenGamePlay(int songIndex)
     {
         indexOfSong = songIndex;
+        StartCoroutine(PlaySong(songIndex));
+    }
+
+    private IEnumerator PlaySong(int songIndex)
+    {
+        ExerciseAPI.initializeMicAudioProcessing();
+        yield return null;
         Open(ToolType.Songs, gamePlay);
+        YSMainGamePlay mainGamePlay = gamePlay.GetComponent<YSMainGamePlay>();
+        YSMainScreen mainScreen = gamePlay.GetComponentInChildren<YSMainScreen>(true);
+        YSPauseMenu pauseMenu = gamePlay.GetComponentInChildren<YSPauseMenu>(true);
+        YSEndScreen endScreen = gamePlay.GetComponentInChildren<YSEndScreen>(true);
+        GameObject loading = gamePlay.GetComponentInChildren<YSLoadingScreen>(true).gameObject;
+        mainScreen.Init(mainGamePlay, pauseMenu, endScreen);
+        pauseMenu.Init(mainScreen);
+        endScreen.Init(mainScreen);
+        loading.SetActive(true);
+        mainGamePlay.Init(SingletonBehaviour<SongDataManager>.Instance.SyllabusSongs[songIndex]);
+        while (mainGamePlay.loadingSong)
+        {
+            yield return null;
+        }
+        loading.SetActive(false);
+        if (mainGamePlay.LoadingSongFailed)
+        {
+            CloseGamePlay(ToolType.Songs);
+            yield break;
+        }
+        mainScreen.gameObject.SetActive(true);
     }
 
     public void CloseGamePlay(ToolType tool)

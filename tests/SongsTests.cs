@@ -1,0 +1,173 @@
+using System;
+using System.IO;
+using System.Linq;
+using LanleTor;
+using UnityEngine;
+using Xunit;
+
+// J15: the songs screen from the song server; J16: a song played along to its end screen
+public class SongsTests
+{
+	const string Song = "GamePlay/";
+
+	static string Label(string path) { return ShellTests.At(path).GetComponent<UILabel>().text; }
+
+	// The app on its first run, the songs tab opened over the intro: the tuner has not started the microphone,
+	// so the microphone starts with the song. micWav: the microphone's recording, or none.
+	static void OpenSongs(string micWav = null)
+	{
+		TestEngine.Fresh();
+		ExerciseAPI.uninitializeMicAudioProcessing();
+		PlayAlongTests.pacedFrames = 0;
+		Environment.SetEnvironmentVariable("UNITY_MICROPHONE", micWav);
+		ShellTests.StartApp();
+		UICamera.Click(ShellTests.At("MainMenu/SkillTest"));
+		Engine.Run(1f);
+	}
+
+	// A microphone recording that plays the first song's notes on its beats (the open strings, from its second bar).
+	static string FirstSongPlayed(bool played)
+	{
+		int[] notes = { 40, 45, 50, 55, 59, 64, 59, 55, 50, 45, 40, 45 };
+		var samples = new float[44100 * 10];
+		if (played)
+		{
+			for (int k = 0; k < notes.Length; k++) PlayAlongTests.Pluck(samples, 44100, notes[k], 2.07 + 0.5 * k);
+		}
+		string wav = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wav");
+		Wav.Write(wav, samples, 44100, 1);
+		return wav;
+	}
+
+	static void StartFirstSong()
+	{
+		UICamera.Click(ShellTests.At("Songs/Song0"));
+		PlayAlongTests.RunInRealTime(0.5f);
+		Assert.True(ShellTests.At(Song + "Main").activeSelf);
+	}
+
+	[Fact]
+	public void TheSongListFromTheServerFillsTheSlotsWithTitlesLevelsAndTheStarsKept()
+	{
+		OpenSongs();
+		PlayerPrefs.SetInt("song_first-frets", 2);
+		PlayerPrefs.SetInt("skill_skill-test", 2);
+		ShellTests.At("Songs").SetActive(false);
+		ShellTests.At("Songs").SetActive(true);
+		Assert.Equal(new[] { "Open Strings", "First Frets", "Two Chords" }, Enumerable.Range(0, 3).Select(i => Label("Songs/Song" + i + "/Title")));
+		Assert.Equal(new[] { "1", "3", "6" }, Enumerable.Range(0, 3).Select(i => Label("Songs/Song" + i + "/Level")));
+		Assert.Equal(new[] { "Beginner", "Beginner", "Intermediate" }, Enumerable.Range(0, 3).Select(i => Label("Songs/Song" + i + "/LevelText")));
+		Assert.Equal(new[] { true, true, false }, Enumerable.Range(0, 3).Select(k => ShellTests.At("Songs/Song1/Stars/" + k).activeSelf));
+		Assert.False(ShellTests.At("Songs/Song0/Stars/0").activeSelf);
+		Assert.Equal("2", Label("Songs/SkillTest/LevelText"));
+		Assert.False(ShellTests.At("Songs/Song0/Loading").activeSelf);
+		TestEngine.Assert.NoErrors();
+
+		// no song list on the server: the slots keep loading and a song cannot be opened; off line, the warning
+		string empty = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(empty);
+		OpenSongs();
+		Environment.SetEnvironmentVariable("UNITY_WWW_ROOT", empty);
+		SongDataManager.Instance.RefreshSongListFromServer();
+		ShellTests.At("Songs").SetActive(false);
+		UICamera.Click(ShellTests.At("MainMenu/SkillTest"));
+		Engine.Run(1f);
+		UICamera.Click(ShellTests.At("Songs/Song0"));
+		Engine.Run(1f);
+		Assert.Empty(SongDataManager.Instance.SyllabusSongs);
+		Assert.True(ShellTests.At("Songs").activeSelf);
+		TestEngine.Assert.NoErrors();
+		Application.internetReachability = NetworkReachability.NotReachable;
+		try
+		{
+			OpenSongs();
+			Assert.Contains("You are offline", GameObject.Find("Warning(Clone)").transform.Find("Title").GetComponent<UILabel>().text);
+		}
+		finally { Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
+	}
+
+	[Fact]
+	public void ASongPlayedRightReachesTheEndScreenWithItsStarsAndTheBestIsSaved()
+	{
+		OpenSongs(FirstSongPlayed(true));
+		try
+		{
+			StartFirstSong();
+			Assert.Equal("Open Strings", Label(Song + "Loading/Title"));
+			PlayAlongTests.RunInRealTime(8.5f);
+			Assert.True(ShellTests.At(Song + "EndScreen").activeSelf);
+			Engine.Run(1.5f);
+			Assert.Equal("100%", Label(Song + "EndScreen/Songs/Percent"));
+			Assert.All(Enumerable.Range(0, 3), k => Assert.True(ShellTests.At(Song + "EndScreen/Songs/Stars/" + k).activeSelf));
+			Assert.Equal(150, ShellTests.At(Song + "EndScreen/Songs/Timing/2").GetComponent<UISprite>().height);
+			Assert.Equal(4, PlayerPrefs.GetInt("song_open-strings"));
+			Assert.Equal(ScoreCalculator.MaxLives, ScoringHandler.Instance.scoreCalculator.Lives);
+
+			UICamera.Click(ShellTests.At(Song + "EndScreen/Back"));
+			Engine.Step();
+			Assert.True(ShellTests.At("Songs").activeSelf);
+			Assert.True(ShellTests.At("Songs/Song0/Stars/2").activeSelf);
+			TestEngine.Assert.NoErrors();
+		}
+		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
+	}
+
+	[Fact]
+	public void SilenceLosesTheLivesAndEndsTheSongEarly()
+	{
+		OpenSongs(FirstSongPlayed(false));
+		try
+		{
+			StartFirstSong();
+			int lives = ScoringHandler.Instance.scoreCalculator.Lives;
+			PlayAlongTests.RunInRealTime(3f);
+			Assert.True(ScoringHandler.Instance.scoreCalculator.Lives < lives);
+			Assert.True(ShellTests.At(Song + "Main/Hearts/9").GetComponent<UIWidget>().alpha < 0.1f);
+			PlayAlongTests.RunInRealTime(3f);
+			Assert.Equal(0, ScoringHandler.Instance.scoreCalculator.Lives);
+			Assert.True(ShellTests.At(Song + "EndScreen").activeSelf);
+			Assert.True(ExerciseAPI.GetExerciseSong().getNextExerciseEventIndex() >= 0);
+			Assert.False(ShellTests.At(Song + "EndScreen/Songs/Stars/0").activeSelf);
+			Assert.Equal(0, PlayerPrefs.GetInt("song_open-strings"));
+			TestEngine.Assert.NoErrors();
+		}
+		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
+	}
+
+	[Fact]
+	public void PauseRestartAndQuitDoWhatTheirButtonsSay()
+	{
+		OpenSongs(FirstSongPlayed(true));
+		try
+		{
+			StartFirstSong();
+			PlayAlongTests.RunInRealTime(1.5f);
+			UICamera.Click(ShellTests.At(Song + "Main/Pause"));
+			PlayAlongTests.RunInRealTime(0.5f);
+			Assert.True(ShellTests.At(Song + "PauseMenu").activeSelf);
+			Assert.False(MainGameplayController.Instance.IsPlaying());
+			float pausedAt = ExerciseAPI.GetExerciseAudioTrack().CurrentSongPositionSec();
+
+			UICamera.Click(ShellTests.At(Song + "PauseMenu/Continue"));
+			PlayAlongTests.RunInRealTime(0.5f);
+			Assert.False(ShellTests.At(Song + "PauseMenu").activeSelf);
+			Assert.True(ExerciseAPI.GetExerciseAudioTrack().CurrentSongPositionSec() > pausedAt + 0.3f);
+
+			UICamera.Click(ShellTests.At(Song + "Main/Pause"));
+			UICamera.Click(ShellTests.At(Song + "PauseMenu/Restart"));
+			PlayAlongTests.RunInRealTime(0.5f);
+			Assert.True(MainGameplayController.Instance.IsPlaying());
+			Assert.InRange(ExerciseAPI.GetExerciseAudioTrack().CurrentSongPositionSec(), 0.2f, 0.6f);
+
+			UICamera.Click(ShellTests.At(Song + "Main/Pause"));
+			UICamera.Click(ShellTests.At(Song + "PauseMenu/Quit"));
+			Engine.Step();
+			Assert.Equal(GUIChooser.ToolType.Songs, GUIChooser.Instance.GetPressedTool());
+			Assert.True(ShellTests.At("Songs").activeSelf);
+			Assert.False(ShellTests.At("GamePlay").activeSelf);
+			Assert.False(MainGameplayController.Instance.InMainGamePlay);
+			TestEngine.Assert.NoErrors();
+		}
+		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
+	}
+}
