@@ -1,5 +1,6 @@
-// The player: does the engine's part for the app. It loads a scene, runs frames in virtual time and reads
-// commands from a script or standard input, one a line:
+// The player: does the engine's part for the app. It loads a scene, runs frames in virtual time, at most as fast
+// as real time passes (as a device does: the song clock reads the system clock), and reads commands from a
+// script or standard input, one a line:
 //   wait <seconds> · click <object path> · slide <object path> <value> · key <KeyCode> · touch <x> <y>
 //   gui <button text> · show [object path] · quit
 using System;
@@ -21,7 +22,7 @@ static class Player
 			else { Console.Error.WriteLine("usage: player [--scene Main] [--script file]"); return 2; }
 		}
 		Application.LoadLevel(scene);
-		Engine.Step();
+		Frame();
 		var input = script != null ? new StreamReader(script) : Console.In;
 		string line;
 		while (!Application.QuitRequested && (line = input.ReadLine()) != null)
@@ -41,7 +42,9 @@ static class Player
 		string arg = parts.Length > 1 ? parts[1].Trim() : "";
 		switch (parts[0])
 		{
-			case "wait": Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture)); return true;
+			case "wait":
+				for (int frames = Mathf.Max(1, Mathf.RoundToInt(float.Parse(arg, CultureInfo.InvariantCulture) / Engine.FrameDelta)); frames > 0; frames--) Frame();
+				return true;
 			case "click": UICamera.Click(Find(arg)); break;
 			case "slide":
 			{
@@ -62,8 +65,18 @@ static class Player
 			case "quit": return false;
 			default: Console.WriteLine("! unknown command: " + line); return true;
 		}
-		Engine.Step();
+		Frame();
 		return true;
+	}
+
+	static DateTime started = DateTime.Now;
+
+	// One frame, once real time has caught up with it.
+	static void Frame()
+	{
+		Engine.Step();
+		TimeSpan ahead = started.AddSeconds(Time.realtimeSinceStartup) - DateTime.Now;
+		if (ahead > TimeSpan.Zero) System.Threading.Thread.Sleep(ahead);
 	}
 
 	static GameObject Find(string path)
