@@ -5,7 +5,7 @@ using LanleTor;
 using UnityEngine;
 using Xunit;
 
-// J15: the songs screen from the song server; J16: a song played along to its end screen
+// J15: the songs screen from the song server; J16: a song played along to its end screen; J23: the device's latencies
 public class SongsTests
 {
 	const string Song = "GamePlay/";
@@ -169,5 +169,23 @@ public class SongsTests
 			TestEngine.Assert.NoErrors();
 		}
 		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
+	}
+
+	[Fact]
+	public void TheDevicesLatenciesFromTheServerReachTheSongClockAndTheEvaluator()
+	{
+		foreach (var (device, inputLatency, playbackToMicDelay) in new[] { ("iPhone8,1", 0.08, 0.12f), ("an unknown device", 0.05, 0f) })
+		{
+			SystemInfo.deviceModel = device;
+			try
+			{
+				OpenSongs();
+				StartFirstSong();
+				Assert.Equal(inputLatency, ExerciseAPI.GetExerciseAudioTrack().audioInputLatencySeconds, 3);
+				Assert.Equal(playbackToMicDelay, ExerciseAPI.GetExerciseSong().getMainEvaluator().defaultPlaybackToMicDelaySec, 3);
+				TestEngine.Assert.NoErrors();
+			}
+			finally { SystemInfo.deviceModel = "iPhone7,2"; }
+		}
 	}
 }

@@ -199,7 +199,7 @@ public class DSPSettingsHandler : MonoBehaviour
         var stringToFloatDictionary = new Dictionary<string, double>();
         foreach (KeyValuePair<string, object> item in inputDictionary)
         {
-            stringToFloatDictionary[item.Key] = (double) item.Value;
+            stringToFloatDictionary[item.Key] = System.Convert.ToDouble(item.Value);
         }
 
         return stringToFloatDictionary;
