@@ -659,7 +659,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 		// Get number of notes in an event
 		int notesInChord = exerciseSong.getNumberOfPlayedStringsInEvent(eventId);
         
-        bool hasChord = notesInChord > 1 && chord.Length > 0;
+        bool hasChord = notesInChord > 1 && !string.IsNullOrEmpty(chord);
         
         return hasChord;
 	}

@@ -14,7 +14,7 @@ public class SongsTests
 
 	// The app on its first run, the songs tab opened over the intro: the tuner has not started the microphone,
 	// so the microphone starts with the song. micWav: the microphone's recording, or none.
-	static void OpenSongs(string micWav = null)
+	internal static void OpenSongs(string micWav = null)
 	{
 		TestEngine.Fresh();
 		ExerciseAPI.uninitializeMicAudioProcessing();
@@ -39,7 +39,7 @@ public class SongsTests
 		return wav;
 	}
 
-	static void StartFirstSong()
+	internal static void StartFirstSong()
 	{
 		UICamera.Click(ShellTests.At("Songs/Song0"));
 		PlayAlongTests.RunInRealTime(0.5f);

@@ -70,13 +70,19 @@ namespace UnityEngine
 
 	public sealed class Mesh : Object, ICloneableAsset
 	{
-		public Vector3[] vertices { get; set; } = new Vector3[0];
-		public Vector3[] normals { get; set; } = new Vector3[0];
-		public Vector2[] uv { get; set; } = new Vector2[0];
-		public Color[] colors { get; set; } = new Color[0];
-		public Color32[] colors32 { get; set; } = new Color32[0];
-		public int[] triangles { get; set; } = new int[0];
-		public int vertexCount { get { return vertices.Length; } }
+		// As in Unity, the arrays are copied in and out: the mesh keeps its own data.
+		Vector3[] vertexData = new Vector3[0], normalData = new Vector3[0];
+		Vector2[] uvData = new Vector2[0];
+		Color[] colorData = new Color[0];
+		Color32[] color32Data = new Color32[0];
+		int[] triangleData = new int[0];
+		public Vector3[] vertices { get { return (Vector3[])vertexData.Clone(); } set { vertexData = (Vector3[])value.Clone(); } }
+		public Vector3[] normals { get { return (Vector3[])normalData.Clone(); } set { normalData = (Vector3[])value.Clone(); } }
+		public Vector2[] uv { get { return (Vector2[])uvData.Clone(); } set { uvData = (Vector2[])value.Clone(); } }
+		public Color[] colors { get { return (Color[])colorData.Clone(); } set { colorData = (Color[])value.Clone(); } }
+		public Color32[] colors32 { get { return (Color32[])color32Data.Clone(); } set { color32Data = (Color32[])value.Clone(); } }
+		public int[] triangles { get { return (int[])triangleData.Clone(); } set { triangleData = (int[])value.Clone(); } }
+		public int vertexCount { get { return vertexData.Length; } }
 		public void RecalculateBounds() { }
 		public void RecalculateNormals() { }
 		public void MarkDynamic() { }
