@@ -32,6 +32,13 @@ public class HighwayTests
 			Assert.Equal((Color32)tab.tabColors.successfullChordBlockColor, colour(1));
 			Assert.Equal((Color32)tab.tabColors.failedChordBlockColor, colour(2));
 
+			// the strings' lights are linked: the next note's string is lit
+			var lights = GameObject.Find("World/Lights/Bass").GetComponent<GuitarStringLightSetterToRenderer>();
+			Assert.All(lights.stringLightRenderers.Take(6), r => Assert.NotNull(r));
+			int next = ExerciseAPI.GetExerciseSong().getNextExerciseEventIndex();
+			int lit = Array.FindIndex(ExerciseAPI.GetExerciseSong().getFrets(next), f => f >= 0);
+			Assert.True(lights.stringLightRenderers[lit].enabled);
+
 			// the parts' names at their first bars, just right of the bar line
 			var parts = GameObject.Find("World/TabBlocks/Parts").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToList();
 			Assert.Equal(new[] { "Verse", "Chorus" }, parts.Select(t => t.GetComponent<TextMesh>().text));

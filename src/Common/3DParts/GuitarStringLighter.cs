@@ -21,6 +21,7 @@ public class GuitarStringLighter : SingletonBehaviour<GuitarStringLighter>
 
 	private void Awake()
 	{
+		RegisterSingleton();
 		nextStringColors = new Color[DrasarenData.STANDARD_GUITAR_STRING_COUNT];
 		updatedStringColors = new Color[DrasarenData.STANDARD_GUITAR_STRING_COUNT];
 		for(int i = 0; i < updatedStringColors.Length; i++)
@@ -32,8 +33,6 @@ public class GuitarStringLighter : SingletonBehaviour<GuitarStringLighter>
 
 	private void Start()
 	{
-		RegisterSingleton();
-
 		gtrStringsRef = FindObjectOfType(typeof(GtrStringObjects)) as GtrStringObjects;
 
 		ClearAllStrings();
