@@ -19,6 +19,7 @@ class GpTestFile
 	public int Tempo = 120;
 	public int Tracks = 1;                          // each plays the same beats
 	public string Lyrics = "";
+	public int LyricsBar = 1;                    // the bar the lyrics start on
 	public List<Bar> Bars = new();
 
 	readonly MemoryStream stream = new();
@@ -37,7 +38,7 @@ class GpTestFile
 		if (Major == 5)
 		{
 			w.Write(1);
-			for (int i = 0; i < 5; i++) { w.Write(1); w.Write(i == 0 ? Lyrics.Length : 0); w.Write(Encoding.ASCII.GetBytes(i == 0 ? Lyrics : "")); }
+			for (int i = 0; i < 5; i++) { w.Write(i == 0 ? LyricsBar : 1); w.Write(i == 0 ? Lyrics.Length : 0); w.Write(Encoding.ASCII.GetBytes(i == 0 ? Lyrics : "")); }
 			Zero(30);
 			for (int i = 0; i < 10; i++) IntByteStr("");
 			IntByteStr("Moderate");

@@ -55,4 +55,17 @@ public class HighwayTests
 		}
 		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
 	}
+
+	[Fact]
+	public void LyricsSitOnTheNotesFromTheBarTheyStartOn()
+	{
+		// the second song's lyrics start on its third bar (at 4 s), a bar after its first notes
+		SongsTests.OpenSongs();
+		UICamera.Click(ShellTests.At("Songs/Song1"));
+		PlayAlongTests.RunInRealTime(0.5f);
+		var lyrics = GameObject.Find("World/TabBlocks/Lyrics").GetComponent<LyricsLoader>();
+		Assert.Equal(new[] { "Here", "we", "go,", "first", "frets" }, lyrics.LyricTexts);
+		Assert.Equal(new[] { 4f, 4.5f, 5f, 5.5f, 6f }, lyrics.LyricTimes);
+		TestEngine.Assert.NoErrors();
+	}
 }

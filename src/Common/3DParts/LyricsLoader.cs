@@ -97,6 +97,11 @@ public class LyricsLoader : MonoBehaviour
 
 			// Lyrics.
 
+			if(measureIndex < gpLyrics.MeasureNumbers[0] - 1)
+			{
+				continue;
+			}
+
 			List<Beat> beats = measureTrackPairs[measureTrackPairId].Beats;
 			int beatCount = beats.Count;
 			float measureTimeOffset = 0;
