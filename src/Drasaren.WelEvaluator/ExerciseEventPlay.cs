@@ -25,6 +25,19 @@ namespace Drasaren
             // the evaluation's analysis of the event, for display
             public float[] pfGetData_ = new float[0];
 
+            // what the bend evaluator found, per string: onset time, bend probability (0-100), salience at the onset
+            public float[] bendOnsetTimes = new float[6];
+            public float[] bendProbabilities = new float[6];
+            public float[] salienceRatiosAtOnset = new float[6];
+            public float pitchFuzzinessFactor;
+            public float salienceRatioAtWindowMax;
+            // 0 = bend found, 1 = no onset, 2 = onset but no bend
+            public sbyte bendDetectionState;
+
+            // The event's time and its bends under the names the bend evaluator uses.
+            public float ࠔ { get { return timeInFile; } }
+            public Expression[] aju { get { return expressionsForPadding; } }
+
             public void reset()
             {
                 evaluated = false;

@@ -38,7 +38,8 @@ namespace Drasaren.WelEvaluator
     public enum EvaluationMode
     {
         performingExercise, waitForNote,
-        advanceAlways = performingExercise
+        advanceAlways = performingExercise,
+        global = performingExercise
     }
 
     public enum BendEvaluationMode

@@ -10,6 +10,11 @@ namespace Drasaren
             public ExpressionType expressionType;
             public ExpressionType type { get { return expressionType; } set { expressionType = value; } }
             public float semitones; // how far the bend goes
+
+            // The bend evaluator's result: run over this expression, found (100) or not (0), and where the bend went.
+            public bool evaluated;
+            public float detectionScore;
+            public float bendPosition;
             public float displayDuration;
             public float timeBeginEval;
 

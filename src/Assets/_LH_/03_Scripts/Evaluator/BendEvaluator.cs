@@ -164,8 +164,8 @@ private void CreateBendPrototypes()
     Expression expression = new Expression(ExpressionType.none, 0f);
     for (int i = 0; i < 7; i++)
     {
-        expression.ajk = (ExpressionType)i;
-        if (expression.ࢭ())
+        expression.expressionType = (ExpressionType)i;
+        if (expression.isBend())
         {
             bend_prototypes[i] = new BendPrototype((ExpressionType)i);
         }
@@ -512,7 +512,7 @@ public float updateViterbiForwardVariables(
 private bool analyzeNoteStart(ExerciseEvent[] events, int event_index, int expression_index, Expression expression, int[] final_bend_position, FrameData[] frames, int displacement, float reference_salience, float expected_pitch, float saliency_bias)
 {
     float pitch_at_onset = onset_frame_salience_max_ / reference_salience;
-    float pitch_at_window_max = onset_frame_salience_max_ / frames[onset_frame_index_].ࡴ;
+    float pitch_at_window_max = onset_frame_salience_max_ / frames[onset_frame_index_].windowSalienceMax;
 
     float fuzzy_salience = 0f;
     float yin_salience = 0f;
@@ -524,9 +524,9 @@ private bool analyzeNoteStart(ExerciseEvent[] events, int event_index, int expre
     // average features over 80 ms from the onset
     while (frames[i].ࡦ <= frames[onset_frame_index_].ࡦ + 0.08f)
     {
-        fuzzy_salience += frames[i].ࡸ[final_bend_position[n] - displacement] / frames[i].ࠏ;
-        yin_salience += frames[i].aki / frames[i].ࠏ;
-        pitch_fuzziness_factor += frames[i].akn / (frames[i].ࣁ + epsilon_);
+        fuzzy_salience += frames[i].ࡸ[final_bend_position[n] - displacement] / frames[i].salienceSum;
+        yin_salience += frames[i].yinSalience / frames[i].salienceSum;
+        pitch_fuzziness_factor += frames[i].akn / (frames[i].pitchFuzzinessNorm + epsilon_);
 
         n++;
         i++;
@@ -539,8 +539,8 @@ private bool analyzeNoteStart(ExerciseEvent[] events, int event_index, int expre
     yin_salience /= n + epsilon_;
     pitch_fuzziness_factor /= n + epsilon_;
 
-    int user_ev_akd = events[event_index].akd;
-    int pf_index = WelEvaluator.apw;
+    int user_ev_akd = events[event_index].previousIndexToHash;
+    int pf_index = EvaluatorParameters.expressionParameterCount;
 
     float tonal_features = expected_pitch + saliency_bias * EvaluatorParameters.aii[expression_index + 30 * user_ev_akd];
 
@@ -561,20 +561,20 @@ private bool analyzeNoteStart(ExerciseEvent[] events, int event_index, int expre
     }
 
     // set output properties
-    events[event_index].aka = pitch_fuzziness_factor;
-    events[event_index].ࡲ = frames[onset_frame_index_].ࡦ;
+    events[event_index].pitchFuzzinessFactor = pitch_fuzziness_factor;
+    events[event_index].evaluationTimestamp = frames[onset_frame_index_].ࡦ;
     // onset of the expression
-    events[event_index].ajv[expression_index] = frames[onset_frame_index_].ࡦ;
+    events[event_index].bendOnsetTimes[expression_index] = frames[onset_frame_index_].ࡦ;
     // bend probability out of 100%
-    events[event_index].ࢅ[expression_index] = fuzzy_salience_probability;
-    events[event_index].ajz = pitch_at_window_max;
-    events[event_index].ࢲ[expression_index] = pitch_at_onset;
+    events[event_index].bendProbabilities[expression_index] = fuzzy_salience_probability;
+    events[event_index].salienceRatioAtWindowMax = pitch_at_window_max;
+    events[event_index].salienceRatiosAtOnset[expression_index] = pitch_at_onset;
 
     int si = 0;
 
     // compare with tolerances
-    float tolerance1 = EvaluatorParameters.ࢪ[si, expression_index + pf_index * 0];
-    float tolerance2 = EvaluatorParameters.ࢪ[si, expression_index + pf_index * 3];
+    float tolerance1 = EvaluatorParameters.bendTolerances[si, expression_index + pf_index * 0];
+    float tolerance2 = EvaluatorParameters.bendTolerances[si, expression_index + pf_index * 3];
 
     if (fuzzy_salience_probability >= tolerance1 && pitch_fuzziness_factor > tolerance2 && pitch_at_onset > 0 && pitch_at_window_max > 0)
     {
@@ -620,7 +620,7 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
     // wait for end of the exercise event | skip if bend for this expression was evaluated
     if (eval_mode == EvaluationMode.global)
     {
-        if (frames[latest_frame_index].ࡦ <= events[event_index].ࠔ + max_note_offset_time || events[event_index].aju[expression_index].ࡗ)
+        if (frames[latest_frame_index].ࡦ <= events[event_index].ࠔ + max_note_offset_time || events[event_index].aju[expression_index].evaluated)
         {
             return;
         }
@@ -641,7 +641,7 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
     }
 
     Expression expression = events[event_index].aju[expression_index];
-    int expression_type_index = (int)expression.ajk;
+    int expression_type_index = (int)expression.expressionType;
 
     if (bend_prototypes[expression_type_index] == null)
     {
@@ -650,7 +650,7 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
     }
 
     // easier access to properties of a current expression
-    float offset = expression.ࠔ;
+    float offset = expression.semitones;
     BendPrototype prototype = modified_bend_prototypes[expression_type_index];
 
     // total number of states in the bend model
@@ -661,8 +661,8 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
 
     if (analysis_init_completed_ == false)
     {
-        events[event_index].ࠃ();                                  // clear all bend evaluation array for this expression
-        expression.ajn = prototype.CalculateFlatBend();            // number of target states
+        events[event_index].resetEvaluationDataToZero();                                  // clear all bend evaluation array for this expression
+        expression.state2 = prototype.CalculateFlatBend();            // number of target states
         current_target_state_ = prototype.state_at_index(0);       // first target state
 
         // init state limits
@@ -755,8 +755,8 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
                 bool find_bend_start_voted = ViterbiBacktracking(j, states_num, current_frame_index, onset_frame_index_, frames, displacement, false, true);
                 if (find_bend_start_voted)
                 {
-                    expression.ajm++;
-                    current_target_state_ = prototype.state_at_index(expression.ajm);
+                    expression.state++;
+                    current_target_state_ = prototype.state_at_index(expression.state);
                 }
             }
         }
@@ -812,12 +812,12 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
 
     if (global_salience_max_onset_base_criterion_ && !global_salience_max_hold_criterion_)
     {
-        events[event_index].aju[expression_index].ajo = -1f;
+        events[event_index].aju[expression_index].bendPosition = -1f;
     }
     else    // set output bend position
     {
-        int displaced_target = events[event_index].ࠀ[expression_index] + final_bend_position[expression_index];
-        events[event_index].aju[expression_index].ajo = (float)(max_position - base_pitch_index) / (float)bins_per_semitone + displaced_target;
+        int displaced_target = events[event_index].midiNoteValues[expression_index] + final_bend_position[expression_index];
+        events[event_index].aju[expression_index].bendPosition = (float)(max_position - base_pitch_index) / (float)bins_per_semitone + displaced_target;
     }
 
     if (!record_mode && eval_mode == EvaluationMode.global && index == buffer_boundary_index)
@@ -838,9 +838,9 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
     if (!global_salience_max_hold_criterion_ || ongoing_max_index_ < 0 || analysis_last_frame_index_ < viterbi_last_frame_index)
     {
         // onset found, but no detection
-        expression.ajl = 0f;
-        expression.ࡗ = true;
-        events[event_index].ajw = (sbyte)(global_salience_max_hold_criterion_ ? 2 : 1);
+        expression.detectionScore = 0f;
+        expression.evaluated = true;
+        events[event_index].bendDetectionState = (sbyte)(global_salience_max_hold_criterion_ ? 2 : 1);
         return;
     }
 
@@ -848,15 +848,15 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
     bool viterbi_finished = ViterbiBacktracking(states_num - 1, states_num, viterbi_last_frame_index, onset_frame_index_, frames, displacement, true, true);
 
     // save detection result
-    expression.ajl = viterbi_finished ? 100f : 0f;
+    expression.detectionScore = viterbi_finished ? 100f : 0f;
     if (viterbi_finished)
     {
-        expression.ajm = expression.ajn;				// load saved value
+        expression.state = expression.state2;				// load saved value
     }
-    events[event_index].ajw = (sbyte)(viterbi_finished ? 0 : 2);
+    events[event_index].bendDetectionState = (sbyte)(viterbi_finished ? 0 : 2);
 
     // indicate code run over the expression
-    expression.ࡗ = true;
+    expression.evaluated = true;
 }
 
 
