@@ -2,7 +2,7 @@ using System.Linq;
 using Drasaren.WelEvaluator;
 using Xunit;
 
-// J22: bend evaluation
+// J22: bend evaluation and the evaluation windows
 public class BendTests
 {
 	const int Bins = 100, Base = 40, PerSemitone = 4, Frames = 200;
@@ -46,5 +46,32 @@ public class BendTests
 		Assert.True(flat.evaluated);
 		Assert.Equal(0f, flat.detectionScore);
 		Assert.Equal(7f, flat.bendPosition);
+	}
+
+	[Fact]
+	public void AnEventIsAffectedWithinItsWindowAndReadyOnceTheWindowHasPassed()
+	{
+		// single notes at 1 s and 1.5 s, a chord at 2 s; 0.1 s either side, padded 80 ms for a note, 200 ms for a chord
+		var events = new[] { 1f, 1.5f, 2f }.Select((t, i) => new ExerciseEvent(6) { timeInFile = t, activeStringCount = i < 2 ? 1 : 3 }).ToArray();
+		var frames = new FrameData[1];
+		var scope = new EvaluatorTimeScope();
+		System.Func<float, int[]> affectedAt = time =>
+		{
+			frames[0].time = time;
+			scope.UpdateEventsAffectedAndEventsReadyToEvaluate(0.1f, events, 3, frames, 0, 0f, 0, 1f, 0f, EvaluationMode.advanceAlways, null, 6);
+			return Enumerable.Range(0, 3).Where(scope.isAffected).ToArray();
+		};
+		Assert.Empty(affectedAt(0.85f));
+		Assert.Equal(new[] { 0 }, affectedAt(1.05f));
+		Assert.False(scope.isReadyToEval(0));
+		Assert.Equal(new[] { 0 }, affectedAt(1.2f));
+		Assert.True(scope.isReadyToEval(0));
+		Assert.Equal(new[] { 0, 1 }, affectedAt(1.45f));
+		Assert.Equal(new[] { 0, 1, 2 }, affectedAt(2.25f));
+		Assert.True(scope.isReadyToEval(1));
+		Assert.False(scope.isReadyToEval(2));
+
+		// the events affected are walked through once, then -1
+		Assert.Equal(new[] { 0, 1, 2, -1 }, Enumerable.Range(0, 4).Select(_ => scope.moveIterationIndex_Affected(EvaluationMode.advanceAlways)));
 	}
 }
