@@ -173,7 +173,8 @@ public static class GuitarProFileTool
                 diagram.Name = name;
                 for (int i = 0; i < track.StringNumber && i < diagram.Frets.Length; i++)
                 {
-                    diagram.Frets[i] = i < frets.Length ? frets[track.StringNumber - 1 - i] : -1;
+                    int stringIndex = track.StringNumber - 1 - i;
+                    diagram.Frets[i] = stringIndex < frets.Length ? frets[stringIndex] : -1;
                 }
                 beat.ChordDiagram = diagram;
             }
