@@ -75,11 +75,30 @@ namespace UnityEngine
 		/// <summary>Unity's serializer gives a script's serialized arrays and lists an empty value, never null.</summary>
 		protected MonoBehaviour()
 		{
-			foreach (var f in GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			foreach (var f in SerializedCollections(GetType()))
 			{
-				if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(this) != null) continue;
+				if (f.GetValue(this) != null) continue;
 				if (f.FieldType.IsArray) f.SetValue(this, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-				else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(this, Activator.CreateInstance(f.FieldType));
+				else f.SetValue(this, Activator.CreateInstance(f.FieldType));
+			}
+		}
+
+		static readonly Dictionary<Type, System.Reflection.FieldInfo[]> serializedCollections = new Dictionary<Type, System.Reflection.FieldInfo[]>();
+
+		// A script type's serialized array and list fields, looked up once a type.
+		static System.Reflection.FieldInfo[] SerializedCollections(Type type)
+		{
+			lock (serializedCollections)
+			{
+				if (!serializedCollections.TryGetValue(type, out var fields))
+				{
+					fields = type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+						.Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false))
+							&& (f.FieldType.IsArray || (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))))
+						.ToArray();
+					serializedCollections[type] = fields;
+				}
+				return fields;
 			}
 		}
 

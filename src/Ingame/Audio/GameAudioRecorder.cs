@@ -9,14 +9,14 @@ namespace Drasaren.AudioUtils
         private readonly float[] history = new float[1 << 16];
         private long received;
         private double latestReadTimeSec;
-        private float playbackSampleRate;
 
         public int outputSampleRate { get { return AudioSettings.outputSampleRate; } }
 
         // The system time of the latest output block, on the clock the song and the microphone use.
         public double getLatestAudioFilterReadTimeSec() { return latestReadTimeSec; }
 
-        public void informAboutPlaybackSpeed(float sampleRate) { playbackSampleRate = sampleRate; }
+        // The playback rate matters only to an offline analysis of what was kept, which this build does not make.
+        public void informAboutPlaybackSpeed(float sampleRate) { }
 
         public int getNumSamplesReceived() { return (int)received; }
 

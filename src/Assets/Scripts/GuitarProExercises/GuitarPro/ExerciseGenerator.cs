@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PhoneGuitarTab.Tablature.GuitarPro;
 using UnityEngine;
 
@@ -21,11 +22,7 @@ public static class ExerciseGenerator
 		}
 
 		List<int> order = new List<int>();
-		int leadIn = phrases.Count == 0 ? 0 : rolledOut.Length;
-		foreach (GuitarProTimeSection phrase in phrases)
-		{
-			leadIn = Mathf.Min(leadIn, phrase.FirstMeasureIndex);
-		}
+		int leadIn = phrases.Min(phrase => phrase.FirstMeasureIndex);
 		for (int i = 0; i < leadIn; i++)
 		{
 			order.Add(rolledOut[i]);
