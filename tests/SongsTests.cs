@@ -82,6 +82,8 @@ public class SongsTests
 		{
 			OpenSongs();
 			Assert.Contains("You are offline", GameObject.Find("Warning(Clone)").transform.Find("Title").GetComponent<UILabel>().text);
+			UICamera.Click(GameObject.Find("Warning(Clone)").transform.Find("Button").gameObject);
+			Assert.False(WarningPopUp.warningActive);
 		}
 		finally { Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
 	}
