@@ -1,26 +1,17 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// Clicks the song's quarter-note beats (a bar of count-in before the first) through its sample player: the
-/// accent on each bar's first beat. The beats come from the GuitarProFilePlayer's time grid.
+/// accent on each bar's first beat. The beats come from the GuitarProFilePlayer's time grid; the clicks are
+/// scheduled as a track's notes are.
 /// </summary>
-public class GPMetronomePlayer : MonoBehaviour, INotesTrackSynthesizer
+public class GPMetronomePlayer : GuitarProTrackSynthesizer
 {
-    private const double scheduleAheadSeconds = 0.2;
-    private const float accentNote = 76f, clickNote = 77f;
+    private const float accentNote = 76f, clickNote = 77f, clickSeconds = 0.1f;
 
-    private readonly List<float> beatTimes = new List<float>();
-    private readonly List<bool> barStarts = new List<bool>();
-    private int nextBeat;
-    private double lastPosition = double.MinValue;
-    private bool doPlay = true;
-
-    public AudioSampleMidiPlayer MidiPlayer { get; private set; }
-
-    void Awake()
+    protected override void Awake()
     {
-        MidiPlayer = gameObject.AddComponent<AudioSampleMidiPlayer>();
+        base.Awake();
         MidiPlayer.SetMaxPolyphony(4);
     }
 
@@ -37,8 +28,7 @@ public class GPMetronomePlayer : MonoBehaviour, INotesTrackSynthesizer
         float firstBeatLength = grid.GetAudioTimeForGuitarProTime(0, 1f) - grid.MeasureStartTimes[0];
         for (int b = 0; b < firstBeats; b++)
         {
-            beatTimes.Add(grid.MeasureStartTimes[0] - (firstBeats - b) * firstBeatLength);
-            barStarts.Add(b == 0);
+            AddClick(grid.MeasureStartTimes[0] - (firstBeats - b) * firstBeatLength, b == 0);
         }
         for (int m = 0; m < grid.RolledOutMeasureIds.Length; m++)
         {
@@ -46,35 +36,22 @@ public class GPMetronomePlayer : MonoBehaviour, INotesTrackSynthesizer
             float beats = GuitarProFileTool.GetMeasureLengthIn4thNoteBeats(measure.NumeratorSignature, measure.DenominatorSignature);
             for (int b = 0; b < beats; b++)
             {
-                beatTimes.Add(grid.GetAudioTimeForGuitarProTime(m, b));
-                barStarts.Add(b == 0);
+                AddClick(grid.GetAudioTimeForGuitarProTime(m, b), b == 0);
             }
         }
     }
 
-    public float GetTrackVolume() { return MidiPlayer.trackVolume; }
-    public void SetTrackVolume(float volume) { MidiPlayer.trackVolume = volume; }
-    public bool GetDoPlay() { return doPlay; }
-    public void SetDoPlay(bool play) { doPlay = play; }
-
-    public void SetCurrentPlaybackPositionSeconds(double timeSeconds)
+    private void AddClick(float time, bool barStart)
     {
-        if (beatTimes.Count == 0)
+        notes.Add(new TimedNote { time = time, duration = clickSeconds, midi = barStart ? accentNote : clickNote });
+    }
+
+    public override void SetCurrentPlaybackPositionSeconds(double timeSeconds)
+    {
+        if (notes.Count == 0)
         {
             FindBeats();
         }
-        if (timeSeconds < lastPosition)
-        {
-            nextBeat = beatTimes.FindIndex(t => t >= timeSeconds);
-            if (nextBeat < 0) nextBeat = beatTimes.Count;
-        }
-        lastPosition = timeSeconds;
-        for (; nextBeat < beatTimes.Count && beatTimes[nextBeat] < timeSeconds + scheduleAheadSeconds; nextBeat++)
-        {
-            if (doPlay && beatTimes[nextBeat] >= timeSeconds)
-            {
-                MidiPlayer.PlayMidiNote(barStarts[nextBeat] ? accentNote : clickNote, (float)(beatTimes[nextBeat] - timeSeconds), 0.1f, 1f);
-            }
-        }
+        base.SetCurrentPlaybackPositionSeconds(timeSeconds);
     }
 }

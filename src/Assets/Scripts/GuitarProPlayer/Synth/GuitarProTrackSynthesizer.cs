@@ -9,19 +9,19 @@ public class GuitarProTrackSynthesizer : MonoBehaviour, INotesTrackSynthesizer
 {
     private const double scheduleAheadSeconds = 0.2;
 
-    private struct TimedNote
+    protected struct TimedNote
     {
         public float time, duration, midi;
     }
 
-    private readonly List<TimedNote> notes = new List<TimedNote>();
+    protected readonly List<TimedNote> notes = new List<TimedNote>();
     private int nextNote;
     private double lastPosition = double.MinValue;
     private bool doPlay = true;
 
     public AudioSampleMidiPlayer MidiPlayer { get; private set; }
 
-    void Awake()
+    protected virtual void Awake()
     {
         MidiPlayer = gameObject.AddComponent<AudioSampleMidiPlayer>();
     }
@@ -67,7 +67,7 @@ public class GuitarProTrackSynthesizer : MonoBehaviour, INotesTrackSynthesizer
     public bool GetDoPlay() { return doPlay; }
     public void SetDoPlay(bool play) { doPlay = play; }
 
-    public void SetCurrentPlaybackPositionSeconds(double timeSeconds)
+    public virtual void SetCurrentPlaybackPositionSeconds(double timeSeconds)
     {
         if (timeSeconds < lastPosition)
         {
