@@ -173,18 +173,31 @@ namespace Drasaren.WelEvaluator
                 if (chroma == null) chroma = new Chroma(sampleRate, chromaWindow);
                 float[] frame = new float[chromaWindow];
                 Array.Copy(after, frame, after.Length);
-                float[,] c = chroma.Extract(frame, sampleRate, chromaWindow, chromaWindow);
-                float mean = 0f, max = 0f;
-                for (int pc = 0; pc < 12; pc++) mean += c[pc, 0] / 12f;
-                for (int pc = 0; pc < 12; pc++) max = Mathf.Max(max, c[pc, 0] - mean);
+                float[] heard = ChromaAboveMean(chroma, frame, sampleRate);
                 int found = 0;
                 HashSet<int> classes = new HashSet<int>();
                 foreach (int n in notes) classes.Add(n % 12);
-                foreach (int pc in classes) if (max > 0f && (c[pc, 0] - mean) / max > 0.3f) found++;
+                foreach (int pc in classes) if (heard[pc] > 0.3f) found++;
                 e.score = 100f * found / classes.Count;
             }
             e.pfGetData_ = new[] { e.score, e.detectedOnsetTime };
             return e.score > 70f;
+        }
+
+        // The chroma of a frame above its mean, scaled to 1 at its peak (0 below the mean).
+        public static float[] ChromaAboveMean(Chroma chroma, float[] frame, float rate)
+        {
+            float[,] c = chroma.Extract(frame, rate, frame.Length, frame.Length);
+            float[] pitchClasses = new float[12];
+            float mean = 0f, max = 0f;
+            for (int pc = 0; pc < 12; pc++) mean += c[pc, 0] / 12f;
+            for (int pc = 0; pc < 12; pc++)
+            {
+                pitchClasses[pc] = Mathf.Max(0f, c[pc, 0] - mean);
+                max = Mathf.Max(max, pitchClasses[pc]);
+            }
+            for (int pc = 0; pc < 12 && max > 0f; pc++) pitchClasses[pc] /= max;
+            return pitchClasses;
         }
 
         // The first 10 ms block whose level rises well above the quietest before it; -1 if none is loud enough.

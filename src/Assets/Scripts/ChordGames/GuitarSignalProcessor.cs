@@ -75,33 +75,11 @@ public class GuitarSignalProcessor : MonoBehaviour
             window[filled++] = samples[i];
             if (filled == windowSize)
             {
-                Decide(Chromagram());
+                Decide(WelEvaluator.ChromaAboveMean(chroma, window, feeder.GetRecordingSampleRate()));
                 System.Array.Copy(window, windowSize / 2, window, 0, windowSize / 2);
                 filled = windowSize / 2;
             }
         }
-    }
-
-    // The chroma of the window above its mean, scaled to 1 at its peak.
-    private float[] Chromagram()
-    {
-        float[,] frames = chroma.Extract(window, feeder.GetRecordingSampleRate(), windowSize, windowSize);
-        float[] pitchClasses = new float[12];
-        float mean = 0f, max = 0f;
-        for (int pc = 0; pc < 12; pc++)
-        {
-            mean += frames[pc, 0] / 12f;
-        }
-        for (int pc = 0; pc < 12; pc++)
-        {
-            pitchClasses[pc] = Mathf.Max(0f, frames[pc, 0] - mean);
-            max = Mathf.Max(max, pitchClasses[pc]);
-        }
-        for (int pc = 0; pc < 12 && max > 0f; pc++)
-        {
-            pitchClasses[pc] /= max;
-        }
-        return pitchClasses;
     }
 
     private void Decide(float[] heard)
