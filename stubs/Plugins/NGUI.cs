@@ -48,8 +48,6 @@ public class UIWidget : UIRect
 	public int depth;
 	public Pivot pivot = Pivot.Center;
 	public Vector2 localSize { get { return new Vector2(width, height); } }
-	public void MarkAsChanged() { }
-	public void SetDimensions(int w, int h) { width = w; height = h; }
 }
 
 public class UILabel : UIWidget
@@ -80,7 +78,6 @@ public class UIBasicSprite : UIWidget
 public class UISprite : UIBasicSprite
 {
 	public string spriteName = "";
-	public void MakePixelPerfect() { }
 }
 
 public class UITexture : UIBasicSprite
@@ -123,7 +120,6 @@ public class UISlider : UIWidget
 		}
 	}
 	public float sliderValue { get { return value; } set { this.value = value; } }
-	public void ForceUpdate() { }
 }
 
 public class UIPopupList : UIWidget
@@ -178,10 +174,6 @@ public class UIGrid : UIWidget
 
 public class UIScrollView : MonoBehaviour
 {
-	public void ResetPosition() { }
-	public void UpdatePosition() { }
-	public void MoveRelative(Vector3 relative) { transform.localPosition += relative; }
-	public void SetDragAmount(float x, float y, bool updateScrollbars) { }
 }
 
 public class UIDragScrollView : MonoBehaviour

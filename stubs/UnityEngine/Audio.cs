@@ -111,7 +111,7 @@ namespace UnityEngine
 
 		internal double position;          // in clip samples
 		internal bool playing, paused;
-		internal double scheduledStart, scheduledEnd = double.MaxValue;
+		internal double scheduledStart;
 		internal readonly List<(AudioClip clip, float volume, double position)> oneShots = new List<(AudioClip, float, double)>();
 
 		public bool isPlaying { get { return (playing && !paused) || oneShots.Count > 0; } }
@@ -130,10 +130,8 @@ namespace UnityEngine
 			AudioMixer.Hook();
 			if (playing && !paused) position = 0;
 			playing = true; paused = false;
-			scheduledStart = dspTime; scheduledEnd = double.MaxValue;
+			scheduledStart = dspTime;
 		}
-		public void SetScheduledStartTime(double dspTime) { scheduledStart = dspTime; }
-		public void SetScheduledEndTime(double dspTime) { scheduledEnd = dspTime; }
 		public void PlayOneShot(AudioClip oneShot) { PlayOneShot(oneShot, 1f); }
 		public void PlayOneShot(AudioClip oneShot, float volumeScale)
 		{
@@ -143,20 +141,6 @@ namespace UnityEngine
 		}
 		public void Stop() { playing = false; paused = false; position = 0; oneShots.Clear(); }
 		public void Pause() { if (playing) paused = true; }
-		public void UnPause() { paused = false; }
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-
-		/// <summary>The last samples this source sent to the speakers.</summary>
-		public void GetOutputData(float[] samples, int channel)
-		{
-			var last = lastOutput;
-			for (int i = 0; i < samples.Length; i++)
-			{
-				int idx = last.Length - (samples.Length - i) * 2 + channel;
-				samples[i] = idx >= 0 && idx < last.Length ? last[idx] : 0f;
-			}
-		}
-		internal float[] lastOutput = new float[0];
 
 		void IAfterClone.AfterClone(Component source) { playing = paused = false; position = 0; oneShots.Clear(); }
 		void IEngineAware.OnEngineEnable() { if (playOnAwake && clip != null) Play(); }
@@ -171,7 +155,6 @@ namespace UnityEngine
 		public static double dspTime { get { return Engine.time; } }
 		public static int BufferLength { get; set; } = 512;
 		public static void GetDSPBufferSize(out int bufferLength, out int numBuffers) { bufferLength = BufferLength; numBuffers = 4; }
-		public static void SetDSPBufferSize(int bufferLength, int numBuffers) { BufferLength = bufferLength; }
 	}
 
 	/// <summary>The speaker stand-in: mixes one frame of audio after each frame's scripts.</summary>
@@ -209,7 +192,6 @@ namespace UnityEngine
 				var block = new float[n * Channels];
 				Render(src, block, start, sr);
 				if (!src.bypassEffects) RunFilters(src.gameObject, block);
-				src.lastOutput = block;
 				if (src.mute) continue;
 				for (int i = 0; i < mix.Length; i++) mix[i] += block[i];
 				filters.Add(src.gameObject);
@@ -258,7 +240,6 @@ namespace UnityEngine
 				{
 					double t = start + (double)i / sr;
 					if (t < src.scheduledStart - 1e-9) continue;
-					if (t >= src.scheduledEnd) { src.playing = false; break; }
 					if (src.position >= clip.samples)
 					{
 						if (!src.loop) { src.playing = false; src.position = 0; break; }
@@ -268,7 +249,6 @@ namespace UnityEngine
 					src.position += step;
 				}
 			}
-			else if (src.playing && src.clip == null && start >= src.scheduledEnd) src.playing = false;
 			for (int k = src.oneShots.Count - 1; k >= 0; k--)
 			{
 				var shot = src.oneShots[k];

@@ -120,7 +120,6 @@ namespace UnityEngine
 			co.methodName = methodName;
 			return co;
 		}
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
 		public void StopCoroutine(IEnumerator routine) { foreach (var co in coroutines.Where(c => c.routine == routine).ToList()) co.Stop(); }
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
 		public void StopCoroutine(string methodName) { foreach (var co in coroutines.Where(c => c.methodName == methodName).ToList()) co.Stop(); }
@@ -133,7 +132,6 @@ namespace UnityEngine
 		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
 		public bool IsInvoking() { return Engine.IsInvoking(this, null); }
 
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction { }

@@ -33,15 +33,12 @@ namespace UnityEngine
 		public TextureFormat format { get; private set; }
 		public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
 		public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
 		{
 			for (int j = 0; j < blockHeight; j++)
 				for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
 		}
-		public Color32[] GetPixels32() { return pixels.Select(c => (Color32)c).ToArray(); }
-		public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = colors[i]; }
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
 		public void Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; }
@@ -61,9 +58,7 @@ namespace UnityEngine
 		public Color color { get; set; } = Color.white;
 		public Texture mainTexture { get; set; }
 		public void SetTexture(string property, Texture texture) { properties[property] = texture; if (property == "_MainTex") mainTexture = texture; }
-		public Texture GetTexture(string property) { return properties.TryGetValue(property, out var t) ? t as Texture : null; }
 		public void SetColor(string property, Color c) { properties[property] = c; if (property == "_Color") color = c; }
-		public Color GetColor(string property) { return properties.TryGetValue(property, out var c) && c is Color col ? col : color; }
 		public void SetFloat(string property, float value) { properties[property] = value; }
 		public float GetFloat(string property) { return properties.TryGetValue(property, out var v) && v is float f ? f : 0f; }
 	}
@@ -84,8 +79,6 @@ namespace UnityEngine
 		public int[] triangles { get { return (int[])triangleData.Clone(); } set { triangleData = (int[])value.Clone(); } }
 		public int vertexCount { get { return vertexData.Length; } }
 		public void RecalculateBounds() { }
-		public void RecalculateNormals() { }
-		public void MarkDynamic() { }
 		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
 		public Object CloneAsset()
 		{
@@ -185,7 +178,6 @@ namespace UnityEngine
 		public void Stop(bool withChildren) { playing = false; }
 		public void Pause() { playing = false; }
 		public void Clear() { }
-		public void Emit(int count) { }
 	}
 
 	public struct Ray
@@ -288,15 +280,6 @@ namespace UnityEngine
 			float tan = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 			return new Ray(t.position, t.rotation * new Vector3(nx * tan * aspect, ny * tan, 1f));
 		}
-		public Vector3 WorldToScreenPoint(Vector3 world)
-		{
-			var local = Quaternion.Inverse(transform.rotation) * (world - transform.position);
-			if (orthographic)
-				return new Vector3((local.x / (orthographicSize * aspect) + 1f) / 2f * Screen.width, (local.y / orthographicSize + 1f) / 2f * Screen.height, local.z);
-			float tan = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-			return new Vector3((local.x / (local.z * tan * aspect) + 1f) / 2f * Screen.width, (local.y / (local.z * tan) + 1f) / 2f * Screen.height, local.z);
-		}
-		public Vector3 ScreenToWorldPoint(Vector3 p) { return ScreenPointToRay(p).GetPoint(p.z); }
 	}
 
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
@@ -362,8 +345,6 @@ namespace UnityEngine
 		}
 
 		public void AddClip(AnimationClip c, string newName) { states[newName] = new AnimationState { clip = c }; }
-		public AnimationClip GetClip(string clipName) { return states.TryGetValue(clipName, out var s) ? s.clip : null; }
-		public int GetClipCount() { return states.Count; }
 		public AnimationState this[string clipName] { get { return Get(clipName); } }
 		public IEnumerator GetEnumerator() { return states.Values.ToList().GetEnumerator(); }
 		AnimationState Get(string clipName)
@@ -390,7 +371,6 @@ namespace UnityEngine
 		}
 		public void CrossFade(string clipName) { Play(clipName); }
 		public void CrossFade(string clipName, float fadeLength) { Play(clipName); }
-		public AnimationState PlayQueued(string clipName) { Play(clipName); return Get(clipName); }
 		public void Stop() { playing.Clear(); }
 		public void Stop(string clipName) { playing.RemoveAll(s => s.name == clipName); }
 		public void Sample() { }

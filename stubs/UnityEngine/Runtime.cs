@@ -31,16 +31,11 @@ namespace UnityEngine
 		public static bool isDebugBuild { get { return false; } }
 		public static void Log(object message) { if (Verbose) Console.WriteLine(message); }
 		public static void Log(object message, Object context) { Log(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 		public static void LogWarning(object message) { if (Verbose) Console.WriteLine("Warning: " + message); }
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
 		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 		public static void LogException(Exception e) { Console.WriteLine("Exception: " + e); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void Break() { }
 	}
 
 	/// <summary>Kept in the folder UNITY_DATA_PATH (default: a folder under the system's temp folder); Save writes the file.</summary>
@@ -83,7 +78,6 @@ namespace UnityEngine
 		public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); }
 		public static void Save()
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
@@ -139,10 +133,8 @@ namespace UnityEngine
 			Engine.levelLoadTime = Engine.time;
 			ResourceFiles.LoadScene(name);
 		}
-		public static void LoadLevelAdditive(string name) { ResourceFiles.LoadScene(name); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { ResourceFiles.LoadScene(name); return new AsyncOperation(); }
 		public static int loadedLevel { get { return 0; } }
-		public static void ExternalCall(string functionName, params object[] args) { }
 	}
 
 	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
@@ -207,9 +199,9 @@ namespace UnityEngine
 	/// <summary>Input for one frame, set by the player's key and touch commands.</summary>
 	public static class Input
 	{
-		static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), held = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		static readonly List<Touch> touches = new List<Touch>();
-		static bool mouseDown, mouseHeld, mouseUp;
+		static bool mouseDown;
 		static readonly Queue<Action> next = new Queue<Action>();
 
 		static Input()
@@ -218,25 +210,23 @@ namespace UnityEngine
 			{
 				// what was pressed for one frame is released in the next
 				foreach (var k in down) up.Add(k);
-				held.ExceptWith(down);
 				down.Clear();
-				if (mouseDown) { mouseUp = true; mouseHeld = false; } else mouseUp = false;
 				mouseDown = false;
 				touches.Clear();
 				while (next.Count > 0) next.Dequeue()();
 			};
-			Engine.Resetting += () => { down.Clear(); up.Clear(); held.Clear(); touches.Clear(); next.Clear(); mouseDown = mouseHeld = mouseUp = false; };
+			Engine.Resetting += () => { down.Clear(); up.Clear(); touches.Clear(); next.Clear(); mouseDown = false; };
 		}
 
 		/// <summary>The key is down during the next frame, and up in the one after.</summary>
-		public static void PressKey(KeyCode key) { next.Enqueue(() => { up.Remove(key); down.Add(key); held.Add(key); }); }
+		public static void PressKey(KeyCode key) { next.Enqueue(() => { up.Remove(key); down.Add(key); }); }
 		/// <summary>A touch (and mouse press) at the screen point during the next frame.</summary>
 		public static void PressTouch(Vector2 point)
 		{
 			next.Enqueue(() =>
 			{
 				mousePosition = point;
-				mouseDown = mouseHeld = true;
+				mouseDown = true;
 				touches.Add(new Touch { fingerId = 0, position = point, phase = TouchPhase.Began, tapCount = 1 });
 			});
 		}
@@ -244,10 +234,7 @@ namespace UnityEngine
 		public static Vector3 mousePosition { get; private set; }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return up.Contains(key) && !down.Contains(key); }
-		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
-		public static bool GetMouseButton(int button) { return button == 0 && mouseHeld; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && mouseUp; }
 		public static int touchCount { get { return touches.Count; } }
 		public static Touch GetTouch(int index) { return touches[index]; }
 		public static bool multiTouchEnabled { get; set; }
@@ -286,8 +273,6 @@ namespace UnityEngine.Profiling
 {
 	public static class Profiler
 	{
-		public static void BeginSample(string name) { }
-		public static void EndSample() { }
 	}
 }
 

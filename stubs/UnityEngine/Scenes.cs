@@ -14,7 +14,6 @@ namespace UnityEngine
 		public static Object Load(string path, Type type) { return ResourceFiles.Load(path, type); }
 		public static T Load<T>(string path) where T : Object { return ResourceFiles.Load(path, typeof(T)) as T; }
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
-		public static void UnloadAsset(Object asset) { }
 	}
 
 	public class TextAsset : Object
@@ -44,16 +43,11 @@ namespace UnityEngine
 	{
 		public static void BeginArea(Rect screenRect) { }
 		public static void EndArea() { }
-		public static void BeginHorizontal(params GUILayoutOption[] options) { }
-		public static void EndHorizontal() { }
-		public static void BeginVertical(params GUILayoutOption[] options) { }
-		public static void EndVertical() { }
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Take(text); }
 		public static void Label(string text, params GUILayoutOption[] options) { }
 		public static void Box(string text, params GUILayoutOption[] options) { }
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
-		public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
 		public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
 	}
 }

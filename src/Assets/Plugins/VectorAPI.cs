@@ -42,8 +42,6 @@ namespace Drasaren.VectorToolsAPI
 		/// <summary>The add in place under its other name.</summary>
 		public static void t5diis12cb5(float[] source, int sourceOffset, float[] destination, int destinationOffset, int count) { VectorAdd(source, sourceOffset, destination, destinationOffset, count); }
 
-		public static void MultiplyArrayByScalar(float[] x, float scale, int count) { vsmul(x, scale, count); }
-
 		/// <summary>Interleaved complex bins firstBin.. to (magnitude, phase), in place.</summary>
 		public static void ࠓ(float[] data, int firstBin, int count)
 		{
