@@ -47,22 +47,14 @@ public class UIWidget : UIRect
 	public int height = 100;
 	public int depth;
 	public Pivot pivot = Pivot.Center;
-	public Vector2 localSize { get { return new Vector2(width, height); } }
 }
 
 public class UILabel : UIWidget
 {
-	public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
-	public enum Effect { None, Shadow, Outline }
 	string mText = "";
 	public string text { get { return mText; } set { mText = value ?? ""; } }
 	public int fontSize = 16;
 	public Font trueTypeFont;
-	public Overflow overflowMethod;
-	public Effect effectStyle;
-	public Color effectColor = Color.black;
-	public bool supportEncoding = true;
-	public int maxLineCount;
 }
 
 public class UIBasicSprite : UIWidget
@@ -72,7 +64,6 @@ public class UIBasicSprite : UIWidget
 	public Flip flip = Flip.Nothing;
 	public Type type;
 	public float fillAmount = 1f;
-	public bool invert;
 }
 
 public class UISprite : UIBasicSprite
@@ -90,9 +81,7 @@ public class UITexture : UIBasicSprite
 public class UIPanel : UIRect
 {
 	public int depth;
-	public Vector2 clipOffset;
 	public Vector4 baseClipRegion;
-	public Vector4 finalClipRegion { get { return baseClipRegion; } }
 	public void Refresh() { }
 }
 
@@ -119,7 +108,6 @@ public class UISlider : UIWidget
 			finally { current = before; }
 		}
 	}
-	public float sliderValue { get { return value; } set { this.value = value; } }
 }
 
 public class UIPopupList : UIWidget
@@ -240,18 +228,12 @@ public class UIAnchor : MonoBehaviour
 	public enum Side { BottomLeft, Left, TopLeft, Top, TopRight, Right, BottomRight, Bottom, Center }
 	public Side side = Side.Center;
 	public Vector2 relativeOffset;
-	public Vector2 pixelOffset;
-	public Camera uiCamera;
 	public bool runOnlyOnce = true;
 }
 
 public class UIRoot : MonoBehaviour
 {
-	public enum Scaling { PixelPerfect, FixedSize, FixedSizeOnMobiles }
-	public Scaling scalingStyle = Scaling.FixedSize;
 	public int manualHeight = 720;
-	public int minimumHeight = 320;
-	public int maximumHeight = 1536;
 	public int activeHeight { get { return manualHeight; } }
 
 	/// <summary>As NGUI does: the UI's pixels are scaled so that the active height fills the screen's two units.</summary>
@@ -263,8 +245,6 @@ public class UIButton : UIWidget
 	public static UIButton current;
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 	public bool isEnabled = true;
-	public Color defaultColor = Color.white;
-	public string normalSprite;
 
 	void OnClick()
 	{
@@ -306,7 +286,6 @@ public class UICamera : MonoBehaviour
 	public delegate void OnScreenResize();
 	public static OnScreenResize onScreenResize;
 	public static GameObject hoveredObject;
-	public static Camera currentCamera;
 
 	/// <summary>What NGUI does on a tap: the OnClick message to the object.</summary>
 	public static void Click(GameObject go)
@@ -347,7 +326,6 @@ public static class Localization
 	static Dictionary<string, string[]> table;
 	static string[] languages = { "English" };
 	public static string language { get; set; } = "English";
-	public static string[] knownLanguages { get { Load(); return languages; } }
 
 	static void Load()
 	{

@@ -23,7 +23,6 @@ public class StoreKitProduct
 public class StoreKitTransaction
 {
 	public string productIdentifier;
-	public string transactionIdentifier;
 	public string base64EncodedTransactionReceipt;
 	public int quantity = 1;
 	public override string ToString() { return string.Format("<StoreKitTransaction> ID: {0}, quantity: {1}", productIdentifier, quantity); }

@@ -12,8 +12,6 @@ using System.Linq;
 namespace UnityEngine
 {
 	public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21 }
-	public enum AudioSpeakerMode { Raw, Mono, Stereo, Quad, Surround, Mode5point1, Mode7point1, Prologic }
-	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 
 	public sealed class AudioClip : Object
 	{
@@ -22,7 +20,6 @@ namespace UnityEngine
 		public int channels { get; private set; }
 		public int frequency { get; private set; }
 		public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
-		public bool isReadyToPlay { get { return true; } }
 
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool _3D, bool stream)
 		{
@@ -65,7 +62,6 @@ namespace UnityEngine
 	{
 		public float cutoffFrequency { get; set; } = 5000f;
 		public float lowpassResonanceQ { get; set; } = 1f;
-		public float lowpassResonaceQ { get { return lowpassResonanceQ; } set { lowpassResonanceQ = value; } }
 		float[] state = new float[4];
 
 		/// <summary>A two-pole resonant low pass, per channel.</summary>
@@ -98,16 +94,10 @@ namespace UnityEngine
 		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 		public bool bypassEffects { get; set; }
-		public bool ignoreListenerPause { get; set; }
-		public bool ignoreListenerVolume { get; set; }
 		public int priority { get; set; } = 128;
 		public float panStereo { get; set; }
 		public float pan { get { return panStereo; } set { panStereo = value; } }
-		public float spatialBlend { get; set; }
-		public float dopplerLevel { get; set; } = 1f;
-		public float minDistance { get; set; } = 1f;
 		public float maxDistance { get; set; } = 500f;
-		public AudioRolloffMode rolloffMode { get; set; }
 
 		internal double position;          // in clip samples
 		internal bool playing, paused;
@@ -150,7 +140,6 @@ namespace UnityEngine
 	public static class AudioSettings
 	{
 		public static int outputSampleRate { get; set; } = 44100;
-		public static AudioSpeakerMode speakerMode { get; set; } = AudioSpeakerMode.Stereo;
 		/// <summary>The audio clock follows virtual time.</summary>
 		public static double dspTime { get { return Engine.time; } }
 		public static int BufferLength { get; set; } = 512;

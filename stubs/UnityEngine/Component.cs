@@ -44,7 +44,6 @@ namespace UnityEngine
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
-		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 		public Light light { get { return GetComponent<Light>(); } }
 	}
@@ -63,14 +62,12 @@ namespace UnityEngine
 			}
 		}
 		internal void SetEnabledRaw(bool value) { isEnabled = value; }
-		public bool isActiveAndEnabled { get { return isEnabled && gameObject.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
 	{
 		internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 		internal bool started;
-		public bool useGUILayout { get; set; } = true;
 
 		/// <summary>Unity's serializer gives a script's serialized arrays and lists an empty value, never null.</summary>
 		protected MonoBehaviour()
@@ -153,7 +150,6 @@ namespace UnityEngine
 	{
 		public bool isDone { get; internal set; } = true;
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
 		public int priority { get; set; }
 	}
 

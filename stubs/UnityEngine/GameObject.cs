@@ -32,7 +32,6 @@ namespace UnityEngine
 		public Transform transform { get { return (Transform)components[0]; } }
 		public GameObject gameObject { get { return this; } }
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 		public string tag { get { return objectTag; } set { objectTag = value ?? "Untagged"; } }
 		public bool CompareTag(string t) { return objectTag == t; }
 		public bool activeSelf { get { return selfActive; } }
@@ -171,7 +170,6 @@ namespace UnityEngine
 	}
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
 	/// <summary>Calls the engine's messages (Awake, Update, OnClick, …) by name, as Unity does.</summary>
 	public static class Messages

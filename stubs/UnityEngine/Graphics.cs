@@ -9,14 +9,12 @@ using System.Linq;
 namespace UnityEngine
 {
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
 	public enum TextureWrapMode { Repeat, Clamp }
 
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
-		public FilterMode filterMode { get; set; }
 		public TextureWrapMode wrapMode { get; set; }
 	}
 
@@ -97,7 +95,6 @@ namespace UnityEngine
 			get { if (own == null) { own = shared != null ? (Mesh)shared.CloneAsset() : new Mesh(); shared = own; } return own; }
 			set { own = value; shared = value; }
 		}
-		public Mesh sharedMesh { get { return shared; } set { shared = value; own = null; } }
 		void IAfterClone.AfterClone(Component source) { own = null; }
 	}
 
@@ -108,19 +105,12 @@ namespace UnityEngine
 		public Material material { get { return mats[0]; } set { mats[0] = value; } }
 		public Material sharedMaterial { get { return mats[0]; } set { mats[0] = value; } }
 		public Material[] materials { get { return mats; } set { mats = value; } }
-		public Material[] sharedMaterials { get { return mats; } set { mats = value; } }
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; }
 	}
 	public class MeshRenderer : Renderer { }
-	public class LineRenderer : Renderer { }
 	public class SpriteRenderer : Renderer
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
-		public bool flipY { get; set; }
 	}
 
 	public class Sprite : Object
@@ -137,8 +127,6 @@ namespace UnityEngine
 	}
 
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum TextAlignment { Left, Center, Right }
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
 	public class TextMesh : Component
 	{
@@ -146,17 +134,13 @@ namespace UnityEngine
 		public Color color { get; set; } = Color.white;
 		public Font font { get; set; }
 		public int fontSize { get; set; }
-		public FontStyle fontStyle { get; set; }
 		public float characterSize { get; set; } = 1f;
 		public TextAnchor anchor { get; set; }
-		public TextAlignment alignment { get; set; }
-		public float offsetZ { get; set; }
 	}
 
 	public class Light : Behaviour
 	{
 		public Color color { get; set; } = Color.white;
-		public float intensity { get; set; } = 1f;
 		public float range { get; set; } = 10f;
 	}
 
@@ -165,13 +149,8 @@ namespace UnityEngine
 		bool playing;
 		public bool isPlaying { get { return playing; } }
 		public bool loop { get; set; } = true;
-		public float emissionRate { get; set; } = 10f;
 		public bool enableEmission { get; set; } = true;
 		public Color startColor { get; set; } = Color.white;
-		public float startSize { get; set; } = 1f;
-		public float startSpeed { get; set; } = 5f;
-		public float startLifetime { get; set; } = 5f;
-		public int particleCount { get { return 0; } }
 		public void Play() { playing = true; }
 		public void Play(bool withChildren) { playing = true; }
 		public void Stop() { playing = false; }
@@ -198,7 +177,6 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
 	}
 
 	public class BoxCollider : Collider
@@ -227,13 +205,6 @@ namespace UnityEngine
 		}
 	}
 
-	public class Rigidbody : Component
-	{
-		public Vector3 velocity { get; set; }
-		public bool isKinematic { get; set; }
-		public bool useGravity { get; set; } = true;
-	}
-
 	public static class Physics
 	{
 		public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray, out hit, float.PositiveInfinity); }
@@ -253,20 +224,14 @@ namespace UnityEngine
 		}
 	}
 
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	/// <summary>An orthographic camera maps the screen onto its size around its position; a perspective one casts from its position.</summary>
 	public class Camera : Behaviour
 	{
 		public bool orthographic { get; set; } = true;
 		public float orthographicSize { get; set; } = 1f;
 		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public float depth { get; set; }
-		public int cullingMask { get; set; } = -1;
 		public Color backgroundColor { get; set; }
-		public CameraClearFlags clearFlags { get; set; }
 		public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 		public static Camera main { get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")); } }
@@ -305,7 +270,6 @@ namespace UnityEngine
 		public float length { get { return clip.length; } }
 		public float time { get; set; }
 		public float speed { get; set; } = 1f;
-		public float normalizedTime { get { return length > 0 ? time / length : 1f; } set { time = value * length; } }
 		public bool enabled { get; set; }
 		public WrapMode wrapMode { get; set; }
 		public float weight { get; set; } = 1f;

@@ -15,10 +15,7 @@ namespace UnityEngine
 		public static float timeSinceLevelLoad { get { return (float)(Engine.time - Engine.levelLoadTime); } }
 		public static float deltaTime { get { return Engine.FrameDelta * Engine.timeScale; } }
 		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float unscaledDeltaTime { get { return Engine.FrameDelta; } }
 		public static float unscaledTime { get { return (float)Engine.unscaledTime; } }
-		public static float fixedDeltaTime { get { return Engine.FrameDelta; } set { } }
-		public static float fixedTime { get { return time; } }
 		public static float realtimeSinceStartup { get { return (float)Engine.unscaledTime; } }
 		public static int frameCount { get { return Engine.frameCount; } }
 		public static float timeScale { get { return Engine.timeScale; } set { Engine.timeScale = value; } }
@@ -108,17 +105,9 @@ namespace UnityEngine
 		}
 		/// <summary>Points persistentDataPath (and PlayerPrefs) at another folder.</summary>
 		public static void SetDataPath(string path) { dataPath = path; Directory.CreateDirectory(path); PlayerPrefs.Reload(); }
-		public static string temporaryCachePath { get { return Path.Combine(persistentDataPath, "cache"); } }
-		public static string streamingAssetsPath { get { return Path.Combine(persistentDataPath, "StreamingAssets"); } }
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.IPhonePlayer;
-		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return true; } }
 		public static bool isPlaying { get { return true; } }
 		public static string version { get { return "1.0"; } }
-		public static string unityVersion { get { return "4.6.0"; } }
-		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-		public static int targetFrameRate { get; set; } = 60;
-		public static bool runInBackground { get; set; }
 		/// <summary>The stand-in is on line unless a test says otherwise.</summary>
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static void OpenURL(string url) { OpenedURLs.Add(url); Debug.Log("OpenURL " + url); }
@@ -134,14 +123,11 @@ namespace UnityEngine
 			ResourceFiles.LoadScene(name);
 		}
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { ResourceFiles.LoadScene(name); return new AsyncOperation(); }
-		public static int loadedLevel { get { return 0; } }
 	}
 
 	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum SystemLanguage { English = 10, Finnish = 13, French = 14, German = 15, Japanese = 22, Korean = 23, Russian = 30, Spanish = 34, Unknown = 42 }
 	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
-	public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
 
 	public struct Resolution
 	{
@@ -152,28 +138,17 @@ namespace UnityEngine
 	{
 		public static int width { get; set; } = 640;
 		public static int height { get; set; } = 1136;
-		public static float dpi { get { return 326f; } }
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-		public static bool autorotateToPortrait { get; set; }
-		public static bool autorotateToPortraitUpsideDown { get; set; }
-		public static bool autorotateToLandscapeLeft { get; set; }
-		public static bool autorotateToLandscapeRight { get; set; }
-		public static int sleepTimeout { get; set; }
 		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
 		public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
 		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; }
 	}
 
-	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
-
 	public static class SystemInfo
 	{
 		public static string deviceModel { get; set; } = "iPhone7,2";
 		public static string deviceName { get; set; } = "Stand-in iPhone";
-		public static string deviceUniqueIdentifier { get; set; } = "00000000-0000-0000-0000-000000000000";
 		public static string operatingSystem { get; set; } = "iPhone OS 8.1";
-		public static int systemMemorySize { get { return 1024; } }
-		public static int processorCount { get { return 2; } }
 	}
 
 	public enum iPhoneGeneration
@@ -191,7 +166,7 @@ namespace UnityEngine
 	public struct Touch
 	{
 		public int fingerId;
-		public Vector2 position, deltaPosition;
+		public Vector2 position;
 		public TouchPhase phase;
 		public int tapCount;
 	}
@@ -237,8 +212,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
 		public static int touchCount { get { return touches.Count; } }
 		public static Touch GetTouch(int index) { return touches[index]; }
-		public static bool multiTouchEnabled { get; set; }
-		public static Vector3 acceleration { get { return Vector3.zero; } }
 	}
 
 	public enum KeyCode
@@ -254,11 +227,6 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
@@ -271,6 +239,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Profiling
 {
+	// what `using UnityEngine.Profiling;` names; nothing in it is called
 	public static class Profiler
 	{
 	}
@@ -292,17 +261,12 @@ namespace UnityEngine
 	{
 		public DateTime fireDate { get; set; }
 		public string alertBody { get; set; }
-		public string alertAction { get; set; }
-		public int applicationIconBadgeNumber { get; set; }
-		public bool hasAction { get; set; } = true;
-		public string soundName { get; set; }
 	}
 
 	public static class NotificationServices
 	{
 		static readonly List<LocalNotification> scheduled = new List<LocalNotification>();
 		public static LocalNotification[] scheduledLocalNotifications { get { return scheduled.ToArray(); } }
-		public static int localNotificationCount { get { return 0; } }
 		public static void ScheduleLocalNotification(LocalNotification notification) { scheduled.Add(notification); }
 		public static void CancelAllLocalNotifications() { scheduled.Clear(); }
 		public static void ClearLocalNotifications() { }

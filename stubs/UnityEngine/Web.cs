@@ -20,10 +20,8 @@ namespace UnityEngine
 		public string error { get; private set; }
 		public bool isDone { get { return true; } }
 		public float progress { get { return 1f; } }
-		public float uploadProgress { get { return 1f; } }
 		public byte[] bytes { get { return data ?? new byte[0]; } }
 		public string text { get { return data == null ? "" : Encoding.UTF8.GetString(data); } }
-		public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
 		public override bool keepWaiting { get { return false; } }
 
 		public WWW(string url) : this(url, null, null) { }
@@ -65,7 +63,6 @@ namespace UnityEngine
 			clip.SetData(samples, 0);
 			return clip;
 		}
-		public AudioClip audioClip { get { return GetAudioClip(false); } }
 		public Texture2D texture { get { return new Texture2D(1, 1); } }
 
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
