@@ -167,4 +167,20 @@ public class PlayAlongTests
 		Assert.Equal(1, statistics.eventFretsHeatMap[5][0]);
 		TestEngine.Assert.NoErrors();
 	}
+
+	// J18's difficulty, which loading an exercise logs: slow notes on open strings are easier than fast changing chords
+	[Fact]
+	public void FastChangingChordsAreHarderThanSlowOpenStringsWithinZeroToFifteen()
+	{
+		TestEngine.Fresh();
+		string easy = Head, hard = Head;
+		for (int i = 0; i < 4; i++) easy += Note(i + 1, 2 * i, i, 0);
+		string[] shapes = { "-1,3,2,0,1,0", "3,2,0,0,0,3", "-1,0,2,2,2,0", "0,2,2,1,0,0" };
+		for (int i = 0; i < 16; i++)
+			hard += "[event" + (i + 1) + "]\ntype=1\ntime=" + i * 96 + "\nduration=96\nLH=" + shapes[i % 4] + "\nRH=2,2,2,2,2,2\nF=-1,-1,-1,-1,-1,-1\n";
+		float easyEstimate = Start(easy).getExerciseDifficultyEstimate();
+		float hardEstimate = Start(hard).getExerciseDifficultyEstimate();
+		Assert.InRange(easyEstimate, 0f, hardEstimate - 1f);
+		Assert.InRange(hardEstimate, easyEstimate, 15f);
+	}
 }

@@ -28,8 +28,8 @@ public class ExerciseSong : MonoBehaviour
 	private int					lastBufferInfoTimeStampSamples_;
 	private float[]				playbackDataBuffer_ = null;
 	private float 				songPlaybackStartTime_;
-	public float				defaultMicSpottingDistanceTime_;
-	public float				defaultMicSpottingDistanceTimeExtra_;
+	public float				defaultMicSpottingDistanceTime_ = 57f; // with the next, the offset and scale of ExerciseDifficulty's weights
+	public float				defaultMicSpottingDistanceTimeExtra_ = 1f;
 	private int					nextMetaEventId_;
 	public float				lastPlaybackToMicDelayCountFrames_ = 0f;
 	public float 				timeOutsideExerciseProcessing_ = 0f;
