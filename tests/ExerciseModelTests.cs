@@ -92,4 +92,16 @@ public class ExerciseModelTests
 		Assert.Contains("\\time 4/4", lily);
 		Assert.Contains("\\version", lily);
 	}
+
+	[Fact]
+	public void ATripletEndingTheSongClosesItsTupletAndTheNextExportStartsWithoutIt()
+	{
+		var text = new StringBuilder(Song);
+		int[] durations = { 192, 192, 192, 64, 64, 64 };
+		for (int i = 0, time = 0; i < durations.Length; time += durations[i++])
+			text.Append(Event(i + 1, "type=1\ntime=" + time + "\nduration=" + durations[i] + "\nLH=-1,-1,-1,-1,1,-1\nRH=3,3,3,3,3,3\nF=-1,-1,-1,-1,-1,-1"));
+		string first = EditorSongToLilypondConverter.ConvertEditorSongToLilypondSource(Load(text.ToString()));
+		Assert.Contains("c''4 c''4 c''4 \\tuplet 3/2 {c''8 c''8 c''8 }\n}", first);
+		Assert.Equal(first, EditorSongToLilypondConverter.ConvertEditorSongToLilypondSource(Load(text.ToString())));
+	}
 }

@@ -111,6 +111,9 @@ public class EditorSongToLilypondConverter
             }
         }
 
+        if (lastSetTuplet > 0)
+            sb.Append("}");
+        lastSetTuplet = -1;
         sb.Append("\n}\n");
         sb.Append("\\version \"2.18.2\"\n");
         return sb.ToString();
