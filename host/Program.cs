@@ -1,7 +1,7 @@
 // The player: does the engine's part for the app. It loads a scene, runs frames in virtual time, at most as fast
 // as real time passes (as a device does: the song clock reads the system clock), and reads commands from a
 // script or standard input, one a line:
-//   wait <seconds> · click <object path> · slide <object path> <value> · key <KeyCode> · touch <x> <y>
+//   wait <seconds> · click <object path> · slide <object path> <value> · type <object path> <text> · key <KeyCode> · touch <x> <y>
 //   gui <button text> · show [object path] · quit
 using System;
 using System.Globalization;
@@ -51,6 +51,14 @@ static class Player
 				int space = arg.LastIndexOf(' ');
 				var slider = Find(arg.Substring(0, space)).GetComponent<UISlider>();
 				slider.value = float.Parse(arg.Substring(space + 1), CultureInfo.InvariantCulture);
+				break;
+			}
+			case "type":
+			{
+				// the path is the longest part before a space that names an active object; the rest is typed into its label
+				int space = arg.LastIndexOf(' ');
+				while (space > 0 && GameObject.Find(arg.Substring(0, space)) == null) space = arg.LastIndexOf(' ', space - 1);
+				Find(arg.Substring(0, space)).GetComponent<UILabel>().text = arg.Substring(space + 1);
 				break;
 			}
 			case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg)); break;

@@ -29,4 +29,19 @@ public class ChromaTests
 		var e = chroma.Extract(Tone(164.81, 22050, 4096), 22050, 2048, 1024);
 		Assert.Equal(4, Peak(e, 1));   // E
 	}
+
+	[Fact]
+	public void OnAGridOfWholeSemitonesAToneIsMostSalientAtItsPitch()
+	{
+		// candidate pitches MIDI 40 to 76, one a semitone: the top filters reach past the analysed spectrum
+		var pitches = Enumerable.Range(40, 37).Select(m => (float)(440 * Math.Pow(2, (m - 69) / 12.0))).ToArray();
+		var salience = new Salience(22050, 2048);
+		salience.muutaPaivityksenRajaTaajuustasoa(0f);
+		var sfc = new float[pitches.Length];
+		foreach (int midi in new[] { 50, 55 })
+		{
+			salience.KaynnistaAnalyysi(sfc, Tone(pitches[midi - 40], 22050, 2048), 2048, null, pitches);
+			Assert.Equal(midi, 40 + Array.IndexOf(sfc, sfc.Max()));
+		}
+	}
 }

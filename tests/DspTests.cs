@@ -137,6 +137,33 @@ public class DspTests
 	}
 
 	[Fact]
+	public void AKeyIsUpForOneFrameOnly()
+	{
+		TestEngine.Fresh();
+		new GameObject("Keyboard").AddComponent<KeyboardController>();
+		var on = new List<int>();
+		var off = new List<int>();
+		KeyboardController.Action<int> noteOn = on.Add, noteOff = off.Add;
+		KeyboardController.NoteOn += noteOn;
+		KeyboardController.NoteOff += noteOff;
+		try
+		{
+			// an octave up once, then Y, the 22nd key: MIDI 24 + 12 + 21
+			Input.PressKey(KeyCode.Period);
+			Engine.Run(0.3f);
+			Input.PressKey(KeyCode.Y);
+			Engine.Run(0.3f);
+		}
+		finally
+		{
+			KeyboardController.NoteOn -= noteOn;
+			KeyboardController.NoteOff -= noteOff;
+		}
+		Assert.Equal(new[] { 57 }, on);
+		Assert.Equal(new[] { 57 }, off);
+	}
+
+	[Fact]
 	public void PlayedAtHalfSpeedATonekeepsItsPitch()
 	{
 		TestEngine.Fresh();

@@ -68,18 +68,27 @@ public class TuningTests
 		// the low string down to D2 (MIDI 38, the sixth note of the list)
 		UICamera.Click(window.transform.Find("Instrument/Guitar(Clone)/Buttons/0").gameObject);
 		UICamera.Click(window.transform.Find("Notes/Grid/af").gameObject);
-		window.transform.Find("SavePopUp/Name").GetComponent<UILabel>().text = "DropD";
+		// the name as NGUI's input leaves it in its label while the user types
+		window.transform.Find("SavePopUp/Name").GetComponent<UILabel>().text = "Drop D";
 		UICamera.Click(window.transform.Find("Back").gameObject);
 		UICamera.Click(window.transform.Find("SavePopUp/Save").gameObject);
 		Engine.Run(0.3f);
-		Assert.Equal("d0b_DropD", PlayerPrefs.GetString("CurrentTuningSet"));
-		Assert.Equal("d0b_DropD", PlayerPrefs.GetString("CustomT_0_Name"));
+		Assert.Equal("d0b_Drop D", PlayerPrefs.GetString("CurrentTuningSet"));
+		Assert.Equal("d0b_Drop D", PlayerPrefs.GetString("CustomT_0_Name"));
 		Assert.Equal(38, PlayerPrefs.GetInt("CustomT_0_Midi0"));
 		Assert.Equal("D A D G B E", Letters(tuner));
 
+		// a later run keeps it, applied and listed under its name
+		PlayerPrefs.Save();
+		Engine.Reset();
+		ShellTests.StartApp();
+		tuner = GUIChooser.Instance.root;
+		Assert.Equal("D A D G B E", Letters(tuner));
+		Assert.Equal("DROP D", tuner.displayTitle.text);
 		OpenList();
-		var row = ShellTests.At(List + "d0b_DropD");
+		var row = ShellTests.At(List + "d0b_Drop D");
 		Assert.True(row.activeSelf);
+		Assert.Equal("Drop D", row.transform.Find("Title").GetComponent<UILabel>().text);
 		UICamera.Click(row.transform.Find("Delete").gameObject);
 		UICamera.Click(ShellTests.At("Tuner/Menus/TuningList(Clone)/DeleteWindow/Yes"));
 		Assert.Equal("empty", PlayerPrefs.GetString("CustomT_0_Name"));

@@ -183,7 +183,8 @@ namespace UnityEngine
 		{
 			Engine.FrameStart += () =>
 			{
-				// what was pressed for one frame is released in the next
+				// what was pressed for one frame is released in the next, and up for that frame only
+				up.Clear();
 				foreach (var k in down) up.Add(k);
 				down.Clear();
 				mouseDown = false;
@@ -194,7 +195,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>The key is down during the next frame, and up in the one after.</summary>
-		public static void PressKey(KeyCode key) { next.Enqueue(() => { up.Remove(key); down.Add(key); }); }
+		public static void PressKey(KeyCode key) { next.Enqueue(() => down.Add(key)); }
 		/// <summary>A touch (and mouse press) at the screen point during the next frame.</summary>
 		public static void PressTouch(Vector2 point)
 		{

@@ -103,7 +103,8 @@ namespace Drasaren.FFT
 			for (int i = 0; i < count; i++) destination[i] = (float)Math.Sqrt(source[i]);
 		}
 
-		/// <summary>TO[i] = sum over k from maxFilters*i to end[i]-1 of bandwidth[k] * max(spectrum[lowBin[k]..highBin[k]]).</summary>
+		/// <summary>TO[i] = sum over k from maxFilters*i to end[i]-1 of bandwidth[k] * max(spectrum[lowBin[k]..highBin[k]]),
+		/// the bins past the spectrum's end left out.</summary>
 		public static void calcLambdaWithIndexTables_C(float[] TO, int count, int maxFilters, int[] end, float[] spectrum, float[] bandwidth, int[] highBin, int[] lowBin)
 		{
 			for (int i = 0; i < count; i++)
@@ -112,7 +113,7 @@ namespace Drasaren.FFT
 				for (int k = maxFilters * i; k < end[i]; k++)
 				{
 					float max = 0f;
-					for (int b = lowBin[k]; b <= highBin[k]; b++) if (spectrum[b] > max) max = spectrum[b];
+					for (int b = lowBin[k]; b <= highBin[k] && b < spectrum.Length; b++) if (spectrum[b] > max) max = spectrum[b];
 					sum += bandwidth[k] * max;
 				}
 				TO[i] = sum;
