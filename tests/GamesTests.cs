@@ -161,4 +161,96 @@ public class GamesTests
 		Assert.Equal(GUIChooser.ToolType.Shop, GUIChooser.Instance.GetPressedTool());
 		TestEngine.Assert.NoErrors();
 	}
+
+	// A strum of the chord as its diagram has it: every string a decaying tone with a quieter octave.
+	static float[] Strum(Diagrams.Chords chord, double seconds)
+	{
+		int[] open = { 64, 59, 55, 50, 45, 40 };
+		var hz = Enumerable.Range(0, 6).Where(s => chord.strings[s] >= 0)
+			.Select(s => 440 * Math.Pow(2, (open[s] + chord.strings[s] + Math.Max(0, chord.fret - 1) - 69) / 12.0)).ToArray();
+		return Enumerable.Range(0, (int)(44100 * seconds)).Select(i =>
+		{
+			double t = i / 44100.0;
+			return (float)(hz.Sum(f => 0.06 * Math.Exp(-2 * t) * (Math.Sin(2 * Math.PI * f * t) + 0.25 * Math.Sin(4 * Math.PI * f * t))));
+		}).ToArray();
+	}
+
+	class Signal : Diagrams.GuitarSignal
+	{
+		public int correct, wrong;
+		public Diagrams.Chords presentChord { get; set; }
+		public void Correct() { correct++; }
+		public void Wrong() { wrong++; }
+		public void HighLightString(int str, Color color) { }
+	}
+
+	[Fact]
+	public void TheListenerHearsEachChordOfPack0AsItselfAndNotAsAnother()
+	{
+		string wav = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wav");
+		TestEngine.Fresh();
+		var pack = new GameObject("Diagrams").AddComponent<Diagrams>();
+		var chords = Enumerable.Range(1, 4).Select(i => pack.GetChord(0, i)).ToList();
+		Wav.Write(wav, chords.SelectMany(c => Strum(c, 2)).ToArray(), 44100, 1);
+		try
+		{
+			StartGames(wav);
+			var listener = new GameObject("Listener").AddComponent<GuitarSignalProcessor>();
+			var signal = new Signal();
+			listener.Init(signal);
+			listener.AddChords(chords);
+			for (int k = 0; k < chords.Count; k++)
+			{
+				// while chord k sounds, another one is asked for, then chord k itself
+				signal.presentChord = chords[(k + 1) % chords.Count];
+				Engine.Run(0.9f);
+				Assert.Equal(k, signal.correct);
+				Assert.True(signal.wrong > 0, chords[k].name + " played while " + signal.presentChord.name + " is asked for is not answered wrong");
+				signal.presentChord = chords[k];
+				Engine.Run(1.1f);
+				Assert.True(k + 1 == signal.correct, chords[k].name + " is not heard as itself");
+				signal.wrong = 0;
+			}
+			TestEngine.Assert.NoErrors();
+		}
+		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
+	}
+
+	[Fact]
+	public void Game6HearsTheChordsToPlayInTurnAndTheNamesMoveOn()
+	{
+		string silence = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wav");
+		string wav = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wav");
+		Wav.Write(silence, new float[44100], 44100, 1);
+		try
+		{
+			var diagrams = StartGames(silence);
+			UICamera.Click(ShellTests.At("Games/PackScreen/Packs/Types/6"));
+			UICamera.Click(ShellTests.At("Games/PackScreen/Packs/Levels/0"));
+			var pack = Enumerable.Range(1, 4).Select(i => diagrams.GetChord(0, i)).ToList();
+			var shown = Enumerable.Range(0, 5).Select(i => pack.First(c => c.name == Label(Game + "Diagram6/" + i + "/Name"))).ToList();
+			// the player plays another chord first, then the five shown in turn, a second each
+			var played = new[] { pack.First(c => c.name != shown[0].name) }.Concat(shown);
+			Wav.Write(wav, new float[44100].Concat(played.SelectMany(c => Strum(c, 1))).ToArray(), 44100, 1);
+			Environment.SetEnvironmentVariable("UNITY_MICROPHONE", wav);
+			GameObject.Find("MicSignalProcessor").GetComponent<Drasaren.Microphone.MicSignalFeeder>().StopMicCapture();
+			Engine.Run(2f);
+			Assert.Equal("Play the chords as fast as you can", Label("Games/Root/Counter/Text"));
+			UICamera.Click(ShellTests.At("Games/Root/Counter"));
+			Engine.Run(1.5f);
+			Assert.Equal("0", Label(Game + "UpPanel/Score"));
+			for (int heard = 1; heard <= 5; heard++)
+			{
+				for (int frame = 0; frame < 90 && Label(Game + "UpPanel/Score") != heard.ToString(); frame++) Engine.Step();
+				Assert.Equal(heard.ToString(), Label(Game + "UpPanel/Score"));
+				// the labels show the chords still to play: the one played is gone, a new one has come
+				var toPlay = diagrams.diagram6thGame.chordList.Select(c => c.name).OrderBy(n => n);
+				Assert.Equal(toPlay, Enumerable.Range(0, 5).Select(i => Label(Game + "Diagram6/" + i + "/Name")).OrderBy(n => n));
+			}
+			Engine.Run(1f);
+			Assert.Equal("5", Label(Game + "UpPanel/Score"));
+			TestEngine.Assert.NoErrors();
+		}
+		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
+	}
 }

@@ -232,6 +232,9 @@ public class Diagrams : MonoBehaviour {
 				diagram5thGame.gameObject.SetActive (false);
 				diagram6thGame.gameObject.SetActive (true);
 
+				currentDiagram = diagram6thGame;
+				diagram6thGame.chordList.Clear ();
+				GamesWithGuitarSpeedTest ();
 				diagram6thGame.Reset ();
 				buttons.DisableAllButtons();
 				combos [0].transform.parent.gameObject.SetActive (false);
@@ -253,7 +256,7 @@ public class Diagrams : MonoBehaviour {
 	}
 
 	public void StopGame(bool disableMic) {
-		if (Games.gameType == 4 || Games.gameType == 5) {
+		if (Games.gameType >= 4) {
 			guitarSignalProcessor.StopGame (disableMic);
 		}
 	}
@@ -275,6 +278,7 @@ public class Diagrams : MonoBehaviour {
 				guitarSignalProcessor.Init (diagram5thGame);
 				break;
 			case 6:
+				guitarSignalProcessor.Init (diagram6thGame);
 				break;
 		}
 		guitarSignalProcessor.AddChords (chordsSystem);
@@ -501,9 +505,20 @@ public class Diagrams : MonoBehaviour {
 		return ind;
 	}
 
+	//the chords to play in turn: the one played leaves, a new one (not the last again) comes at the end
 	void GamesWithGuitarSpeedTest () {
-		
-
+		List<Chords> next = diagram6thGame.chordList;
+		if (chordCount > 0) {
+			diagram6thGame.RemoveChord ();
+		}
+		while (next.Count < 5) {
+			tempChord.Clear ();
+			tempChord.AddRange (chordsSystem);
+			if (next.Count > 0) {
+				tempChord.Remove (next [next.Count - 1]);
+			}
+			diagram6thGame.AddChord (tempChord [RandomNumber (tempChord.Count)]);
+		}
 	}
 		
 	/////////////////////////////////////////////

@@ -129,7 +129,8 @@ public class GuitarSignalProcessor : MonoBehaviour
         return openStrings[s] + fret + (chord.fret == 0 ? 0 : chord.fret - 1);
     }
 
-    // Cosine of the heard chroma and the chord's pitch classes.
+    // Cosine of the heard chroma and the chord's pitch classes, each counted once for every string that plays it
+    // (G's three Gs and two Bs weigh more than its one D, as they sound).
     private static float Match(float[] heard, Diagrams.Chords chord)
     {
         float[] template = new float[12];
@@ -137,7 +138,7 @@ public class GuitarSignalProcessor : MonoBehaviour
         {
             if (chord.strings[s] >= 0)
             {
-                template[Note(chord, s) % 12] = 1f;
+                template[Note(chord, s) % 12] += 1f;
             }
         }
         float dot = 0f, heardNorm = 0f, templateNorm = 0f;
@@ -145,7 +146,7 @@ public class GuitarSignalProcessor : MonoBehaviour
         {
             dot += heard[pc] * template[pc];
             heardNorm += heard[pc] * heard[pc];
-            templateNorm += template[pc];
+            templateNorm += template[pc] * template[pc];
         }
         return heardNorm > 0f ? dot / Mathf.Sqrt(heardNorm * templateNorm) : 0f;
     }

@@ -1,12 +1,12 @@
 using UnityEngine;
 
-public class Diagram6th : MonoBehaviour
+public class Diagram6th : MonoBehaviour, Diagrams.Diagram, Diagrams.GuitarSignal
 {
     public Diagrams diagrams;
     public UILabel[] chordName;
     
-    private Diagrams.Chords presentChord;
-    System.Collections.Generic.List<Diagrams.Chords> chordList;
+    public Diagrams.Chords presentChord { get; set; }
+    public System.Collections.Generic.List<Diagrams.Chords> chordList;
     
     string[] animationNames = { "ZeroToMinusOne", "OneToZero", "TwoToOne", "ThreeToTwo", "FourToThree" };
 
@@ -35,7 +35,7 @@ public class Diagram6th : MonoBehaviour
         chordList.RemoveAt(0);
     }
     
-    private void Correct()
+    public void Correct()
     {
         step++;
         if(step > 4)
@@ -58,6 +58,7 @@ public class Diagram6th : MonoBehaviour
     
     public void Reset()
     {
+        step = -1;
         if(chordList != null && chordList.Count > 0)
         {
             for(int i=0; i<chordList.Count; i++)
@@ -67,23 +68,37 @@ public class Diagram6th : MonoBehaviour
         }
     }
     
-    public void Present()
+    public void Present(Diagrams.Chords chord, int index)
     {
         ChangeDiagram();
     }
     
     public void ChangeDiagram()
     {
-        int index = step-1;
+        int index = step;
         if(index < 0)
         {
             index = 4;
         }
         chordName[index].text = chordList[4].name;
-        ListenChord(chordList[index]);
+        ListenChord(chordList[0]);
     }
     
     private void ListenChord(Diagrams.Chords chord)
+    {
+        presentChord = chord;
+    }
+
+    public void Shake()
+    {
+    }
+
+    public void Wrong()
+    {
+        diagrams.WrongAnswer();
+    }
+
+    public void HighLightString(int str, Color color)
     {
     }
     
