@@ -103,6 +103,32 @@ public class PlayAlongTests
 	}
 
 	[Fact]
+	public void NotesPlayedOverStringsThatStillSoundAreHeard()
+	{
+		// the open strings up and down, a note every half second from 1 s, each left ringing for 1.5 s; the sixth is
+		// played 0.1 s early, the ninth a fourth too high
+		int[] strings = { 0, 1, 2, 3, 4, 5, 4, 3, 2, 1, 0, 1 };
+		sbyte[] open = { 40, 45, 50, 55, 59, 64 };
+		var evaluator = new Drasaren.WelEvaluator.WelEvaluator(24000f);
+		var microphone = new float[24000 * 9];
+		for (int k = 0; k < strings.Length; k++)
+		{
+			var frets = Enumerable.Range(0, 6).Select(s => (sbyte)(s == strings[k] ? 0 : -1)).ToArray();
+			var actions = frets.Select(f => f < 0 ? Drasaren.WelEvaluator.ActionType.none : Drasaren.WelEvaluator.ActionType.down).ToArray();
+			evaluator.addChord(1f + 0.5f * k, 0.5f, frets, actions, new sbyte[6], "", "", null, false);
+			double hz = 440 * Math.Pow(2, (open[strings[k]] + (k == 8 ? 5 : 0) - 69) / 12.0);
+			int from = (int)((1.0 + 0.5 * k - (k == 5 ? 0.1 : 0)) * 24000);
+			for (int i = 0; i < 36000; i++) microphone[from + i] += (float)(0.4 * Math.Exp(-2.0 * i / 24000) * Math.Sin(2 * Math.PI * hz * i / 24000));
+		}
+		for (int chunk = 0; chunk < 450; chunk++)
+		{
+			evaluator.updateWithLatestMicAudio(microphone.Skip(chunk * 480).Take(480).ToArray(), 480, (chunk + 1) * 882, Drasaren.WelEvaluator.EvaluationMode.performingExercise, null, 44100);
+		}
+		Assert.Equal(Enumerable.Range(0, 12).Select(k => k != 8), evaluator.chordInfos.Take(12).Select(e => e.evaluated && e.score > 70f));
+		Assert.InRange(evaluator.chordInfos[5].detectedOnsetTime, 3.35f, 3.45f);
+	}
+
+	[Fact]
 	public void TheSongClockPlaysPausesSeeksLoopsOnMeasuresAndPlaysSlowerAtTheSamePitch()
 	{
 		TestEngine.Fresh();

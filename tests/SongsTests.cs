@@ -137,7 +137,7 @@ public class SongsTests
 	}
 
 	[Fact]
-	public void PauseRestartAndQuitDoWhatTheirButtonsSay()
+	public void PauseRestartAndQuitDoWhatTheirButtonsSayAndTheNextSongShowsItsNotesOnly()
 	{
 		OpenSongs(FirstSongPlayed(true));
 		try
@@ -168,6 +168,16 @@ public class SongsTests
 			Assert.True(ShellTests.At("Songs").activeSelf);
 			Assert.False(ShellTests.At("GamePlay").activeSelf);
 			Assert.False(MainGameplayController.Instance.InMainGamePlay);
+
+			// the next song's highway holds its own notes only
+			UICamera.Click(ShellTests.At("Songs/Song1"));
+			PlayAlongTests.RunInRealTime(1f);
+			Assert.Equal("First Frets", Label(Song + "Loading/Title"));
+			Assert.Equal(12, ExerciseAPI.GetExerciseSong().GetEventCount());
+			var frets = GameObject.Find("World/TabBlocks/Blocks").transform.Cast<Transform>().Select(b => b.Find("Note(Clone)/FretLabel").GetComponent<TextMesh>().text);
+			// First Frets fingers frets 2 and 3; Open Strings' blocks (fret 0) are gone
+			Assert.NotEmpty(frets);
+			Assert.DoesNotContain("0", frets);
 			TestEngine.Assert.NoErrors();
 		}
 		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }

@@ -149,11 +149,7 @@ namespace Drasaren.WelEvaluator
             float[] audio = Window(e.startTime - windowBefore, e.startTime + windowAfter);
             if (audio == null) return false;
             RemoveReference(audio, e.startTime - windowBefore);
-            List<int> notes = new List<int>();
-            for (int s = 0; s < e.frets.Length; s++)
-            {
-                if (e.frets[s] >= 0 && e.actions[s] != ActionType.none && e.actions[s] != ActionType.mutedStrum && e.actions[s] != ActionType.percussiveEvent) notes.Add(openStringMidiNotes[s] + e.frets[s]);
-            }
+            List<int> notes = Notes(e);
             int onset = Onset(audio);
             if (onset < 0 || notes.Count == 0) return false;
             e.detectedOnsetTime = e.startTime - windowBefore + onset / sampleRate;
@@ -162,6 +158,8 @@ namespace Drasaren.WelEvaluator
             if (notes.Count == 1)
             {
                 int midi = notes[0];
+                CancelRingingNotes(audio, Array.IndexOf(chordInfos, e, 0, numChordInfos), midi);
+                Array.Copy(audio, onset, after, 0, after.Length);
                 setMinAndMaxLevels(midi - 2, midi + 2);
                 if (!AddAudio(after, after.Length, 1) || periodicity < 0.5f) return false;
                 float heard = 69f + 12f * Mathf.Log(pitchHz / 440f, 2f);
@@ -184,6 +182,38 @@ namespace Drasaren.WelEvaluator
             return e.score > 70f;
         }
 
+        // The notes expected of an event: its played strings, not the muted or percussive ones.
+        private List<int> Notes(ExerciseEvent e)
+        {
+            List<int> notes = new List<int>();
+            for (int s = 0; s < e.frets.Length; s++)
+            {
+                if (e.frets[s] >= 0 && e.actions[s] != ActionType.none && e.actions[s] != ActionType.mutedStrum && e.actions[s] != ActionType.percussiveEvent) notes.Add(openStringMidiNotes[s] + e.frets[s]);
+            }
+            return notes;
+        }
+
+        // The notes of the two events before, which may still sound, are taken out of the audio: each sample less
+        // the one a period of such a note before it (a note whose harmonics are all the expected note's stays).
+        private void CancelRingingNotes(float[] audio, int index, int midi)
+        {
+            for (int j = index - 1; j >= 0 && j >= index - 2; j--)
+            {
+                foreach (int ringing in Notes(chordInfos[j]))
+                {
+                    float harmonic = MidiToHz(midi) / MidiToHz(ringing);
+                    if (Mathf.Abs(harmonic - Mathf.Round(harmonic)) < 0.03f * harmonic) continue;
+                    float period = sampleRate / MidiToHz(ringing);
+                    for (int i = audio.Length - 1; i - period >= 0f; i--)
+                    {
+                        float at = i - period;
+                        int before = (int)at;
+                        audio[i] -= Mathf.Lerp(audio[before], audio[before + 1], at - before);
+                    }
+                }
+            }
+        }
+
         // The chroma of a frame above its mean, scaled to 1 at its peak (0 below the mean).
         public static float[] ChromaAboveMean(Chroma chroma, float[] frame, float rate)
         {
@@ -200,18 +230,19 @@ namespace Drasaren.WelEvaluator
             return pitchClasses;
         }
 
-        // The first 10 ms block whose level rises well above the quietest before it; -1 if none is loud enough.
+        // The first 10 ms block whose level rises to twice the quietest of the three blocks before it (a pluck, also
+        // over a string that still sounds); -1 if none is loud enough.
         private int Onset(float[] audio)
         {
             int block = Mathf.Max(1, Mathf.RoundToInt(sampleRate * 0.01f));
-            float quietest = float.MaxValue;
-            for (int start = 0; start + block <= audio.Length; start += block)
+            float[] recent = { float.MaxValue, float.MaxValue, float.MaxValue };
+            for (int start = 0, b = 0; start + block <= audio.Length; start += block, b++)
             {
                 float energy = 0f;
                 for (int i = start; i < start + block; i++) energy += audio[i] * audio[i];
                 float rms = Mathf.Sqrt(energy / block);
-                if (rms > 0.02f && rms > 4f * quietest) return start;
-                quietest = Mathf.Min(quietest, rms + 1e-4f);
+                if (rms > 0.02f && rms > 2f * Mathf.Min(recent)) return start;
+                recent[b % recent.Length] = rms + 1e-4f;
             }
             return -1;
         }

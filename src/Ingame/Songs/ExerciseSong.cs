@@ -1203,7 +1203,8 @@ public class ExerciseSong : MonoBehaviour
 	public string getInstrumentType() { return PrivarenSettings.Instrument.ToString(); }
 	public int GetEventCount() { return getNumberOfTrackEvents(); }
 	public int EventCount { get { return getNumberOfTrackEvents(); } }
-	public void Stop() { stopExercise(); }
+	// Stops the song and clears its events, before another song's are loaded (its callers count the events from 0).
+	public void Stop() { stopExercise(); clearExercise(); }
 	// The exercise's length: the end of its last part (the playback runs on a second past it).
 	public float GetExerciseDuration() { return getSongPartEndTime(getNumberOfSongParts() - 1); }
 	public void SetTimingThresholds(float perfectChord, float bitLateOrEarlyChord, float perfectNote, float bitLateOrEarlyNote) { SetExerciseEventTimeOnsetThresholds(perfectChord, bitLateOrEarlyChord, perfectNote, bitLateOrEarlyNote); }
