@@ -1,17 +1,34 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Drasaren.WelEvaluator
 {
     // The evaluator's exercise: its events, and deciding from the microphone's audio whether each was played:
-    // once the song is past an event, the audio around its start is checked for the expected notes (the pitch of a
-    // single note, the chroma of a chord) and for the onset.
+    // once EvaluatorTimeScope says the song is far enough past an event, the audio around its start is checked for
+    // the expected notes (the pitch of a single note, the chroma of a chord) and for the onset; a bent note is
+    // decided by BendEvaluator, over frames of the audio's pitch salience.
     public partial class WelEvaluator
     {
         // Seconds of audio looked at before and after an event's start.
         private const float windowBefore = 0.15f, windowAfter = 0.35f;
         private const int chromaWindow = 2048;
+
+        // The frames: every frameSeconds, the pitch salience of the latest salienceWindow samples over Chroma's grid
+        // (binsPerSemitone bins a semitone from MIDI salienceLowestMidi). A rising bend is followed a bin or more a
+        // frame, so these set the slowest bend found: a whole tone rising in 14 frames (0.35 s).
+        public const float frameSeconds = 0.025f;
+        public const int binsPerSemitone = 7, salienceLowestMidi = 28;
+        private const int salienceHighestMidi = 99, salienceWindow = 2048;
+        // Seconds of a bent note that the bend evaluator follows from its onset.
+        private const float bendSeconds = 0.5f;
+        private FrameData[] frames = new FrameData[0];
+        private int framesWritten, framedUpTo;
+        private Salience salience;
+        private float[] saliencePitches, frameSamples;
+        private BendEvaluator bendEvaluator;
+        private readonly EvaluatorTimeScope timeScope = new EvaluatorTimeScope();
 
         public class EvaluationHistory
         {
@@ -78,7 +95,8 @@ namespace Drasaren.WelEvaluator
         {
             for (int i = 0; i < numChordInfos; i++) chordInfos[i].reset();
             evaluationHistory.reset();
-            micWritten = refWritten = 0;
+            micWritten = refWritten = framesWritten = framedUpTo = 0;
+            for (int f = 0; f < frames.Length; f++) frames[f].time = -1f;
         }
 
         // The song's own output, whose newest sample is delaySamples after the song's start: what of it the
@@ -119,16 +137,72 @@ namespace Drasaren.WelEvaluator
             micWritten += count;
             playbackToMicDelaySec = playbackToMicDelay_ = defaultPlaybackToMicDelaySec;
             micSongTimeAtEnd = micToPlaybackDelaySamples / rateHz - AudioInputLatencySeconds - playbackToMicDelaySec;
-            for (int i = 0; i < numChordInfos; i++)
+            AddFrames();
+            if (framesWritten == 0) return;
+            int latest = (framesWritten - 1) % frames.Length;
+            timeScope.UpdateEventsAffectedAndEventsReadyToEvaluate(marginSec, chordInfos, numChordInfos, frames, latest, 0f, 0, 1f, 0f, mode, eventIds, 2 * numChordInfos);
+            timeScope.Reset();
+            // the ready events are decided in their order, as the song's scoring counts them: a later one waits for a bend
+            int next = 0;
+            for (int i = timeScope.moveIterationIndex_ReadyToEval(mode); i >= 0; i = timeScope.moveIterationIndex_ReadyToEval(mode))
             {
+                while (next < numChordInfos && (chordInfos[next].evaluated || chordInfos[next].ignore || (eventIds != null && Array.IndexOf(eventIds, next) < 0))) next++;
+                if (i != next) continue;
                 ExerciseEvent e = chordInfos[i];
-                bool wanted = eventIds == null || Array.IndexOf(eventIds, i) >= 0;
-                if (!wanted || e.evaluated || e.ignore || micSongTimeAtEnd < e.startTime + windowAfter) continue;
-                if (mode == EvaluationMode.waitForNote && !Evaluate(e)) continue;
-                if (mode == EvaluationMode.performingExercise) Evaluate(e);
+                bool heard = EvaluateBends(e, i, latest, mode, Evaluate(e));
+                if (mode == EvaluationMode.waitForNote && !heard) continue;
                 e.evaluated = true;
                 evaluationHistory.evaluatedCount++;
             }
+        }
+
+        // A frame for every frameSeconds of the microphone's audio: the pitch salience of the latest samples, at the
+        // song time of their middle, with its strongest and mean salience (what the bend evaluator weighs them by).
+        private void AddFrames()
+        {
+            if (salience == null)
+            {
+                salience = new Salience(sampleRate, salienceWindow);
+                salience.muutaPaivityksenRajaTaajuustasoa(0f);
+                saliencePitches = new float[(salienceHighestMidi - salienceLowestMidi) * binsPerSemitone + 1];
+                for (int i = 0; i < saliencePitches.Length; i++) saliencePitches[i] = MidiToHz(salienceLowestMidi + (float)i / binsPerSemitone);
+                frames = new FrameData[Mathf.CeilToInt(3f / frameSeconds)];
+                for (int f = 0; f < frames.Length; f++) frames[f] = new FrameData { time = -1f, salience = new float[saliencePitches.Length] };
+                frameSamples = new float[salienceWindow];
+                bendEvaluator = new BendEvaluator(5, frameSeconds, bendSeconds, BendEvaluationMode.performingExercise);
+            }
+            int hop = Mathf.RoundToInt(frameSeconds * sampleRate);
+            for (; framedUpTo + hop <= micWritten; framedUpTo += hop)
+            {
+                int end = framedUpTo + hop;
+                if (end < salienceWindow || end - salienceWindow < micWritten - micHistory.Length) continue;
+                for (int i = 0; i < salienceWindow; i++) frameSamples[i] = micHistory[(end - salienceWindow + i) % micHistory.Length];
+                int f = framesWritten++ % frames.Length;
+                salience.KaynnistaAnalyysi(frames[f].salience, frameSamples, salienceWindow, null, saliencePitches);
+                frames[f].time = micSongTimeAtEnd - (micWritten - end + salienceWindow / 2) / sampleRate;
+                frames[f].windowSalienceMax = frames[f].salienceSum = frames[f].pitchFuzziness = Mathf.Max(frames[f].salience);
+                frames[f].pitchFuzzinessNorm = frames[f].salience.Average();
+            }
+        }
+
+        // An event with bends is decided by them: each bent string's pitch salience is followed from the note's onset
+        // by the bend evaluator, and the event is right when every bend was found.
+        private bool EvaluateBends(ExerciseEvent e, int index, int latest, EvaluationMode mode, bool heard)
+        {
+            bool anyBend = false, allFound = true;
+            for (int s = 0; e.expressionsForPadding != null && s < e.expressionsForPadding.Length; s++)
+            {
+                Expression bend = e.expressionsForPadding[s];
+                if (bend == null || bend.ignore || e.frets[s] < 0) continue;
+                bendEvaluator.resetEvaluatorState();
+                bendEvaluator.EvaluateBend(chordInfos, numChordInfos, index, s, latest, (latest + 1) % frames.Length, true, marginSec, bendSeconds, mode,
+                    frames, null, (openStringMidiNotes[s] + e.frets[s] - salienceLowestMidi) * binsPerSemitone, binsPerSemitone, 1f, 0f, 1f, new sbyte[e.frets.Length]);
+                anyBend = true;
+                allFound &= bend.detectionScore > 0f;
+            }
+            if (!anyBend) return heard;
+            e.score = allFound ? 100f : 0f;
+            return allFound;
         }
 
         // The samples between two song times, if the history still holds them.
@@ -136,7 +210,7 @@ namespace Drasaren.WelEvaluator
         {
             int end = micWritten - Mathf.RoundToInt((micSongTimeAtEnd - to) * sampleRate);
             int start = end - Mathf.RoundToInt((to - from) * sampleRate);
-            if (start < 0 || start < micWritten - micHistory.Length || end > micWritten) return null;
+            if (to <= from || start < 0 || start < micWritten - micHistory.Length || end > micWritten) return null;
             float[] window = new float[end - start];
             for (int i = 0; i < window.Length; i++) window[i] = micHistory[(start + i) % micHistory.Length];
             return window;
@@ -146,7 +220,7 @@ namespace Drasaren.WelEvaluator
         private bool Evaluate(ExerciseEvent e)
         {
             e.score = 0f;
-            float[] audio = Window(e.startTime - windowBefore, e.startTime + windowAfter);
+            float[] audio = Window(e.startTime - windowBefore, Mathf.Min(e.startTime + windowAfter, micSongTimeAtEnd));
             if (audio == null) return false;
             RemoveReference(audio, e.startTime - windowBefore);
             List<int> notes = Notes(e);

@@ -61,6 +61,7 @@ namespace Drasaren
                 timeBeginEval = -1f;
 
                 ignore = false;
+                evaluated = false;
                 state = 0;
                 state2 = 0;
             }
