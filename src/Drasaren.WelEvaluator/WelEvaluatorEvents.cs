@@ -149,7 +149,7 @@ namespace Drasaren.WelEvaluator
                 while (next < numChordInfos && (chordInfos[next].evaluated || chordInfos[next].ignore || (eventIds != null && Array.IndexOf(eventIds, next) < 0))) next++;
                 if (i != next) continue;
                 ExerciseEvent e = chordInfos[i];
-                bool heard = EvaluateBends(e, i, latest, mode, Evaluate(e));
+                bool heard = EvaluateBends(e, i, latest, mode, Evaluate(e, i));
                 if (mode == EvaluationMode.waitForNote && !heard) continue;
                 e.evaluated = true;
                 evaluationHistory.evaluatedCount++;
@@ -217,7 +217,7 @@ namespace Drasaren.WelEvaluator
         }
 
         // True when the expected notes were heard.
-        private bool Evaluate(ExerciseEvent e)
+        private bool Evaluate(ExerciseEvent e, int index)
         {
             e.score = 0f;
             float[] audio = Window(e.startTime - windowBefore, Mathf.Min(e.startTime + windowAfter, micSongTimeAtEnd));
@@ -227,13 +227,12 @@ namespace Drasaren.WelEvaluator
             int onset = Onset(audio);
             if (onset < 0 || notes.Count == 0) return false;
             e.detectedOnsetTime = e.startTime - windowBefore + onset / sampleRate;
+            if (notes.Count == 1) CancelRingingNotes(audio, index, notes[0]);
             float[] after = new float[Mathf.Min(chromaWindow, audio.Length - onset)];
             Array.Copy(audio, onset, after, 0, after.Length);
             if (notes.Count == 1)
             {
                 int midi = notes[0];
-                CancelRingingNotes(audio, Array.IndexOf(chordInfos, e, 0, numChordInfos), midi);
-                Array.Copy(audio, onset, after, 0, after.Length);
                 setMinAndMaxLevels(midi - 2, midi + 2);
                 if (!AddAudio(after, after.Length, 1) || periodicity < 0.5f) return false;
                 float heard = 69f + 12f * Mathf.Log(pitchHz / 440f, 2f);
