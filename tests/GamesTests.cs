@@ -9,11 +9,13 @@ public class GamesTests
 {
 	const string Game = "Games/Root/Diagrams/Game/";
 
-	static Diagrams StartGames(string micWav = null)
+	// firstRun: the games are opened over the intro, before the tuner has listened.
+	static Diagrams StartGames(string micWav = null, bool firstRun = false)
 	{
 		TestEngine.Fresh();
+		LanleTor.ExerciseAPI.uninitializeMicAudioProcessing();
 		Environment.SetEnvironmentVariable("UNITY_MICROPHONE", micWav);
-		PlayerPrefs.SetInt("sessionCount", 5);
+		PlayerPrefs.SetInt("sessionCount", firstRun ? 0 : 5);
 		ShellTests.StartApp();
 		UICamera.Click(ShellTests.At("MainMenu/Games"));
 		Engine.Step();
@@ -108,7 +110,7 @@ public class GamesTests
 		Wav.Write(wav, chord, 44100, 1);
 		try
 		{
-			StartGames(wav);
+			StartGames(wav, true);
 			StartLevel(4, 0);
 			Assert.Equal("Play the chord on your guitar", Label("Games/Root/Counter/Text"));
 			UICamera.Click(ShellTests.At("Games/Root/Counter"));

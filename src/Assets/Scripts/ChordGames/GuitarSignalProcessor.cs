@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Drasaren.Microphone;
 using Drasaren.WelEvaluator;
+using LanleTor;
 using UnityEngine;
 
 // Listens to the guitar in games 4 and 5: the chroma of the latest audio is compared with the notes of each
@@ -33,7 +34,9 @@ public class GuitarSignalProcessor : MonoBehaviour
         feeder = go != null ? go.GetComponent<MicSignalFeeder>() : null;
         if (feeder == null)
         {
-            return;
+            // the tuner has not listened yet (a game opened over the first run's intro): the play-along's microphone
+            ExerciseAPI.initializeMicAudioProcessing();
+            feeder = ExerciseAPI.GetMicFeeder();
         }
         chroma = new Chroma(feeder.GetRecordingSampleRate(), windowSize);
         sink = new MicSignalFeeder.AudioSignalSink(ProcessAudio);
