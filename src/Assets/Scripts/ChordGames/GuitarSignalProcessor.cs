@@ -4,7 +4,7 @@ using Drasaren.WelEvaluator;
 using LanleTor;
 using UnityEngine;
 
-// Listens to the guitar in games 4 and 5: the chroma of the latest audio is compared with the notes of each
+// Listens to the guitar in games 4 to 6: the chroma of the latest audio is compared with the notes of each
 // chord of the round; the chord to play, heard clearly a few times running, is right; another one is wrong.
 public class GuitarSignalProcessor : MonoBehaviour
 {
@@ -36,7 +36,7 @@ public class GuitarSignalProcessor : MonoBehaviour
         {
             // the tuner has not listened yet (a game opened over the first run's intro): the play-along's microphone
             ExerciseAPI.initializeMicAudioProcessing();
-            feeder = ExerciseAPI.GetMicFeeder();
+            feeder = ExerciseAPI.getMicSignalFeeder();
         }
         chroma = new Chroma(feeder.GetRecordingSampleRate(), windowSize);
         sink = new MicSignalFeeder.AudioSignalSink(ProcessAudio);
