@@ -222,7 +222,7 @@ public class ExerciseAudioTrack : MonoBehaviour {
 			startTime = track.FindNearestAtMeasureStartTime(startTime);
 		_songStartSongPositionSec = Mathf.Clamp(startTime, ExerciseStartTime, ExerciseEndTime);
 		if (_songStartSongPositionSec >= _songEndSongPosition) {
-			_songEndSongPosition = track.FindNearestAtMeasureStartTime(_songStartSongPositionSec + 4f);
+			_songEndSongPosition = track != null ? track.FindNearestAtMeasureStartTime(_songStartSongPositionSec + 4f) : _songStartSongPositionSec + 4f;
 			_songEndSongPosition = Mathf.Clamp(_songEndSongPosition, ExerciseStartTime, ExerciseEndTime);
 		}
 
@@ -238,7 +238,7 @@ public class ExerciseAudioTrack : MonoBehaviour {
 			endTime = track.FindNearestAtMeasureStartTime(endTime);
 		_songEndSongPosition = Mathf.Clamp(endTime, ExerciseStartTime, ExerciseEndTime);
 		if (_songEndSongPosition <= _songStartSongPositionSec) {
-			_songStartSongPositionSec = track.FindNearestAtMeasureStartTime(_songEndSongPosition - 4f);
+			_songStartSongPositionSec = track != null ? track.FindNearestAtMeasureStartTime(_songEndSongPosition - 4f) : _songEndSongPosition - 4f;
 			_songStartSongPositionSec = Mathf.Clamp(_songStartSongPositionSec, ExerciseStartTime, ExerciseEndTime);
 		}
 	}

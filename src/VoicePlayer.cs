@@ -14,11 +14,14 @@ public class VoicePlayer : MonoBehaviour
 
 	IEnumerator Start()
 	{
+		isVoice = true;
 		yield return new WaitForSeconds(wait);
 		AudioSource source = GetComponent<AudioSource>();
 		source.clip = voices[index];
-		source.Play();
-		isVoice = true;
+		if (isVoice)
+		{
+			source.Play();
+		}
 		while (isVoice && source.isPlaying)
 		{
 			yield return null;

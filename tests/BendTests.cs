@@ -13,8 +13,8 @@ public class BendTests
 
 	// A note on the fourth string (its fret's MIDI value 7) at 0.5 s that should be bent up by the semitones expected,
 	// heard in frames of pitch salience: it starts on its fret and, after 0.1 s, rises by the semitones played in the
-	// seconds given, and stays there.
-	static Expression Evaluate(float semitonesPlayed, float riseSeconds = 0.08f, float semitonesExpected = 2f)
+	// seconds given, and stays there. copied: the bend is a copy of the song's bend, as a template is copied into a song.
+	static Expression Evaluate(float semitonesPlayed, float riseSeconds = 0.08f, float semitonesExpected = 2f, bool copied = false)
 	{
 		var frames = new FrameData[Frames];
 		for (int f = 0; f < Frames; f++)
@@ -29,6 +29,7 @@ public class BendTests
 			frames[f] = frame;
 		}
 		var bend = new Expression(ExpressionType.bend, 0.5f) { semitones = semitonesExpected };
+		if (copied) bend = new Expression(bend);
 		var e = new ExerciseEvent(6) { timeInFile = 0.5f, displayDuration = 0.8f };
 		e.expressionsForPadding = new Expression[6];
 		e.expressionsForPadding[3] = bend;
@@ -50,6 +51,7 @@ public class BendTests
 		Assert.True(flat.evaluated);
 		Assert.Equal(0f, flat.detectionScore);
 		Assert.Equal(7f, flat.bendPosition);
+		Assert.Equal(100f, Evaluate(2f, copied: true).detectionScore);
 	}
 
 	[Fact]
@@ -110,6 +112,16 @@ public class BendTests
 			Assert.Equal(new[] { bent, true }, evaluator.chordInfos.Take(2).Select(e => e.evaluated && e.score > 70f));
 		}
 		TestEngine.Assert.NoErrors();
+
+		// a seven-string track: a bend on the string the events leave out does not stop the track loading
+		var seven = new GpTestFile { Strings = 7 };
+		seven.Bars.Add(new GpTestFile.Bar { Numerator = 4, Denominator = 4, Beats = { (-2, false, 0, 0, new[] { (6, 7, false, 100), (5, 5, false, 0) }) } });
+		file = GpFactory.CreateFile(seven.Build());
+		grid = new GuitarProTimeGrid();
+		grid.CreateTimeGridFromGuitarProFile(file);
+		evaluator = new WelEvaluator(24000f);
+		new GuitarProExerciseLoader().LoadGuitarProTrackToEvaluator(evaluator, file, grid, 0, 0, 0);
+		Assert.Equal(5, evaluator.chordInfos[0].frets[5]);
 	}
 
 	[Fact]

@@ -103,5 +103,20 @@ public class ExerciseModelTests
 		string first = EditorSongToLilypondConverter.ConvertEditorSongToLilypondSource(Load(text.ToString()));
 		Assert.Contains("c''4 c''4 c''4 \\tuplet 3/2 {c''8 c''8 c''8 }\n}", first);
 		Assert.Equal(first, EditorSongToLilypondConverter.ConvertEditorSongToLilypondSource(Load(text.ToString())));
+
+		// a note 8 ticks longer than a quarter: the leftover is the shortest known duration, not a whole note
+		string longer = EditorSongToLilypondConverter.ConvertEditorSongToLilypondSource(Load(Song + Event(1, "type=1\ntime=0\nduration=200\nLH=-1,-1,-1,-1,1,-1\nRH=3,3,3,3,3,3\nF=-1,-1,-1,-1,-1,-1")));
+		Assert.Contains("c''4 ~", longer);
+		Assert.DoesNotContain("c''1", longer);
+	}
+
+	[Fact]
+	public void AMergedSongsEventsComeAtTheirOffsetInSeconds()
+	{
+		var song = Load(Exercise);
+		var other = Load(Song + Event(0, "type=1\ntime=0\nduration=192\nLH=3,2,0,0,0,3\nRH=3,3,3,3,3,3\nF=2,1,-1,-1,-1,3"));
+		song.merge(other, 192);
+		// 192 ticks at the other song's 120 BPM are half a second
+		Assert.Equal(0.5f, song.Track().OfType<ChordEvent>().Single(c => c.time == 192).ftime, 3);
 	}
 }

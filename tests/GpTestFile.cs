@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
-// Writes small Guitar Pro 5 and 3 files byte by byte: one six-string track, measures of quarter-note beats.
+// Writes small Guitar Pro 5 and 3 files byte by byte: one six-string (or seven-string) track, measures of quarter-note beats.
 class GpTestFile
 {
 	public class Bar
@@ -18,6 +18,7 @@ class GpTestFile
 	public int Major = 5;
 	public int Tempo = 120;
 	public int Tracks = 1;                          // each plays the same beats
+	public int Strings = 6;
 	public string Lyrics = "";
 	public int LyricsBar = 1;                    // the bar the lyrics start on
 	public List<Bar> Bars = new();
@@ -66,8 +67,8 @@ class GpTestFile
 			if (Major == 5) Zero(1);
 			w.Write((byte)0);
 			Str("Guitar " + t, 40);
-			w.Write(6);
-			foreach (int note in new[] { 64, 59, 55, 50, 45, 40, -1 }) w.Write(note);
+			w.Write(Strings);
+			foreach (int note in new[] { 64, 59, 55, 50, 45, 40, 35 }) w.Write(note);
 			w.Write(1); w.Write(1); w.Write(2); w.Write(24); w.Write(0); Zero(4);
 			if (Major == 5) Zero(44);
 		}
@@ -94,7 +95,7 @@ class GpTestFile
 					if (Major == 5) Zero(2);
 				}
 				int strings = 0;
-				foreach (var n in beat.notes) strings |= 1 << (6 - (5 - n.str));
+				foreach (var n in beat.notes) strings |= 1 << (n.str + 7 - Strings);
 				w.Write((byte)strings);
 				foreach (var n in beat.notes.OrderByDescending(n => n.str))
 				{

@@ -49,6 +49,22 @@ public class GuitarProTests
 	}
 
 	[Fact]
+	public void AfterATempoChangeMidBarLaterTimesFallInTheirOwnBarAndBeat()
+	{
+		// 4/4 at 120, 60 from the third beat: that beat is a sync point at 1 s; 3.5 s is half a beat into the second bar
+		var song = new GpTestFile();
+		var bar = new GpTestFile.Bar { Numerator = 4, Denominator = 4, Beats = { Quarter, Quarter, (0, false, 0, 60, new[] { (2, 2, false, 0) }), Quarter } };
+		song.Bars.AddRange(new[] { bar, new GpTestFile.Bar { Beats = { Quarter, Quarter, Quarter, Quarter } } });
+		var grid = new GuitarProTimeGrid();
+		grid.CreateTimeGridFromGuitarProFile(GpFactory.CreateFile(song.Build()));
+		var syncPoint = grid.GetCurrentSyncPointAtAudioTime(3.5f);
+		Assert.Equal((0, 2f, 1f), (syncPoint.rolledOutMeasureIndex, syncPoint.beat, syncPoint.audioTimeSeconds));
+		float beatTime = GuitarProTimeGrid.Get4thNoteBeatPositionAtTime(3.5f, syncPoint);
+		Assert.Equal(1, GuitarProTimeGrid.GetRolledOutMeasureIndexAtBeatTime(beatTime, syncPoint));
+		Assert.Equal(0.5f, GuitarProTimeGrid.GetBeatsFromMeasureStart(beatTime, syncPoint), 3);
+	}
+
+	[Fact]
 	public void SectionsFollowTheMarkersAndLyricsAreRead()
 	{
 		var file = GpFactory.CreateFile(Song(5).Build());

@@ -179,6 +179,21 @@ public class PlayAlongTests
 	}
 
 	[Fact]
+	public void WithNotesFasterThanTheHighwaysTopSpeedTimeZeroStaysAtPositionZero()
+	{
+		TestEngine.Fresh();
+		string ini = Head;
+		for (int n = 1; n <= 8; n++) ini += Note(n, n, 0, 3).Replace("duration=192", "duration=48");
+		ExerciseSong song = Start(ini);
+		var mapper = new GameObject("Mapper").AddComponent<PlaybackTimeTo3DPositionMapper>();
+		mapper.CreateMappingFromExerciseSong(song);
+		Assert.Equal(0f, mapper.GetPositionForPlaybackTime(0f), 2);
+		mapper.CreateMappingFromExerciseSongPerNote(song);
+		Assert.Equal(0f, mapper.GetPositionForPlaybackTime(0f), 2);
+		TestEngine.Assert.NoErrors();
+	}
+
+	[Fact]
 	public void TheHeatMapCountsTheFretsPlayedOnEachString()
 	{
 		TestEngine.Fresh();

@@ -77,6 +77,13 @@ public class SongsTests
 		Assert.Empty(SongDataManager.Instance.SyllabusSongs);
 		Assert.True(ShellTests.At("Songs").activeSelf);
 		TestEngine.Assert.NoErrors();
+		// an answer that is not a list: the refresh ends, so a later one can run
+		Directory.CreateDirectory(Path.Combine(empty, "songs.example", "GuitarTunaTestSongs"));
+		File.WriteAllText(Path.Combine(empty, "songs.example", "GuitarTunaTestSongs", "SongList.json"), "{\"songs\": []}");
+		SongDataManager.Instance.RefreshSongListFromServer();
+		Engine.Run(1f);
+		Assert.False(SongDataManager.Instance.RefreshingSongsFromServer);
+		TestEngine.Assert.NoErrors();
 		Application.internetReachability = NetworkReachability.NotReachable;
 		try
 		{
@@ -105,13 +112,36 @@ public class SongsTests
 			Assert.Equal(4, PlayerPrefs.GetInt("song_open-strings"));
 			Assert.Equal(ScoreCalculator.MaxLives, ScoringHandler.Instance.scoreCalculator.Lives);
 
+			var controller = MainGameplayController.Instance;
+			SongData openStrings = controller.LoadedSongData;
 			UICamera.Click(ShellTests.At(Song + "EndScreen/Back"));
 			Engine.Step();
 			Assert.True(ShellTests.At("Songs").activeSelf);
 			Assert.True(ShellTests.At("Songs/Song0/Stars/2").activeSelf);
 			TestEngine.Assert.NoErrors();
+
+			// the chorus alone loaded and played right: every event of it, every star
+			controller.SetSongData(openStrings, new[] { 1 });
+			int chorus = controller.LoadedSongData.TimeSections[1].GetExerciseEventsCount();
+			ScoringHandler.Instance.CurrentSongRecords.Add(new SongPartRecord("open-strings", 1, 100, chorus, DateTime.UtcNow, true, new[] { 0, 0, chorus, 0, 0 }));
+			Assert.Equal(1f, ScoringHandler.Instance.GetAccuracyPercentOnFinishedSong());
+			Assert.Equal(4, ScoringHandler.Instance.GetStarCountOnFinishedSong());
 		}
 		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
+	}
+
+	[Fact]
+	public void TheEndScreensVoiceStoppedWhileItWaitsStaysSilent()
+	{
+		TestEngine.Fresh();
+		VoicePlayer.index = 0;
+		VoicePlayer.wait = 0.5f;
+		Application.LoadLevelAdditiveAsync("VoiceStuff");
+		Engine.Step();
+		VoicePlayer.isVoice = false;
+		Engine.Run(0.8f);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<VoicePlayer>());
+		TestEngine.Assert.NoErrors();
 	}
 
 	[Fact]

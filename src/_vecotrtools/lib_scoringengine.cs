@@ -172,6 +172,8 @@ public class ChordEvent : TrackEvent
 			if (chordCount > 1)
 				break;
 		}
+		if (chordCount == 1)
+			RHstring = ValueParser.IntToString(frets[0] >= 0 ? (int)WelEvaluator.ActionType.down : -1);
 
 		for (int j = 1; j < 6; j++)
 		{
@@ -338,6 +340,7 @@ public class TempoChangeEvent : TrackEvent
 	public TempoChangeEvent(TempoChangeEvent copy) : base(copy)
 	{
 		this.duration = copy.duration;
+		this.fduration = copy.fduration;
 		this.tempo = copy.tempo;
 	}
 
@@ -400,6 +403,7 @@ public class BeatChangeEvent : TrackEvent
 	{
 		this.beatNomin = copy.beatNomin;
 		this.beatDenomin = copy.beatDenomin;
+		this.fduration = copy.fduration;
 	}
 
 	public override int typeID()

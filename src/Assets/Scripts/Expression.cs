@@ -44,12 +44,14 @@ namespace Drasaren
             public Expression(Expression original) // used for copying song level exlpression template into current song
             {
                 expressionType = original.expressionType;
+                semitones = original.semitones;
                 displayDuration = original.displayDuration;
                 timeBeginEval = original.timeBeginEval;
 
                 ignore = original.ignore;
                 state = original.state;
                 state2 = original.state2;
+                msAtTest = original.msAtTest;
 
             }
 

@@ -90,6 +90,7 @@ public class EditorSong
         {
             TrackEvent copy = e.Copy();
             copy.time += tickOffset;
+            copy.ftime += other.TicksToSeconds(tickOffset) - other.startTime;
             track.Add(copy);
         }
         track.Sort((a, b) => a.time.CompareTo(b.time));

@@ -284,7 +284,7 @@ public class EditorSongToLilypondConverter
             }
         }
 
-        return knownDurations[0];
+        return knownDurations[knownDurations.Count - 1];
     }
 
     static int FindTheNextPointInArray(List<int> array, int startSearch)

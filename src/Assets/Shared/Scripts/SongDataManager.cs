@@ -57,7 +57,8 @@ public class SongDataManager : SingletonBehaviour<SongDataManager> {
 			yield return www;
 			if (string.IsNullOrEmpty(www.error) && www.text != null) {
 				var parsed = Json.Deserialize(www.text) as List<object>;
-				ParseSongs(parsed, sillabusSongs, skilltestSongs);
+				if (parsed != null)
+					ParseSongs(parsed, sillabusSongs, skilltestSongs);
 			} else {
 				Debug.LogWarning("Failed to refresh songs from server, error: " + www.error);
 			}

@@ -14,6 +14,7 @@ public class SongPartRecord {
 		StarCount = stars;
 		ArchivedRecord = true;
 		TotalCorrectlyPlayedEvents = -1;
+		CorrectlyPlayedEventsByTiming = new int[5];
 	}
 
 	public string SongId { get; private set; }

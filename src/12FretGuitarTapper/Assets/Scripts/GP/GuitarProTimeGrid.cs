@@ -180,7 +180,7 @@ public class GuitarProTimeGrid
     /// </summary>
     public static int GetRolledOutMeasureIndexAtBeatTime(float beatTime, GuitarProTimeSyncPoint syncPoint)
     {
-        return syncPoint.rolledOutMeasureIndex + (int)((beatTime - syncPoint.beat) / syncPoint.beatsPerMeasure);
+        return syncPoint.rolledOutMeasureIndex + (int)(beatTime / syncPoint.beatsPerMeasure);
     }
 
     /// <summary>
@@ -188,7 +188,7 @@ public class GuitarProTimeGrid
     /// </summary>
     public static float GetBeatsFromMeasureStart(float beatTime, GuitarProTimeSyncPoint syncPoint)
     {
-        float measureTime = (beatTime - syncPoint.beat) / syncPoint.beatsPerMeasure;
+        float measureTime = beatTime / syncPoint.beatsPerMeasure;
         float measureFloor = measureTime - Mathf.Floor(measureTime);
         float beatsFromMeasureStart = measureFloor * syncPoint.beatsPerMeasure;
         return beatsFromMeasureStart;

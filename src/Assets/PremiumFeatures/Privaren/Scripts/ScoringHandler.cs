@@ -239,9 +239,10 @@ public class ScoringHandler : SingletonBehaviour<ScoringHandler> {
 
 	public int HowManyEventsInTotalInSong() {
 		var sections = MainGameplayController.Instance.LoadedSongData.TimeSections;
+		int[] loadedParts = MainGameplayController.Instance.LoadedPartIds;
 		int result = 0;
-		for (int i = 0; i < sections.Count; ++i) {
-			result += sections[i].GetExerciseEventsCount();
+		for (int i = 0; i < loadedParts.Length; ++i) {
+			result += sections[loadedParts[i]].GetExerciseEventsCount();
 		}
 		return result;
 	}

@@ -116,7 +116,7 @@ public class GuitarProExerciseLoader
 			for (int j = 0; j < notes.Length; j++) {
 				var note = notes[j];
 				
-				if (note.Effects != null && note.Effects.Bend != null) {
+				if (note.Effects != null && note.Effects.Bend != null && note.StringIndex < ce.frets.Length) {
 					
 					var expr = new Expression(ExpressionType.none, 0);
 					expr.semitones = GuitarProTrackSynthesizer.ConvertGPBendValueToSemitones(note.Effects.Bend.Value);

@@ -38,7 +38,10 @@ public class ScoreMultiplierColorChanger : MonoBehaviour
 			yield return null;
 		}
 		
-		SingletonBehaviour<ScoringHandler>.Instance.scoreCalculator.OnScoreMultiplierChanged += HandleOnScoreMultiplierChanged;
+		if(this != null)
+		{
+			SingletonBehaviour<ScoringHandler>.Instance.scoreCalculator.OnScoreMultiplierChanged += HandleOnScoreMultiplierChanged;
+		}
 	}
 	
 	private void HandleOnNoUserFeedbackChanged(bool parameter)

@@ -144,7 +144,7 @@ public class SingleNote3DExpression : MonoBehaviour
 		float arcDropoff = 0.5f * Mathf.Clamp((float)arcDirection, -1, 1);
 		
 		float arcHypotenuse = Mathf.Sqrt(setArcWidth * setArcWidth + arcDropoff * arcDropoff);
-		float arcTilt = Mathf.Sin(arcDropoff / arcHypotenuse) * Mathf.Rad2Deg;
+		float arcTilt = Mathf.Asin(arcDropoff / arcHypotenuse) * Mathf.Rad2Deg;
 		
 		if(upsideDownSprite)
 		{

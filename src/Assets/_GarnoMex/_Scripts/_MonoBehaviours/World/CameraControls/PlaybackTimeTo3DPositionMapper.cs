@@ -140,6 +140,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 		playbackTimes = playbackTimesList.ToArray();
 		speeds = speedsList.ToArray();
 		positions = new float[speeds.Length];
+		positions[0] = playbackTimes[0] * speeds[0];
 		RecalculatePositions();
 	}
 	
@@ -171,6 +172,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 			++idx;
 		}
 		speeds[0] = speeds[1];
+		positions[0] = playbackTimes[0] * speeds[0];
 		
 		
 		RecalculatePositions();
