@@ -32,6 +32,23 @@ public class ServicesTests
 		var bad = new UniWebViewMessage("no scheme here");
 		Assert.Null(bad.scheme);
 		Assert.Null(bad.args);
+		// an address in an argument keeps its own scheme separator
+		Assert.Equal("https://example.org/a", new UniWebViewMessage("uniwebview://open?url=https://example.org/a").args["url"]);
+		// the web view's insets compare with null
+		UniWebViewEdgeInsets none = null;
+		Assert.True(none == null);
+		Assert.True(new UniWebViewEdgeInsets(1, 2, 3, 4) != none);
+	}
+
+	[Fact]
+	public void ASecondSingletonIsDestroyedAndTheFirstStaysRegistered()
+	{
+		TestEngine.Fresh();
+		var first = new GameObject("Camera").AddComponent<MGP3DCameraRotator>();
+		new GameObject("Another").AddComponent<MGP3DCameraRotator>();
+		Engine.Step();
+		Assert.Same(first, MGP3DCameraRotator.Instance);
+		TestEngine.Assert.NoErrors();
 	}
 
 	[Fact]

@@ -66,6 +66,11 @@ public class SettingsTests
 	{
 		var tuner = TunerTests.StartTuner(0f);
 		WWW.Requests.Clear();
+		// called off before it shows, the rate window does not show
+		tuner.StartRateCor();
+		tuner.StopRateCor();
+		Engine.Run(2f);
+		Assert.Null(ShellTests.At("Tuner/Menus").transform.Find("Rate(Clone)"));
 		var rate = OpenRate(tuner);
 		UICamera.Click(rate.Find("First/Smile2").gameObject);
 		rate.Find("Bad/Feedback").GetComponent<UILabel>().text = "Too \"quiet\"";

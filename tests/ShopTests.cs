@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -14,6 +15,7 @@ public class ShopTests
 		Assert.Equal(129f, PriceConverter.Convert("¥129"));
 		// a price with no digits is worth nothing
 		Assert.Equal(0f, PriceConverter.Convert("free"));
+		Assert.Equal("", PriceConverter.SimpleConverter("free"));
 		Assert.Equal("USD", PriceConverter.CurrencyCodeConverter("US$0.99"));
 		// the currency is what is left without digits, separators and spaces
 		Assert.Equal("kr", PriceConverter.CurrencyConvert("12,00 kr"));
@@ -75,6 +77,13 @@ public class ShopTests
 		Assert.Null(ShellTests.At("Shop(Clone)/Items").transform.Find("com.drasaren.guitartuna.chordsall"));
 		// the bundle costs less than its parts
 		Assert.Equal("-27%", ShellTests.At("Shop(Clone)/Items/com.drasaren.guitartuna.custombundle/Saving/Percent").GetComponent<UILabel>().text);
+		// the chords tab lays out its own items from the grid's first place, then back
+		GUIChooser.Instance.OpenShopTab(1);
+		Engine.Run(1.5f);
+		Assert.Contains(ShellTests.At("Shop(Clone)/Items").transform.Cast<Transform>(), t => t.localPosition.x == 0 && t.localPosition.y == 0 && t.name.Contains("chords"));
+		GUIChooser.Instance.OpenShopTab(0);
+		Engine.Run(1.5f);
+		item = ShellTests.At("Shop(Clone)/Items/com.drasaren.guitartuna.ukulele");
 
 		UICamera.Click(item.transform.Find("PriceBox/Buy").gameObject);
 		Engine.Run(0.1f);

@@ -65,6 +65,15 @@ public class TuningTests
 		UICamera.Click(ShellTests.At(List + "d0z_new/Button"));
 		Engine.Run(0.3f);
 		var window = ShellTests.At("Tuner/Menus/CustomGuitar(Clone)");
+		// the instrument switched to electric and back while the window is shut: the acoustic guitar shows again
+		foreach (bool acoustic in new[] { false, true })
+		{
+			window.SetActive(false);
+			tuner.tuningsAndInstruments.acousticGuitar = acoustic;
+			window.SetActive(true);
+			Engine.Step();
+		}
+		Assert.Equal(new[] { "Guitar(Clone)" }, window.transform.Find("Instrument").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));
 		// the low string down to D2 (MIDI 38, the sixth note of the list)
 		UICamera.Click(window.transform.Find("Instrument/Guitar(Clone)/Buttons/0").gameObject);
 		UICamera.Click(window.transform.Find("Notes/Grid/af").gameObject);

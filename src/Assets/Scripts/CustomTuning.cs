@@ -147,7 +147,7 @@ public class CustomTuning : MonoBehaviour {
                 t = instrumentRoot.Find("Guitar(Clone)");
             else
                 t = instrumentRoot.Find("GuitarElectric(Clone)");
-            t.gameObject.SetActive(false);
+            Destroy(t.gameObject);
             SetInstrument();
         }
 

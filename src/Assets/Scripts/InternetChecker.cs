@@ -54,5 +54,6 @@ public class InternetChecker : MonoBehaviour {
 		else{
 			isConnection = false;
 		}
+		internet.Dispose();
 	}
 }

@@ -123,6 +123,7 @@ public class ResizeGUI : MonoBehaviour
 				{
 					type = Type.Normal;
 					Resize();
+					return;
 				}
 				else
 				{
@@ -181,10 +182,10 @@ public class ResizeGUI : MonoBehaviour
 				mTransform.localPosition = new Vector3(mTransform.localPosition.x, (float)UnityEngine.Screen.height * -0.5f / num3 + pixels * deltaScreenHeight / num3, mTransform.localPosition.z);
 				break;
 			case From.Right:
-				mTransform.localPosition = new Vector3((float)UnityEngine.Screen.width * 0.5f / num3 - pixels * deltaScreenWidth / num2, mTransform.localPosition.y, mTransform.localPosition.z);
+				mTransform.localPosition = new Vector3((float)UnityEngine.Screen.width * 0.5f / num2 - pixels * deltaScreenWidth / num2, mTransform.localPosition.y, mTransform.localPosition.z);
 				break;
 			case From.Left:
-				mTransform.localPosition = new Vector3((float)UnityEngine.Screen.width * -0.5f / num3 + pixels * deltaScreenWidth / num2, mTransform.localPosition.y, mTransform.localPosition.z);
+				mTransform.localPosition = new Vector3((float)UnityEngine.Screen.width * -0.5f / num2 + pixels * deltaScreenWidth / num2, mTransform.localPosition.y, mTransform.localPosition.z);
 				break;
 			}
 		}

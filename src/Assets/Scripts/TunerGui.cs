@@ -482,12 +482,12 @@ public class TunerGUI : MonoBehaviour
 
     public void StopRateCor()
     {
-        StopCoroutine(StartRateWindow());
+        StopCoroutine("StartRateWindow");
     }
 
     public void StartRateCor()
     {
-        StartCoroutine(StartRateWindow());
+        StartCoroutine("StartRateWindow");
     }
 
     public void StartTunedCoroutine()

@@ -55,7 +55,7 @@ public class MainLibrary : MonoBehaviour
         ShowChord(0, quality);
         currentPage = 0;
         oneTime = false;
-        sharpText.text = "b";
+        sharpText.text = sharp ? "b" : "#";
 
         fingering = PlayerPrefs.GetInt("FingeringCL", 1) == 1 ? true : false;
         rotateDiagram = PlayerPrefs.GetInt("RotateDiagCL", 0) == 1 ? true : false;

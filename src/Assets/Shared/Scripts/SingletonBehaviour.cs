@@ -35,10 +35,10 @@ public class SingletonBehaviour<T> : MonoBehaviour where T : MonoBehaviour {
   /// otherwise the static reference prevents the garbage collector (GC) from freeing the singleton memory.
   /// </summary>
   public void UnregisterSingleton() {
-    if (instance != null) {
+    if (instance == this) {
       instance = null;
     }
-    else {
+    else if (instance == null) {
       Debug.LogError("UnregisterSingleton called for SingletonBehaviour type " + typeof(T) + ", instance unregistered already");
     }
   }

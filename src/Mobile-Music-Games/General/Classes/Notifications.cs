@@ -25,7 +25,7 @@ public class Notifications : MonoBehaviour
 				_d = _n;
 			}
 
-			if (_n - _d < 3)
+			if (_n - _d >= 0 && _n - _d < 3)
 			{
 				// Notification in 3 days
 				_l = new LocalNotification();

@@ -15,11 +15,11 @@ public class PriceConverter : MonoBehaviour
 		_p = Regex.Replace(_p, reg, string.Empty);
 
 		int n = 0;
-		while (!int.TryParse("" + _p[_p.Length - 1], out n))
+		while (_p.Length > 0 && !int.TryParse("" + _p[_p.Length - 1], out n))
 		{
 			_p = _p.Remove(_p.Length - 1, 1);
 		}
-		while (!int.TryParse("" + _p[0], out n))
+		while (_p.Length > 0 && !int.TryParse("" + _p[0], out n))
 		{
 			_p = _p.Remove(0, 1);
 		}

@@ -109,7 +109,7 @@ public class PrivarenSettings
     public static string GetBestResolution()
     {
         var resolutions = Screen.resolutions;
-        return resolutions[ 0 ].width + "x" + resolutions[ 0 ].height;
+        return resolutions[ resolutions.Length - 1 ].width + "x" + resolutions[ resolutions.Length - 1 ].height;
     }
 
     public static void SetResolution( string res, bool fullscreen )

@@ -18,6 +18,7 @@ public class ShopWindowUI : MonoBehaviour
     {
         foreach (ShopItem old in grid.GetComponentsInChildren<ShopItem>(true))
         {
+            old.transform.parent = null;
             Destroy(old.gameObject);
         }
         foreach (string id in productIds)

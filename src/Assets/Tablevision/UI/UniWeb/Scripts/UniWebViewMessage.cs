@@ -20,7 +20,7 @@ public struct UniWebViewMessage {
             string argString = string.Empty;
 
             for (int i = 1; i < schemeSplitResult.Length; i++) {
-                argString += schemeSplitResult[i];
+                argString += (i > 1 ? "://" : "") + schemeSplitResult[i];
             }
             
             string[] argSplitResult = argString.Split(new char[]{'?'});
