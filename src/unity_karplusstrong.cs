@@ -193,6 +193,8 @@ public class KarplusStrong : MonoBehaviour
 		{
 			// Use a read position to read the excitation signal.
 			excitationReadPos = 0;
+			delayLength = (int)(SamplingRate / fundamentalFrequency);
+			decayMultiplier = DecayOn ? Mathf.Pow(0.001f, 1.0f/(fundamentalFrequency*decayTimeT60)) : 1.0f;
 
 			// Reset delay line.
 			VectorToolsAPI.VectorAPI.riuarbzg5d1(delayLine, 1, 0.0f, 0, delayLength);

@@ -28,6 +28,10 @@ public class ChromaTests
 		Assert.Equal(9, Peak(a, 3));   // A
 		var e = chroma.Extract(Tone(164.81, 22050, 4096), 22050, 2048, 1024);
 		Assert.Equal(4, Peak(e, 1));   // E
+		// a longer window afterwards gives what a chroma made for it gives
+		var longer = chroma.Extract(Tone(220, 22050, 8192), 22050, 4096, 1024);
+		var expected = new Chroma(22050, 4096).Extract(Tone(220, 22050, 8192), 22050, 4096, 1024);
+		Assert.Equal(expected.Cast<float>(), longer.Cast<float>(), (x, y) => Math.Abs(x - y) <= 1e-3f * (1 + Math.Abs(y)));
 	}
 
 	[Fact]
@@ -43,5 +47,13 @@ public class ChromaTests
 			salience.KaynnistaAnalyysi(sfc, Tone(pitches[midi - 40], 22050, 2048), 2048, null, pitches);
 			Assert.Equal(midi, 40 + Array.IndexOf(sfc, sfc.Max()));
 		}
+		// as many other pitches, an octave up: what a salience made for them gives
+		var octaveUp = pitches.Select(p => 2 * p).ToArray();
+		var expected = new float[pitches.Length];
+		var fresh = new Salience(22050, 2048);
+		fresh.muutaPaivityksenRajaTaajuustasoa(0f);
+		fresh.KaynnistaAnalyysi(expected, Tone(pitches[55 - 40], 22050, 2048), 2048, null, octaveUp);
+		salience.KaynnistaAnalyysi(sfc, Tone(pitches[55 - 40], 22050, 2048), 2048, null, octaveUp);
+		Assert.Equal(expected, sfc, (x, y) => Math.Abs(x - y) <= 1e-3f * (1 + Math.Abs(y)));
 	}
 }

@@ -112,14 +112,18 @@ public class DspTests
 		void OnAudioFilterRead(float[] data, int channels) { for (int i = 0; i < data.Length; i += channels) left.Add(data[i]); }
 	}
 
-	// The synthesizer alone, one key pressed; what sounds while the key is down (one frame).
-	static List<float> PlayKey<T>(KeyCode key) where T : MonoBehaviour
+	// The synthesizer alone, one key pressed; what sounds while the key is down (one frame). setUp: before it wakes.
+	static List<float> PlayKey<T>(KeyCode key, Action<T> setUp = null) where T : MonoBehaviour
 	{
 		TestEngine.Fresh();
 		var capture = new GameObject("Listener").AddComponent<Capture>();
 		capture.gameObject.AddComponent<AudioListener>();
 		new GameObject("Keyboard").AddComponent<KeyboardController>();
-		new GameObject("String").AddComponent<T>();
+		var synth = new GameObject("String");
+		synth.SetActive(false);
+		T component = synth.AddComponent<T>();
+		setUp?.Invoke(component);
+		synth.SetActive(true);
 		Engine.Step();
 		Input.PressKey(key);
 		Engine.Run(0.5f);
@@ -134,6 +138,56 @@ public class DspTests
 		Assert.InRange(Frequency(PlayKey<KarplusStrong>(KeyCode.I).Take(700).ToList(), AudioSettings.outputSampleRate), 128, 134);
 		// the plucked string rings on after the key; its delay line settles on the note's length after the first pass
 		Assert.InRange(Frequency(PlayKey<PluckedStringSynthesizer>(KeyCode.I).Skip(1400).Take(1400).ToList(), AudioSettings.outputSampleRate), 128, 134);
+		// Karplus-Strong plucked by a recorded excitation, a short burst of noise (which it also plays once as it starts)
+		var random = new System.Random(1);
+		var pick = AudioClip.Create("Pick", 100, 1, AudioSettings.outputSampleRate, false);
+		pick.SetData(Enumerable.Range(0, 100).Select(i => (float)random.NextDouble() - 0.5f).ToArray(), 0);
+		Assert.InRange(Frequency(PlayKey<KarplusStrong>(KeyCode.I, s => s.excitationAudioClip = pick).Skip(1470).Take(1400).ToList(), AudioSettings.outputSampleRate), 128, 134);
+	}
+
+	[Fact]
+	public void AFractionalDelayLiesBetweenItsSampleAndTheOlderOne()
+	{
+		var line = new DelayLine();
+		line.SetMaxDelayLineLength(8);
+		line.SetDelay(2.25f);
+		var output = new List<float>();
+		for (int n = 0; n < 6; n++)
+		{
+			output.Add(line.GetCurrentSample());
+			line.delayLineData[line.writeIndex] = n == 0 ? 1f : 0f;
+			line.AdvanceWritePosition();
+		}
+		Assert.Equal(new[] { 0f, 0f, 0.75f, 0.25f, 0f, 0f }, output);
+	}
+
+	[Fact]
+	public void TheSlidingSortedListGivesTheQuantileOfTheValuesInItsWindow()
+	{
+		var random = new System.Random(3);
+		var list = new Drasaren.WelEvaluator.SlidingSortedList(8);
+		var values = new List<float>();
+		for (int t = 10; t < 70; t++)
+		{
+			values.Add((float)random.NextDouble());
+			// the last eight values kept, those of the last six timestamps counted
+			list.AddValueAndRemoveOldest(values[values.Count - 1], t, t - 5);
+			if (values.Count < 6) continue;
+			var window = values.Skip(values.Count - 6).OrderBy(v => v).ToList();
+			Assert.Equal(6, list.GetCurrentBufferSize());
+			Assert.Equal(window[4], list.GetAggregateFromWindowAtTimestamp(0.8f));
+		}
+	}
+
+	[Fact]
+	public void OverlapAddCommitsWhatFitsWhenItsBufferIsNearlyFull()
+	{
+		// frames of 8 a hop of 4 apart into room for 12: the third frame fits only its first half
+		var ola = new OverlapAdd(12, Enumerable.Repeat(1f, 8).ToArray(), 4);
+		for (int frame = 0; frame < 3; frame++) Assert.Equal(4, ola.Write(Enumerable.Repeat(1f, 8).ToArray()));
+		Assert.Equal(12, ola.ReadCapacity);
+		var region = ola.GetReadRegion(12);
+		Assert.Equal(new[] { 1f, 1f, 1f, 1f, 2f, 2f, 2f, 2f, 2f, 2f, 2f, 2f }, region.Data.Skip(region.Offset).Take(region.Count));
 	}
 
 	[Fact]

@@ -34,6 +34,15 @@ public class OldMicrophoneTests
 			Assert.Equal(24000 * 4, recorded.Length);
 			Assert.Equal(tone.Take(recorded.Length), recorded);
 
+			// a sink taken off and put back under its tag before the next frame goes on hearing
+			int heard = 0;
+			MicSignalFeederOld.AudioSignalSink sink = (samples, count, channels, at) => heard++;
+			feeder.AddAudioSignalSink(sink, "test");
+			feeder.RemoveAudioSignalSink("test");
+			feeder.AddAudioSignalSink(sink, "test");
+			Engine.Run(0.2f);
+			Assert.True(heard > 0);
+
 			recorder.PlayRecordedClip();
 			Engine.Step();
 			Assert.True(recorder.IsRecordedClipPlaying());

@@ -32,7 +32,7 @@ namespace Drasaren.MicrophoneOld
 			if(!IsRecording()) 
 				return 0;	
 		
-			return ((getRecPosition()*(SAMPLERATE/1000))%GetSampleCount());
+			return (int)(((long)getRecPosition()*SAMPLERATE/1000)%GetSampleCount());
 		}
 		
 		static public void Start(bool loop, int lengthSec, int sampleRate)

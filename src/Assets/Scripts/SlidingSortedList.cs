@@ -84,7 +84,7 @@ namespace Drasaren
                             order[lastTmpTail] = order[tmpTail];
                         }
 
-                        tmpTail = order[tmpTail];
+                        tmpTail = hasSwappedWithTmp ? tmpTmp : order[tmpTail];
                         it++;
 
                     }

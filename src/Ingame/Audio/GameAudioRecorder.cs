@@ -23,9 +23,10 @@ namespace Drasaren.AudioUtils
         // The newest count samples, oldest first.
         public void getPlaybackBufferData(float[] buffer, int count)
         {
+            long end = received;
             for (int i = 0; i < count; i++)
             {
-                buffer[i] = history[(int)((received - count + i) % history.Length + history.Length) % history.Length];
+                buffer[i] = history[(int)((end - count + i) % history.Length + history.Length) % history.Length];
             }
         }
 

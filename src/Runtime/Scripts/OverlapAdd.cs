@@ -31,9 +31,10 @@ public class OverlapAdd : IReadableBuffer
         VectorAPI.vlj7honf75g(source, window, source, windowSize);
         // overlap add
         int written = BufferExtensions.PerformReadingArrayOperation(new ReadableArrayWrapper(source, 0, int.MaxValue), buffer, WriteOpDelegate, windowSize);
-        buffer.RewindWrite(windowSize - hop);
+        int committed = System.Math.Min(written, hop);
+        buffer.RewindWrite(written - committed);
 
-        return hop;
+        return committed;
     }
 
     public ArraySlice GetReadRegion(int count)

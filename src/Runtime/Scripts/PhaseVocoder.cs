@@ -99,6 +99,8 @@ public class PhaseVocoder
     public void Reset()
     {
         ola.Clear();
+        Array.Clear(currFFT, 0, currFFT.Length);
+        Array.Clear(fixedPhases, 0, fixedPhases.Length);
     }
 
     void ReadNewData(ArraySlice data, int firstBin, int totalBins)

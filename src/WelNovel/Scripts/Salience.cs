@@ -127,6 +127,7 @@ namespace Drasaren.WelEvaluator
         {
             m_sampleRate = sampleRate;
             m_signalLength = signalLength;
+            m_ppb = 0; // the pitch tables are made again for this length
 
             // 52 is for bass instruments, 29 for other instruments
             if(1000 * m_signalLength / m_sampleRate > 60.0f)
@@ -290,6 +291,7 @@ namespace Drasaren.WelEvaluator
                     m_pitchLag_hertz[i] = pitches[i];
                 }
                 AlustaRajaArvot();
+                ind = null;
             }
 
             // Update latest fundamental frequency

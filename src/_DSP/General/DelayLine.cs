@@ -53,10 +53,10 @@ public class DelayLine
     public float GetCurrentSample()
     {
         var index1 = GetReadPosition();
-        var index2 = index1 + 1;
-        if (index2 >= delayLineMaxLen)
+        var index2 = index1 - 1;
+        if (index2 < 0)
         {
-            index2 = 0;
+            index2 = delayLineMaxLen - 1;
         }
         return w1 * delayLineData[index1] + w2 * delayLineData[index2];
     }

@@ -62,7 +62,8 @@ public class Resampler : IProcessor<float>
         var samplesOverflow = inputIndex - data.Offset - data.Count;
         if (samplesOverflow > 0)
             indexResidue += samplesOverflow;
-        residualValue = data.Data[data.Offset + data.Count - 1];
+        if (inputIndex > data.Offset)
+            residualValue = data.Data[Math.Min(inputIndex, inputBufferEnd) - 1];
         buffer.CommitWrite(outputIndex - outputBufferRegion.Offset);
         return Math.Min(inputIndex - data.Offset, data.Count);
     }

@@ -152,6 +152,7 @@ namespace Drasaren.MicrophoneOld
 		{
 			if (SignalSinks == null) SignalSinks = new Dictionary<string, AudioSignalSink>();
 			Debug.Log("Adding audio signal sink: " + sinkTag);
+			if (sinksScheduledForRemoval.Remove(sinkTag)) SignalSinks.Remove(sinkTag);
 			SignalSinks.Add(sinkTag, aSink);
 		}
 		
@@ -369,7 +370,7 @@ namespace Drasaren.MicrophoneOld
 				// Feed any signal sinks
 				if (SignalSinks != null) 
 				{
-					Dictionary<string, AudioSignalSink>.ValueCollection sinks = SignalSinks.Values;
+					List<AudioSignalSink> sinks = new List<AudioSignalSink>(SignalSinks.Values);
 					foreach (AudioSignalSink aSink in sinks) 
 					{
 						aSink(chunkBuffer, chunkBuffer.Length, 1, chunkEndTimeSec);	

@@ -75,7 +75,7 @@ public class Chroma
         }
 
         int n = 12;
-        int bufferLength = 1 + Mathf.FloorToInt((float)(audio.Length - win_size) / (float)hop_size);
+        int bufferLength = Mathf.Max(0, 1 + Mathf.FloorToInt((float)(audio.Length - win_size) / (float)hop_size));
         float[,] chroma_buffer = new float[n, bufferLength];
 
         for (int i = 0; i < bufferLength; i++)
