@@ -223,5 +223,6 @@ public class PlayAlongTests
 		float hardEstimate = Start(hard).getExerciseDifficultyEstimate();
 		Assert.InRange(easyEstimate, 0f, hardEstimate - 1f);
 		Assert.InRange(hardEstimate, easyEstimate, 15f);
+		Assert.Equal(0f, Start(Head + Note(1, 0, 0, 0)).getExerciseDifficultyEstimate());
 	}
 }

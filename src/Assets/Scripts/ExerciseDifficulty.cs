@@ -202,7 +202,7 @@ namespace Drasaren
                 }
 
                 float std = evaluationSum / (float)count / Mathf.Sqrt(meanValue / (float)count);
-                float exfe = evaluationSum / (count * std);
+                float exfe = meanValue > 0 ? evaluationSum / (count * std) : 0f; // one event or none: Log(count) makes every value 0
 
                 // As song gets longer, difficulty value goes up. To keep difficulty in a 0-15 range, we need to normalize.
                 exfe = exfe <= maxDifficulty ? exfe : maxDifficulty;

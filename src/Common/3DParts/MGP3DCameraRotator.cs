@@ -43,7 +43,7 @@ public class MGP3DCameraRotator : SingletonBehaviour<MGP3DCameraRotator>
 		float vertDist = Mathf.Sin(tilt) * distance;
 
 		// Allow using of look at target.
-		Vector3 eulerRotOfCamera = cameraTransform.localPosition;
+		Vector3 eulerRotOfCamera = Vector3.zero; // x is the target's, as the camera is only tilted
 		eulerRotOfCamera.y = vertDist;
 		eulerRotOfCamera.z = -horizDist; // Camera's directions is -Z.
 		cameraTransform.localPosition = eulerRotOfCamera + lookAtTarget;

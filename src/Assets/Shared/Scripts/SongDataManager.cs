@@ -37,8 +37,8 @@ public class SongDataManager : SingletonBehaviour<SongDataManager> {
 		if (RefreshingSongsFromServer) {
 			return;
 		}
+		SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(DownloadSongListFromServer()); // cleans up the songs' data before it yields
 		ClearSongDefinitions();
-		SingletonBehaviour<CoroutineRunner>.Instance.StartCoroutine(DownloadSongListFromServer());
 	}
 
 	private void ClearSongDefinitions() {

@@ -51,6 +51,15 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
 			markersTexture.Apply();
 			lastTimeEvaluationsChanged = timeNow;
 		}
+		else if(!IsInvoking("ApplyMarkers"))
+		{
+			Invoke("ApplyMarkers", 1.0f);
+		}
+	}
+
+	void ApplyMarkers()
+	{
+		markersTexture.Apply();
 	}
 	
 	private void ExerciseDataChanged(UnityEngine.Object obj, string info)
