@@ -91,6 +91,23 @@ public class GamesTests
 		TestEngine.Assert.NoErrors();
 	}
 
+	// the custom game's win screen (level 100) keeps no best score: the level won before it does not decide the banner
+	[Fact]
+	public void TheCustomGamesWinScreenIsNotComparedWithTheLevelWonBefore()
+	{
+		StartGames();
+		PlayerPrefs.SetInt("High_Score_0_0_game_1", 9);
+		var win = ShellTests.At("Games/Root/Win").GetComponent<WinUI>();
+		Games.gameType = 1;
+		foreach (int level in new[] { 0, 100 })
+		{
+			Games.levelNumber = level;
+			win.Show(3);
+			Engine.Run(3f);
+			Assert.Equal(level == 100, ShellTests.At("Games/Root/Win/HighScore").activeSelf);
+		}
+	}
+
 	[Fact]
 	public void ALockedPackOpensTheStore()
 	{

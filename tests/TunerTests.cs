@@ -8,7 +8,7 @@ using Xunit;
 // J2: tune by microphone; J3: pick a string by hand, auto mode, reference tone
 public class TunerTests
 {
-	internal static TunerGUI StartTuner(float hz, float seconds = 4f)
+	internal static TunerGUI StartTuner(float hz, float seconds = 4f, Action setUp = null)
 	{
 		var folder = TestEngine.Fresh();
 		var wav = Path.Combine(folder, "string.wav");
@@ -17,6 +17,7 @@ public class TunerTests
 		Environment.SetEnvironmentVariable("UNITY_MICROPHONE", wav);
 		PlayerPrefs.SetInt("sessionCount", 5);
 		PlayerPrefs.SetInt("TutorialInstrument", 1);
+		setUp?.Invoke();
 		ShellTests.StartApp();
 		return GUIChooser.Instance.root;
 	}
@@ -34,6 +35,23 @@ public class TunerTests
 			Assert.True(tuner.tunerHistory.stringsTuned[1]);
 			Assert.True(tuner.tunerHistory.audioSource.isPlaying);
 			TestEngine.Assert.NoErrors();
+		}
+		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
+	}
+
+	// the last string of the guitar tuned: the first "tuned" prompt comes again two sessions on, a later one never
+	[Fact]
+	public void EveryStringTunedPromptsAgainOnlyAfterTheFirstPrompt()
+	{
+		try
+		{
+			foreach (int previous in new[] { -5, 1 })
+			{
+				var tuner = StartTuner(110f, 4f, () => { PlayerPrefs.SetInt("Rated", 1); PlayerPrefs.SetInt("TunedPreviousTime", previous); });
+				for (int i = 0; i < 6; i++) tuner.tunerHistory.stringsTuned[i] = i != 1;
+				Engine.Run(1.5f);
+				Assert.Equal(previous == -5 ? tuner.sessionCount : 20000, PlayerPrefs.GetInt("TunedPreviousTime"));
+			}
 		}
 		finally { Environment.SetEnvironmentVariable("UNITY_MICROPHONE", null); }
 	}

@@ -383,7 +383,6 @@ public class TunerHistory : MonoBehaviour
                             Application.internetReachability != NetworkReachability.NotReachable &&
                             tunerGUI.sessionCount >= 2 && tunedPrevious + 2 < tunerGUI.sessionCount && TunerGUI.tutorialState == 0)
                         {
-                            tunedPrevious = tunerGUI.sessionCount;
                             if (tunedPrevious != -5)
                             {
                                 PlayerPrefs.SetInt("TunedPreviousTime", 20000);
@@ -392,6 +391,7 @@ public class TunerHistory : MonoBehaviour
                             {
                                 PlayerPrefs.SetInt("TunedPreviousTime", tunerGUI.sessionCount);
                             }
+                            tunedPrevious = tunerGUI.sessionCount;
                             PlayerPrefs.Save();
                             readyToYSTuned = true;
                         }

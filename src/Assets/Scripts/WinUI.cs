@@ -38,6 +38,7 @@ public class WinUI : MonoBehaviour
 		else
 		{
 			chordCount = newChordAmount;
+			bestCount = 0;
 			bestScore.transform.parent.gameObject.SetActive(false);
 		}
 		
