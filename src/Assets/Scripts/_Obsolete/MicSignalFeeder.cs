@@ -100,7 +100,7 @@ namespace Drasaren.MicrophoneOld
 			return samplingRateHz;
 		}
 		
-		private int initializeCount; // class singleton instance counter
+		private static int initializeCount; // class singleton instance counter
 
 		private int initializationCount;
 
@@ -222,8 +222,11 @@ namespace Drasaren.MicrophoneOld
 				return false;
 			}
 
+			bool wasRecording = IsRecording();
+			if (wasRecording) StopRecording(); // the old device is ended, the new one records in its place
 			deviceName = newDeviceName;
 			Initialize();
+			if (wasRecording) StartRecording();
 			return true;
 		}
 		
