@@ -54,7 +54,7 @@ public class ExerciseAudioTrack : MonoBehaviour {
 	double currTime;
 	double averageTimeSecondsSinceTimerStart;
 
-	public double InputAudioManagerLatencySec = 0.06;
+	public double audioInputLatencySeconds = 0.06;
 
 	public event ExerciseAudioEventHandler ExerciseAudioPlaybackStatusChanged;
 
@@ -374,7 +374,7 @@ public class ExerciseAudioTrack : MonoBehaviour {
 			}
 			_currentSongPositionSeconds = (float)((currentSystemTimeSec - _songStartTimeSec) * GetPlaybackSpeed());
 		}
-		_songPositionSec_NoLatency = _currentSongPositionSeconds - (_averageRuntimeSec - InputAudioManagerLatencySec) * GetPlaybackSpeed();
+		_songPositionSec_NoLatency = _currentSongPositionSeconds - (_averageRuntimeSec - audioInputLatencySeconds) * GetPlaybackSpeed();
 	}
 	
 	public float CurrentSongPositionSec() {
@@ -483,9 +483,5 @@ public class ExerciseAudioTrack : MonoBehaviour {
 
 	// Back to playing the song straight through, without the A-B loop.
 	public void ResetTransform() { Loop = false; }
-	public bool hasAudio() { return IsAudioClipAssigned(); }
-	public float getAudioLengthSeconds() { return GetSongLengthInSeconds(); }
 	public float getAudioSampleRateHz() { return IsAudioClipAssigned() ? _audioClip.frequency : 44100f; }
-	public PlaybackStatus getPlaybackStatus() { return GetPlaybackStatus(); }
-	public double audioInputLatencySeconds { get { return InputAudioManagerLatencySec; } set { InputAudioManagerLatencySec = value; } }
 }

@@ -18,7 +18,7 @@ public class ExerciseEventStatistics : MonoBehaviour {
 
 		eventFretsHeatMap.Clear ();
 
-		var eventCount = currentExerciseSong.GetEventCount();
+		var eventCount = currentExerciseSong.getNumberOfTrackEvents();
 
 		for(int i = 0; i < eventCount; i++) {
 			sbyte[] frets = currentExerciseSong.getFrets(i);

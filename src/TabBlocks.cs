@@ -141,7 +141,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
     {
         chordBlockLabels.Clear();
 
-        int eventCount = exerciseSong.GetEventCount();
+        int eventCount = exerciseSong.getNumberOfTrackEvents();
         int latestChordNameEventId = -1;
         TempoTrack tempoTrack = ExerciseAPI.GetTempoTrack();
 
@@ -149,7 +149,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
         // For the first chord in each measure a label should be shown.
         for (int i = 0 ; i < eventCount ; i++) {
 
-            string chordName = exerciseSong.GetChordName(i);
+            string chordName = exerciseSong.getExerciseEventShortName(i);
             bool notPartOfChord = string.IsNullOrEmpty(chordName);
 
             // Notes not part of a chord should be ignored
@@ -169,7 +169,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
             // It's no longer the first event that contains a chord,
             // so let's see if it contains a chord that's different than the previous one
 
-            string prevChordName = exerciseSong.GetChordName(latestChordNameEventId);
+            string prevChordName = exerciseSong.getExerciseEventShortName(latestChordNameEventId);
 
             if (prevChordName != chordName) {
                 
@@ -183,9 +183,9 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
             // of a part of tab that does contain chords.
             // Check if it's the first chord on a measure, if so display the chord name.
 
-            float prevPlaybackTime = exerciseSong.GetEventStartTime(latestChordNameEventId);
+            float prevPlaybackTime = exerciseSong.getExerciseEventStartTime(latestChordNameEventId);
             float prevPosition = TimeToPositionMapper.GetPositionForPlaybackTime(prevPlaybackTime);
-            float playbackTime = exerciseSong.GetEventStartTime(i);
+            float playbackTime = exerciseSong.getExerciseEventStartTime(i);
             float position = TimeToPositionMapper.GetPositionForPlaybackTime(playbackTime);
             int currentMeasureId = tempoTrack.GetMeasureIndex(playbackTime);
             int prevMeasureId = tempoTrack.GetMeasureIndex(prevPlaybackTime);
@@ -209,13 +209,13 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 		ballPositionInterpolator.ClearPoints();
 		ballPositionInterpolator.AddPoint(new TrajectoryInterpolator.TimeAndPosition(-100f, Vector3.zero));
 
-		int eventCount = exerciseSong.GetEventCount();
+		int eventCount = exerciseSong.getNumberOfTrackEvents();
 		float ballRestHeight = beatGridRef.GetBlocksTopYPosition() + ballRadius;
 
 		// Before the first event the ball bounces on the beats
 		if (eventCount > 0) {
 
-			float firstEventTime = exerciseSong.GetEventStartTime(0) - 0.1f;
+			float firstEventTime = exerciseSong.getExerciseEventStartTime(0) - 0.1f;
 			TempoTrack tempoTrack = ExerciseAPI.GetTempoTrack();
 			float[] beatPositions = tempoTrack.GetBeatPositions();
 
@@ -233,7 +233,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 
 		for (int eventId = 0; eventId < eventCount; ++eventId) {
 			Vector3 hitPosition = GetBallHitPositionForEvent(eventId);
-			float playbackTime = exerciseSong.GetEventStartTime(eventId);
+			float playbackTime = exerciseSong.getExerciseEventStartTime(eventId);
 			ballPositionInterpolator.AddPoint(new TrajectoryInterpolator.TimeAndPosition(playbackTime, hitPosition));
 		}
 
@@ -245,7 +245,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
         int lowestStringPlayedInChord = 0;
         int highestStringPlayedInChord = 5;
 
-        sbyte[] assignedFretNumbers = exerciseSong.GetAssignedFretNumbers(eventId);
+        sbyte[] assignedFretNumbers = exerciseSong.getFrets(eventId);
         exerciseSong.getStringRangeInChord(assignedFretNumbers, out lowestStringPlayedInChord, out highestStringPlayedInChord);
 
         bool chordIsUsed = ShouldUseChord(eventId);
@@ -258,7 +258,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
             hitPosZ = gtrStringsRef.GetGuitarStringObjects() [highestStringPlayedInChord].transform.localPosition.z;
         }
 
-        float playbackTime = exerciseSong.GetEventStartTime(eventId);
+        float playbackTime = exerciseSong.getExerciseEventStartTime(eventId);
         float hitPosX = TimeToPositionMapper.GetPositionForPlaybackTime(playbackTime);
 
         return new Vector3(hitPosX, ballRadius, hitPosZ);
@@ -380,7 +380,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 
 	private void UpdateBlocksThatShouldBeShown ()
     {
-		int listCount = exerciseSong.GetEventCount();
+		int listCount = exerciseSong.getNumberOfTrackEvents();
 
 		if (listCount == 0) {
 			return;
@@ -427,7 +427,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 		GameObjectUtility.SetTransformLocalPositionY(0, tr);
 		GameObjectUtility.SetTransformLocalPositionZ(0, tr);
 		
-		sbyte[] assignedFretNumbers = exerciseSong.GetAssignedFretNumbers(eventId);
+		sbyte[] assignedFretNumbers = exerciseSong.getFrets(eventId);
 		
 		int noteCount = exerciseSong.getNumberOfPlayedStrings(assignedFretNumbers);
 		int currentNoteIndex = 0;
@@ -541,7 +541,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 	
 		if (useChord) {
 
-			string chordName = exerciseSong.GetChordName(eventId);			
+			string chordName = exerciseSong.getExerciseEventShortName(eventId);			
 			Color32 tabBeatColor = tabColors.GetColorForChordName(chordName);
 
 			TabChordBlock tabChordBlock = currentlyShowingEvents[eventId].GetComponent<TabChordBlock>();
@@ -551,7 +551,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 
 			int currentNoteColorIndex = 0;
 
-			sbyte[] assignedFretNumbers = exerciseSong.GetAssignedFretNumbers(eventId);
+			sbyte[] assignedFretNumbers = exerciseSong.getFrets(eventId);
 			sbyte[] assignedFingerNumbers = exerciseSong.getFingers(eventId);
 
 			for (int i = 0; i < assignedFretNumbers.Length; ++i) {
@@ -585,7 +585,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 		int lowestFretInChord = 0;
 		int highestFretInChord = 5;
 
-		sbyte[] assignedFretNumbers = exerciseSong.GetAssignedFretNumbers(eventId);
+		sbyte[] assignedFretNumbers = exerciseSong.getFrets(eventId);
 
 		exerciseSong.getStringRangeInChord(assignedFretNumbers, out lowestFretInChord, out highestFretInChord);
 
@@ -622,7 +622,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 
 	public float GetEventXPosition (int eventId)
     {
-		float playbackTime = exerciseSong.GetEventStartTime(eventId);
+		float playbackTime = exerciseSong.getExerciseEventStartTime(eventId);
 		float xPos = TimeToPositionMapper.GetPositionForPlaybackTime(playbackTime);
 		return xPos;
 	}
@@ -641,7 +641,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 
 	public float GetBlockWidth (int eventId)
     {
-		float playbackTime = exerciseSong.GetEventStartTime(eventId);
+		float playbackTime = exerciseSong.getExerciseEventStartTime(eventId);
 		float duration = exerciseSong.getExerciseEventDuration(eventId);
 		
 		float currentPositionX = TimeToPositionMapper.GetPositionForPlaybackTime(playbackTime);
@@ -654,7 +654,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 	public bool ShouldUseChord (int eventId)
     {
 		// Get any chord on the current beat position
-		string chord = exerciseSong.GetChordName(eventId);
+		string chord = exerciseSong.getExerciseEventShortName(eventId);
 		
 		// Get number of notes in an event
 		int notesInChord = exerciseSong.getNumberOfPlayedStringsInEvent(eventId);
@@ -762,7 +762,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 	private int GetLastEventIdToShow ()
     {
 		int lastId = exerciseSong.getNextExerciseEventIndex();
-		int lastEventId = exerciseSong.GetEventCount() - 1;
+		int lastEventId = exerciseSong.getNumberOfTrackEvents() - 1;
 
 		if (lastId == -1) {
 			return lastEventId;
@@ -772,7 +772,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 
 		while (lastId < lastEventId) {
 
-			float eventPositionX = TimeToPositionMapper.GetPositionForPlaybackTime( exerciseSong.GetEventStartTime(lastId) );
+			float eventPositionX = TimeToPositionMapper.GetPositionForPlaybackTime( exerciseSong.getExerciseEventStartTime(lastId) );
 			if (eventPositionX > lastPositionX) {
 				break;
 			}

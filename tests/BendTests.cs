@@ -108,7 +108,7 @@ public class BendTests
 				// the events are decided in their order: E4 waits for the bend before it
 				Assert.True(evaluator.chordInfos[0].evaluated || !evaluator.chordInfos[1].evaluated);
 			}
-			Assert.Equal(ExpressionType.bend, evaluator.chordInfos[0].expressionsForPadding[3].type);
+			Assert.Equal(ExpressionType.bend, evaluator.chordInfos[0].expressionsForPadding[3].expressionType);
 			Assert.Equal(new[] { bent, true }, evaluator.chordInfos.Take(2).Select(e => e.evaluated && e.score > 70f));
 		}
 		TestEngine.Assert.NoErrors();

@@ -144,7 +144,7 @@ public class PlayAlongTests
 		track.SetAudioSourceClip(clip);
 		song.StartCoroutine(song.startExercise());
 		RunInRealTime(1f);
-		Assert.Equal(ExerciseAudioTrack.PlaybackStatus.Playing, track.getPlaybackStatus());
+		Assert.Equal(ExerciseAudioTrack.PlaybackStatus.Playing, track.GetPlaybackStatus());
 		Assert.InRange(track.CurrentSongPositionSec(), 0.9f, 1.05f);
 
 		track.PausePlayback();

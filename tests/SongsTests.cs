@@ -203,7 +203,7 @@ public class SongsTests
 			UICamera.Click(ShellTests.At("Songs/Song1"));
 			PlayAlongTests.RunInRealTime(1f);
 			Assert.Equal("First Frets", Label(Song + "Loading/Title"));
-			Assert.Equal(12, ExerciseAPI.GetExerciseSong().GetEventCount());
+			Assert.Equal(12, ExerciseAPI.GetExerciseSong().getNumberOfTrackEvents());
 			var frets = GameObject.Find("World/TabBlocks/Blocks").transform.Cast<Transform>().Select(b => b.Find("Note(Clone)/FretLabel").GetComponent<TextMesh>().text);
 			// First Frets fingers frets 2 and 3; Open Strings' blocks (fret 0) are gone
 			Assert.NotEmpty(frets);

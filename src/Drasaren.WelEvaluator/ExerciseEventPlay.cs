@@ -34,10 +34,6 @@ namespace Drasaren
             // 0 = bend found, 1 = no onset, 2 = onset but no bend
             public sbyte bendDetectionState;
 
-            // The event's time and its bends under the names the bend evaluator uses.
-            public float ࠔ { get { return timeInFile; } }
-            public Expression[] aju { get { return expressionsForPadding; } }
-
             public void reset()
             {
                 evaluated = false;

@@ -45,7 +45,6 @@ namespace Drasaren.WelEvaluator
         // Delays between the speaker and the microphone (seconds): the device's default, from the DSP settings or the
         // platform's estimate, is the one used (no estimate is made here from the song's own output).
         public float defaultPlaybackToMicDelaySec, deviceMicOffsetAfterPlaybackEnds, estimatedPlaybackToMicDelaySec, relativePlaybackToMicDelaySec, playbackToMicDelaySec;
-        public float playbackToMicDelay_;
         public float PlaybackToMicDelay { get { return playbackToMicDelaySec; } set { defaultPlaybackToMicDelaySec = value; } }
         public float AudioInputLatencySeconds { get; set; }
 
@@ -135,7 +134,7 @@ namespace Drasaren.WelEvaluator
         {
             for (int i = 0; i < count; i++) micHistory[(micWritten + i) % micHistory.Length] = signal[i];
             micWritten += count;
-            playbackToMicDelaySec = playbackToMicDelay_ = defaultPlaybackToMicDelaySec;
+            playbackToMicDelaySec = defaultPlaybackToMicDelaySec;
             micSongTimeAtEnd = micToPlaybackDelaySamples / rateHz - AudioInputLatencySeconds - playbackToMicDelaySec;
             AddFrames();
             if (framesWritten == 0) return;

@@ -67,7 +67,7 @@ namespace LanleTor
 
         public static bool isPlaying()    {
             if (exeSong == null) return false;
-            return exeSong.getPlaybackStatus() == ExerciseAudioTrack.PlaybackStatus.Playing;
+            return exeSong.GetPlaybackStatus() == ExerciseAudioTrack.PlaybackStatus.Playing;
         }
 		// On parent -> C# Side
 		public static void parentInitializeMicAudioProcessing() {

@@ -8,7 +8,6 @@ namespace Drasaren
         public class Expression
         {
             public ExpressionType expressionType;
-            public ExpressionType type { get { return expressionType; } set { expressionType = value; } }
             public float semitones; // how far the bend goes
 
             // The bend evaluator's result: run over this expression, found (100) or not (0), and where the bend went.

@@ -218,15 +218,15 @@ public class ExerciseSong : MonoBehaviour
 		}
 
 		ExerciseAudioTrack exerciseAudioTrack = ExerciseAPI.getExerciseAudioTrack();
-		if(exerciseAudioTrack.hasAudio() && songPlaybackEndTime_ > songTrack_.getAudioLengthSeconds() - 1f) {
-			songPlaybackEndTime_ = songTrack_.getAudioLengthSeconds() - 1f;
+		if(exerciseAudioTrack.IsAudioClipAssigned() && songPlaybackEndTime_ > songTrack_.GetSongLengthInSeconds() - 1f) {
+			songPlaybackEndTime_ = songTrack_.GetSongLengthInSeconds() - 1f;
 		}
 
-		if(Debug.isDebugBuild && exerciseAudioTrack.hasAudio()) {
+		if(Debug.isDebugBuild && exerciseAudioTrack.IsAudioClipAssigned()) {
 			for(int sectionI = 0; sectionI < songPartEndTimes_.Count; ++sectionI) {
-				if(songPartEndTimes_[sectionI] > songTrack_.getAudioLengthSeconds()) {
+				if(songPartEndTimes_[sectionI] > songTrack_.GetSongLengthInSeconds()) {
 					Debug.LogWarning("For song section id " + sectionI + " end time " + songPartEndTimes_[sectionI] + 
-					                 " is longer than the song audio length " + songTrack_.getAudioLengthSeconds() + 
+					                 " is longer than the song audio length " + songTrack_.GetSongLengthInSeconds() + 
 					                 ". Fix either exercise or the audio");
 				}
 			}
@@ -960,7 +960,7 @@ public class ExerciseSong : MonoBehaviour
 				songTrack_.SetSongPositionSec(exerciseStartTime + 0.01f);
 			}
 			
-			if (songTrack_.getPlaybackStatus() == ExerciseAudioTrack.PlaybackStatus.Playing && songPositionSeconds > exerciseEndTime) {
+			if (songTrack_.GetPlaybackStatus() == ExerciseAudioTrack.PlaybackStatus.Playing && songPositionSeconds > exerciseEndTime) {
 				Debug.Log("Song end has passed, forcing stop");
 				stopExercise();
 			}
@@ -1056,7 +1056,7 @@ public class ExerciseSong : MonoBehaviour
 
 	public bool isExerciseReady()
 	{
-		return songTrack_.hasAudio() && !exerciseBeingExported_;
+		return songTrack_.IsAudioClipAssigned() && !exerciseBeingExported_;
 	}
 
 	public void getSongTimeRange(out float startTime, out float endTime, float slack = 4f)
@@ -1088,7 +1088,7 @@ public class ExerciseSong : MonoBehaviour
 		}
 
 		double playbackTimeAbsolute;
-		if(songTrack_.getPlaybackStatus() == ExerciseAudioTrack.PlaybackStatus.Playing) { // use stored time at playback change
+		if(songTrack_.GetPlaybackStatus() == ExerciseAudioTrack.PlaybackStatus.Playing) { // use stored time at playback change
 			playbackTimeAbsolute = songTrack_._songStartTimeSec;
 		}
 		else { // there is supposedly no playback, so static time with some amount of margin 
@@ -1150,7 +1150,7 @@ public class ExerciseSong : MonoBehaviour
 			if(stepModeEventIndex_ >= 0 &&
 			   isExerciseEventEvaluated(stepModeEventIndex_) && 
                !isExerciseEventCorrect(stepModeEventIndex_, true))  {
-				if(songTrack_.getPlaybackStatus() == ExerciseAudioTrack.PlaybackStatus.Playing) {
+				if(songTrack_.GetPlaybackStatus() == ExerciseAudioTrack.PlaybackStatus.Playing) {
 					songTrack_.PausePlayback();
 				}
 
@@ -1172,7 +1172,7 @@ public class ExerciseSong : MonoBehaviour
 
 				GameMain gameMainInstance = SingletonBehaviour<GameMain>.GetInstance();
 				stepWasSuccessful = false;
-				if(songTrack_.getPlaybackStatus() != ExerciseAudioTrack.PlaybackStatus.Playing && gameMainInstance != null && gameMainInstance.MayResumePlayback()) { 
+				if(songTrack_.GetPlaybackStatus() != ExerciseAudioTrack.PlaybackStatus.Playing && gameMainInstance != null && gameMainInstance.MayResumePlayback()) { 
 					// resume from manual pause
 					songTrack_.PlayBackAudioTrack(/*withFadein*/ true);
 				}
@@ -1194,26 +1194,17 @@ public class ExerciseSong : MonoBehaviour
 			                                       songTrack_.getAudioSampleRateHz());
 		}
 
-		this.lastPlaybackToMicDelayCountFrames_ = mainEvaluator.playbackToMicDelay_;
+		this.lastPlaybackToMicDelayCountFrames_ = mainEvaluator.playbackToMicDelaySec;
 
 		timeInsideExerciseProcessing_ = 0.9f * timeInsideExerciseProcessing_ + 
 			0.1f * (Time.realtimeSinceStartup - startTimeInner);
 	}
 
 	public string getInstrumentType() { return PrivarenSettings.Instrument.ToString(); }
-	public int GetEventCount() { return getNumberOfTrackEvents(); }
-	public int EventCount { get { return getNumberOfTrackEvents(); } }
 	// Stops the song and clears its events, before another song's are loaded (its callers count the events from 0).
 	public void Stop() { stopExercise(); clearExercise(); }
 	// The exercise's length: the end of its last part (the playback runs on a second past it).
 	public float GetExerciseDuration() { return getSongPartEndTime(getNumberOfSongParts() - 1); }
-	public void SetTimingThresholds(float perfectChord, float bitLateOrEarlyChord, float perfectNote, float bitLateOrEarlyNote) { SetExerciseEventTimeOnsetThresholds(perfectChord, bitLateOrEarlyChord, perfectNote, bitLateOrEarlyNote); }
-	public int GetNoteCount() { return getNumberOfTrackEvents(); }
-	public float GetEventStartTime(int trackEventIndex) { return getExerciseEventStartTime(trackEventIndex); }
-	public float GetNoteLength(int trackEventIndex) { return getExerciseEventDuration(trackEventIndex); }
-	public string GetChordName(int trackEventIndex) { return getExerciseEventShortName(trackEventIndex); }
-	public sbyte[] GetAssignedFretNumbers(int trackEventIndex) { return getFrets(trackEventIndex); }
-	public float ConvertSecondsToPercentProportion(float songPositionSeconds) { return getPlaybackRatio(songPositionSeconds); }
 
 	// Whether the timing text of an evaluated event is shown: not while the song waits for each note (step mode).
 	public bool getEvaluationEventTextVisible(int trackEventIndex, bool requireEvaluatedFlag)

@@ -352,7 +352,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         for (var iTimeSection = 0; iTimeSection < timeSectionIds.Length; iTimeSection++)
         {
             var timeSection = songData.TimeSections[timeSectionIds[iTimeSection]];
-            timeSection.FirstExerciseEventIndex = exerciseSong.EventCount;
+            timeSection.FirstExerciseEventIndex = exerciseSong.getNumberOfTrackEvents();
             var guitarProBeats = exerciseLoader.LoadGuitarProTrackToEvaluator(
                 exerciseSong.getMainEvaluator(),
                 songData.GuitarProFile,
@@ -365,14 +365,14 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             // Update time section bounds
             var firstTime = guitarProFilePlayer.GpTimeGrid.GetAudioTimeForGuitarProTime(timeSection.FirstMeasureIndex, 0);
             var lastTime = guitarProFilePlayer.GpTimeGrid.GetAudioTimeForGuitarProTime(timeSection.LastMeasureIndex + 1, 0);
-            if (timeSection.FirstExerciseEventIndex == exerciseSong.EventCount)
+            if (timeSection.FirstExerciseEventIndex == exerciseSong.getNumberOfTrackEvents())
             {
                 // No exercise events in this time section
                 timeSection.FirstExerciseEventIndex = -1;
                 timeSection.LastExerciseEventIndex = -1;
             } else
             {
-                timeSection.LastExerciseEventIndex = exerciseSong.EventCount - 1;
+                timeSection.LastExerciseEventIndex = exerciseSong.getNumberOfTrackEvents() - 1;
             }
 
             exerciseSong.addSongPart(firstTime, lastTime);
@@ -383,19 +383,19 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         // set difficulty of exercise
         if (songData.Level <= 1)
         {
-            exerciseSong.SetTimingThresholds(0.1f, 0.14f, 0.08f, 0.12f); // late - onset for notes and chords, early - onset for notes and chords
+            exerciseSong.SetExerciseEventTimeOnsetThresholds(0.1f, 0.14f, 0.08f, 0.12f); // late - onset for notes and chords, early - onset for notes and chords
         }
         else if (songData.Level == 2)
         {
-            exerciseSong.SetTimingThresholds(0.08f, 0.12f, 0.06f, 0.1f);
+            exerciseSong.SetExerciseEventTimeOnsetThresholds(0.08f, 0.12f, 0.06f, 0.1f);
         }
         else if (songData.Level == 3)
         {
-            exerciseSong.SetTimingThresholds(0.06f, 0.09f, 0.04f, 0.07f);
+            exerciseSong.SetExerciseEventTimeOnsetThresholds(0.06f, 0.09f, 0.04f, 0.07f);
         }
         else
         {
-            exerciseSong.SetTimingThresholds(0.045f, 0.08f, 0.032f, 0.06f);
+            exerciseSong.SetExerciseEventTimeOnsetThresholds(0.045f, 0.08f, 0.032f, 0.06f);
         }
         Debug.Log(
             $@"Set timing thresholds for song level {songData.Level}. Perfect / a bit off, chords {exerciseSong.PerfectChordOnsetThreshold} / {exerciseSong.BitLateOrEarlyChordOnsetThreshold}, notes {exerciseSong.PerfectNoteOnsetThreshold} / {exerciseSong.BitLateOrEarlyNoteOnsetThreshold}");
@@ -450,7 +450,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         for (var iTimeSection = 0; iTimeSection < timeSectionIds.Length; iTimeSection++)
         {
             var timeSection = songData.TimeSections[timeSectionIds[iTimeSection]];
-            timeSection.FirstExerciseEventIndex = exerciseSong.EventCount;
+            timeSection.FirstExerciseEventIndex = exerciseSong.getNumberOfTrackEvents();
             var guitarProBeats = exerciseLoader.LoadGuitarProTrackToEvaluator(
                 exerciseSong.getMainEvaluator(),
                 songData.GuitarProFile,
@@ -463,7 +463,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             // Update time section bounds
             var firstTime = guitarProFilePlayer.GpTimeGrid.GetAudioTimeForGuitarProTime(timeSection.FirstMeasureIndex, 0);
             var lastTime = guitarProFilePlayer.GpTimeGrid.GetAudioTimeForGuitarProTime(timeSection.LastMeasureIndex + 1, 0);
-            if (timeSection.FirstExerciseEventIndex == exerciseSong.EventCount)
+            if (timeSection.FirstExerciseEventIndex == exerciseSong.getNumberOfTrackEvents())
             {
                 // No exercise events in this time section
                 timeSection.FirstExerciseEventIndex = -1;
@@ -471,7 +471,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
             }
             else
             {
-                timeSection.LastExerciseEventIndex = exerciseSong.EventCount - 1;
+                timeSection.LastExerciseEventIndex = exerciseSong.getNumberOfTrackEvents() - 1;
             }
 
             exerciseSong.addSongPart(firstTime, lastTime);

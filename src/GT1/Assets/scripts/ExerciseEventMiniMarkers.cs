@@ -79,7 +79,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
         for (int sectionId = 0; sectionId < numSections; ++ sectionId)
         {
             float secStartSec = ces.getSongPartStartTime(sectionId);
-            float secStartProportion = ces.ConvertSecondsToPercentProportion(secStartSec);
+            float secStartProportion = ces.getPlaybackRatio(secStartSec);
 	        int secStartX = (int) (secStartProportion * lineWidth);
 
 	        for(int i = 0; i < markersTexture.height; ++i)
@@ -126,8 +126,8 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
     {
         float startSec = ces.getExerciseEventStartTime(eventId);
         float endSec = ces.getExerciseEventEndTime(eventId);
-        float startProportion = ces.ConvertSecondsToPercentProportion(startSec);
-        float endProportion = ces.ConvertSecondsToPercentProportion(endSec);
+        float startProportion = ces.getPlaybackRatio(startSec);
+        float endProportion = ces.getPlaybackRatio(endSec);
 
         int minX = (int) (startProportion * textureWidthFloat);
         int maxX = (int) (endProportion * textureWidthFloat);

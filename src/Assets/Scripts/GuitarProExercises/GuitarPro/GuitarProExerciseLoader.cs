@@ -123,23 +123,23 @@ public class GuitarProExerciseLoader
 					
 					switch (note.Effects.Bend.Type) {
 					case BendType.Bend:
-						expr.type = ExpressionType.bend;
+						expr.expressionType = ExpressionType.bend;
 						break;
 					case BendType.BendRelease:
-						expr.type = ExpressionType.bendRelease;
+						expr.expressionType = ExpressionType.bendRelease;
 						break;
 					case BendType.PrebendRelease:
-						expr.type = ExpressionType.preBendRelease;
+						expr.expressionType = ExpressionType.preBendRelease;
 						break;
 					case BendType.BendReleaseBend:
 						// NOTE: this is not handled by the wel evaluator right now
-						expr.type = ExpressionType.bendRelease;
+						expr.expressionType = ExpressionType.bendRelease;
 						break;
 					case BendType.Prebend:
-						expr.type = ExpressionType.preBendHoldRelease;
+						expr.expressionType = ExpressionType.preBendHoldRelease;
 						break;
 					default:
-						expr.type = ExpressionType.bend;
+						expr.expressionType = ExpressionType.bend;
 						break;
 					}
 					

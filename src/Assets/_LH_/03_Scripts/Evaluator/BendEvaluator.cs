@@ -193,7 +193,7 @@ private void FindOnsetFrameIndex(ExerciseEvent[] events, int events_count, int e
     }
     else
     {
-        user_tol = 0.5f * (events[event_index].ࠔ - events[event_index - 1].ࠔ);
+        user_tol = 0.5f * (events[event_index].timeInFile - events[event_index - 1].timeInFile);
     }
 
     //cap
@@ -218,7 +218,7 @@ private void FindOnsetFrameIndex(ExerciseEvent[] events, int events_count, int e
     }
     else
     {
-        limit_low = events[event_index].ࠔ - user_onset_tol;
+        limit_low = events[event_index].timeInFile - user_onset_tol;
     }
 
     // limit back to exercise or back to some sensible number of frames
@@ -251,7 +251,7 @@ private void FindOnsetFrameIndex(ExerciseEvent[] events, int events_count, int e
         }
         else
         {
-            temp = 0.5f * (events[event_index + 1].ࠔ - events[event_index].ࠔ);
+            temp = 0.5f * (events[event_index + 1].timeInFile - events[event_index].timeInFile);
         }
 
         // limit
@@ -266,7 +266,7 @@ private void FindOnsetFrameIndex(ExerciseEvent[] events, int events_count, int e
 
         onset_sal_max = 0f;
         index = toi;
-        while (fd[index].ࡦ <= events[event_index].ࠔ + user_onset_tol && index != boundary_frame_index)
+        while (fd[index].ࡦ <= events[event_index].timeInFile + user_onset_tol && index != boundary_frame_index)
         {
             float sal = -1f;
             for (int i = si; i <= sf; i++)
@@ -542,11 +542,11 @@ private bool analyzeNoteStart(ExerciseEvent[] events, int event_index, int expre
     int user_ev_akd = events[event_index].previousIndexToHash;
     int pf_index = EvaluatorParameters.expressionParameterCount;
 
-    float tonal_features = expected_pitch + saliency_bias * EvaluatorParameters.aii[expression_index + 30 * user_ev_akd];
+    float tonal_features = expected_pitch + saliency_bias * EvaluatorParameters.bendParameters[expression_index + 30 * user_ev_akd];
 
-    float fuzzy_saliency1 = EvaluatorParameters.aii[expression_index + pf_index + 30 * user_ev_akd];
+    float fuzzy_saliency1 = EvaluatorParameters.bendParameters[expression_index + pf_index + 30 * user_ev_akd];
 
-    float fuzzy_saliency2 = EvaluatorParameters.aii[expression_index + 2 * pf_index + 30 * user_ev_akd];
+    float fuzzy_saliency2 = EvaluatorParameters.bendParameters[expression_index + 2 * pf_index + 30 * user_ev_akd];
 
     float fuzzy_salience_probability = tonal_features * fuzzy_salience + fuzzy_saliency1 * yin_salience + fuzzy_saliency2 * 1.0f;
 
@@ -620,7 +620,7 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
     // wait for end of the exercise event | skip if bend for this expression was evaluated
     if (eval_mode == EvaluationMode.global)
     {
-        if (frames[latest_frame_index].ࡦ <= events[event_index].ࠔ + max_note_offset_time || events[event_index].aju[expression_index].evaluated)
+        if (frames[latest_frame_index].ࡦ <= events[event_index].timeInFile + max_note_offset_time || events[event_index].expressionsForPadding[expression_index].evaluated)
         {
             return;
         }
@@ -640,7 +640,7 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
         }
     }
 
-    Expression expression = events[event_index].aju[expression_index];
+    Expression expression = events[event_index].expressionsForPadding[expression_index];
     int expression_type_index = (int)expression.expressionType;
 
     if (bend_prototypes[expression_type_index] == null)
@@ -812,12 +812,12 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
 
     if (global_salience_max_onset_base_criterion_ && !global_salience_max_hold_criterion_)
     {
-        events[event_index].aju[expression_index].bendPosition = -1f;
+        events[event_index].expressionsForPadding[expression_index].bendPosition = -1f;
     }
     else    // set output bend position
     {
         int displaced_target = events[event_index].midiNoteValues[expression_index] + final_bend_position[expression_index];
-        events[event_index].aju[expression_index].bendPosition = (float)(max_position - base_pitch_index) / (float)bins_per_semitone + displaced_target;
+        events[event_index].expressionsForPadding[expression_index].bendPosition = (float)(max_position - base_pitch_index) / (float)bins_per_semitone + displaced_target;
     }
 
     if (!record_mode && eval_mode == EvaluationMode.global && index == buffer_boundary_index)

@@ -35,7 +35,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 	
 	public void CreateMappingFromExerciseSong(ExerciseSong exerciseSongRef)
 	{
-		int noteCount = exerciseSongRef.GetNoteCount();
+		int noteCount = exerciseSongRef.getNumberOfTrackEvents();
 		if(noteCount <= 0)
 		{
 			CreateDefaultLinearMapping(6f);
@@ -66,7 +66,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 		float lastSpeed = noteSpeedMinimum;
 		for(int i = 0; i < noteCount; ++i)
 		{
-			float speed = 1f / exerciseSongRef.GetNoteLength(i);
+			float speed = 1f / exerciseSongRef.getExerciseEventDuration(i);
 			if(speed < noteSpeedMinimum)
 			{
 				speed = noteSpeedMinimum;
@@ -146,7 +146,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 	
 	public void CreateMappingFromExerciseSongPerNote(ExerciseSong exerciseSongRef)
 	{
-		int noteCount = exerciseSongRef.GetNoteCount();
+		int noteCount = exerciseSongRef.getNumberOfTrackEvents();
 		if(noteCount <= 0)
 		{
 			CreateDefaultLinearMapping(6f);
@@ -166,7 +166,7 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 		
 		for(int i = 0; i < noteCount; ++i)
 		{
-			float speed = 1f/exerciseSongRef.GetNoteLength(i);
+			float speed = 1f/exerciseSongRef.getExerciseEventDuration(i);
 			speeds[idx] = Mathf.Clamp(speed, noteSpeedMinimum, noteSpeedMaximum);
 			playbackTimes[idx] = exerciseSongRef.getExerciseEventStartTime(i);
 			++idx;
@@ -193,20 +193,20 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 	
 	public void CreateMappingFromExerciseSongDefault(ExerciseSong exerciseSongRef)
 	{
-		int noteCount = exerciseSongRef.GetNoteCount();
+		int noteCount = exerciseSongRef.getNumberOfTrackEvents();
 		float maximumSpeed = 0.45f;
 		float speedUpperBound = maximumSpeed;
 		float numberOfSlowNotes = 0;
 		for(int i = 0; i < noteCount; ++i)
 		{
-			if(exerciseSongRef.GetNoteLength(i) <= 0.15f)
+			if(exerciseSongRef.getExerciseEventDuration(i) <= 0.15f)
 			{
 				++numberOfSlowNotes;
 			}
 			
-			if(exerciseSongRef.GetNoteLength(i) < speedUpperBound)
+			if(exerciseSongRef.getExerciseEventDuration(i) < speedUpperBound)
 			{
-				speedUpperBound = exerciseSongRef.GetNoteLength(i);	
+				speedUpperBound = exerciseSongRef.getExerciseEventDuration(i);	
 			}
 		}
 		
