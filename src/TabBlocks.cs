@@ -83,11 +83,9 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 		ballPositionInterpolator.AddPoint(new TrajectoryInterpolator.TimeAndPosition(-100f, Vector3.zero));
 		ballPositionInterpolator.AddPoint(new TrajectoryInterpolator.TimeAndPosition(10000f, Vector3.zero));
 
-		sbyte tmp = 32;
-		
-		fretTextCache = new string[tmp];
-		for (int i = 0; i < tmp; ++i) {
-			fretTextCache[i] = (i).ToString();
+		fretTextCache = new string[32];
+		for (int i = 0; i < fretTextCache.Length; ++i) {
+			fretTextCache[i] = i.ToString();
 		}
 	}
 

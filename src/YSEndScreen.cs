@@ -34,7 +34,7 @@ public class YSEndScreen : MonoBehaviour
 
 	public void RestartPressed()
 	{
-		mainScreen.SetHearts(10);
+		mainScreen.SetHearts(ScoreCalculator.MaxLives);
 		SingletonBehaviour<MainGameplayController>.Instance.Restart();
 		ShowEndScreen(false);
 	}
@@ -89,15 +89,15 @@ public class YSEndScreen : MonoBehaviour
 
 	private void PrintOutJustPlayedStatistics()
 	{
-		ScoringHandler instance = SingletonBehaviour<ScoringHandler>.Instance;
-		bool flag = instance.WasSongFinishedSuccessfully();
-		int num = instance.HowManyEventsInTotalInSong();
-		int num2 = instance.HowManyCorrectlyPlayedEventsOnFinishedSong();
-		float accuracyPercentOnFinishedSong = instance.GetAccuracyPercentOnFinishedSong();
-		int starCountOnFinishedSong = instance.GetStarCountOnFinishedSong();
-		float[] timingAccuraciesOnFinishedSong = instance.GetTimingAccuraciesOnFinishedSong();
-		string str = ", Timing accuracies: early = " + timingAccuraciesOnFinishedSong[0] + ", a bit early = " + timingAccuraciesOnFinishedSong[1] + ", perfect = " + timingAccuraciesOnFinishedSong[2] + ", a bit late = " + timingAccuraciesOnFinishedSong[3] + ", late = " + timingAccuraciesOnFinishedSong[4];
-		Debug.Log("Song finished success = " + flag + ", correct events " + num2 + " of " + num + ", accuracy " + accuracyPercentOnFinishedSong + ", star count = " + starCountOnFinishedSong + str);
+		ScoringHandler scoring = SingletonBehaviour<ScoringHandler>.Instance;
+		bool finishedSuccessfully = scoring.WasSongFinishedSuccessfully();
+		int totalEvents = scoring.HowManyEventsInTotalInSong();
+		int correctEvents = scoring.HowManyCorrectlyPlayedEventsOnFinishedSong();
+		float accuracyPercentOnFinishedSong = scoring.GetAccuracyPercentOnFinishedSong();
+		int starCountOnFinishedSong = scoring.GetStarCountOnFinishedSong();
+		float[] timingAccuraciesOnFinishedSong = scoring.GetTimingAccuraciesOnFinishedSong();
+		string timingText = ", Timing accuracies: early = " + timingAccuraciesOnFinishedSong[0] + ", a bit early = " + timingAccuraciesOnFinishedSong[1] + ", perfect = " + timingAccuraciesOnFinishedSong[2] + ", a bit late = " + timingAccuraciesOnFinishedSong[3] + ", late = " + timingAccuraciesOnFinishedSong[4];
+		Debug.Log("Song finished success = " + finishedSuccessfully + ", correct events " + correctEvents + " of " + totalEvents + ", accuracy " + accuracyPercentOnFinishedSong + ", star count = " + starCountOnFinishedSong + timingText);
 		if (GUIChooser.indexOfSong != 3)
 		{
 			if (PlayerPrefs.GetInt("song_" + SingletonBehaviour<SongDataManager>.Instance.SyllabusSongs[GUIChooser.indexOfSong].SongId, 0) < starCountOnFinishedSong)
@@ -179,36 +179,36 @@ public class YSEndScreen : MonoBehaviour
 		}
 		else
 		{
-			int num3 = instance.GetPartIndexWhereThePlayerFailedOnFinishedSong();
-			if (num3 == -1)
+			int passedParts = scoring.GetPartIndexWhereThePlayerFailedOnFinishedSong();
+			if (passedParts == -1)
 			{
-				num3 = SingletonBehaviour<MainGameplayController>.Instance.LoadedSongData.TimeSections.Count;
+				passedParts = SingletonBehaviour<MainGameplayController>.Instance.LoadedSongData.TimeSections.Count;
 			}
 			SingletonBehaviour<FlurryStuff>.Instance.SendToFlurry("SkillTestEndScreenIsOpen");
-			SingletonBehaviour<FlurryStuff>.Instance.SendToFlurry("SkillTestEndScreen", "Level", num3.ToString());
+			SingletonBehaviour<FlurryStuff>.Instance.SendToFlurry("SkillTestEndScreen", "Level", passedParts.ToString());
 			SingletonBehaviour<FlurryStuff>.Instance.SendToFlurry("SkillTestEndScreen", "Timing", string.Empty + timingAccuraciesOnFinishedSong[0] + "/" + timingAccuraciesOnFinishedSong[1] + "/" + timingAccuraciesOnFinishedSong[2] + "/" + timingAccuraciesOnFinishedSong[3] + "/" + timingAccuraciesOnFinishedSong[4]);
-			if (PlayerPrefs.GetInt("skill_" + SingletonBehaviour<SongDataManager>.Instance.SyllabusSongs[GUIChooser.indexOfSong].SongId, -2) < num3)
+			if (PlayerPrefs.GetInt("skill_" + SingletonBehaviour<SongDataManager>.Instance.SyllabusSongs[GUIChooser.indexOfSong].SongId, -2) < passedParts)
 			{
-				PlayerPrefs.SetInt("skill_" + SingletonBehaviour<SongDataManager>.Instance.SyllabusSongs[GUIChooser.indexOfSong].SongId, num3);
+				PlayerPrefs.SetInt("skill_" + SingletonBehaviour<SongDataManager>.Instance.SyllabusSongs[GUIChooser.indexOfSong].SongId, passedParts);
 				PlayerPrefs.Save();
 			}
-			topTextSkillText.text = string.Empty + Localization.Get("sesSkillTestTop") + " " + num3 + "/" + SingletonBehaviour<MainGameplayController>.Instance.LoadedSongData.TimeSections.Count + "!";
+			topTextSkillText.text = string.Empty + Localization.Get("sesSkillTestTop") + " " + passedParts + "/" + SingletonBehaviour<MainGameplayController>.Instance.LoadedSongData.TimeSections.Count + "!";
 			timingSkillText[0].height = (int)(timingAccuraciesOnFinishedSong[0] * 150f);
 			timingSkillText[1].height = (int)(timingAccuraciesOnFinishedSong[1] * 150f);
 			timingSkillText[2].height = (int)(timingAccuraciesOnFinishedSong[2] * 150f);
 			timingSkillText[3].height = (int)(timingAccuraciesOnFinishedSong[3] * 150f);
 			timingSkillText[4].height = (int)(timingAccuraciesOnFinishedSong[4] * 150f);
-			if (instance.GetPartIndexWhereThePlayerFailedOnFinishedSong() == -1)
+			if (scoring.GetPartIndexWhereThePlayerFailedOnFinishedSong() == -1)
 			{
 				bottomTextSkillText.text = Localization.Get("sesSkillTextBottomPerfect");
 				voiceToPlay = 14;
 			}
-			else if (num3 >= 10)
+			else if (passedParts >= 10)
 			{
 				bottomTextSkillText.text = Localization.Get("sesSkillTextBottomVeryGood");
 				voiceToPlay = 14;
 			}
-			else if (num3 >= 5)
+			else if (passedParts >= 5)
 			{
 				bottomTextSkillText.text = Localization.Get("sesSkillTextBottomGood");
 				voiceToPlay = 13;

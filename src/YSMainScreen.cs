@@ -29,7 +29,7 @@ public class YSMainScreen : MonoBehaviour
 
 	private void Start()
 	{
-		SetHearts(10);
+		SetHearts(ScoreCalculator.MaxLives);
 		if (!TunerGUI.rightHand && handIcon != null)
 		{
 			handIcon.flip = UIBasicSprite.Flip.Horizontally;
@@ -61,8 +61,8 @@ public class YSMainScreen : MonoBehaviour
 
 	public void ResetHearts()
 	{
-		SetHearts(10);
-		for (int i = 0; i < 10; i++)
+		SetHearts(ScoreCalculator.MaxLives);
+		for (int i = 0; i < ScoreCalculator.MaxLives; i++)
 		{
 			ResetHeartAnimation(hearts[i]);
 		}
@@ -86,19 +86,16 @@ public class YSMainScreen : MonoBehaviour
 
 	private void ResetHeartAnimation(GameObject heartGO)
 	{
-		LoseHeartAnimation component = heartGO.GetComponent<LoseHeartAnimation>();
-		component.ResetHeart();
+		heartGO.GetComponent<LoseHeartAnimation>().ResetHeart();
 	}
 
 	private void PlayLoseHeartAnimation(GameObject heartGO)
 	{
-		LoseHeartAnimation component = heartGO.GetComponent<LoseHeartAnimation>();
-		component.PlayLoseHeart();
+		heartGO.GetComponent<LoseHeartAnimation>().PlayLoseHeart();
 	}
 
 	private void PlayGetHeartAnimation(GameObject heartGO)
 	{
-		LoseHeartAnimation component = heartGO.GetComponent<LoseHeartAnimation>();
-		component.PlayGetHeart();
+		heartGO.GetComponent<LoseHeartAnimation>().PlayGetHeart();
 	}
 }

@@ -24,8 +24,7 @@ public class YSPauseMenu : MonoBehaviour
 			uniWebViewMoviePlayerUI.transform.localPosition = Vector3.zero;
 			uniWebViewMoviePlayerUI.transform.localScale = Vector3.one;
 			UniWebViewMoviePlayerUI moviePlayer = uniWebViewMoviePlayerUI.AddComponent<UniWebViewMoviePlayerUI>();
-			string text = "https://www.youtube.com/embed/9reC_7RZDlw?rel=0&autoplay=1&playsinline=0";
-			moviePlayer.PlayVideoFromUrl(text);
+			moviePlayer.PlayVideoFromUrl("https://www.youtube.com/embed/9reC_7RZDlw?rel=0&autoplay=1&playsinline=0");
 			moviePlayer.OnVideoClosed += HandleOnVideoClosed;
 		}
 	}

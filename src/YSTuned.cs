@@ -28,8 +28,7 @@ public class YSTuned : MonoBehaviour
 	{
 		if (ABTests.listABText[ABText.GUITAR_TUNED_TEXT].Length > 0)
 		{
-			UILocalize component = text.GetComponent<UILocalize>();
-			component.enabled = false;
+			text.GetComponent<UILocalize>().enabled = false;
 			text.text = ABTests.listABText[ABText.GUITAR_TUNED_TEXT];
 		}
 		SingletonBehaviour<FlurryStuff>.Instance.SendToFlurry("TunedPopUpOpen");

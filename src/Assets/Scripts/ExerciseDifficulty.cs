@@ -14,14 +14,14 @@ namespace Drasaren
             private bool[] chordSequences = null;
             private int stringCount;
             public float maxDifficulty = 15f;
-            private int featuresCount = 10;
+            private int featuresCount = (int)songFeatureId.totalFeatureCount;
 
             // epsilon=2, pseudoNoteDuration=1.15;
             private float epsilon = 2.0f;
             private float pseudoNoteDuration = 1.15f;
 
 
-            public ExerciseDifficulty(int stringCount, float dummyValueOffset, float dummyValueScale)
+            public ExerciseDifficulty(int stringCount, float weightOffset, float weightScale)
             {
                 this.stringCount = stringCount;
                 noteSequences = new bool[9973];
@@ -30,7 +30,7 @@ namespace Drasaren
 
                 for (int i = 0; i < weights.Length; i++)
                 {
-                    weights[i] = dummyValueScale * weights[i] + dummyValueOffset;
+                    weights[i] = weightScale * weights[i] + weightOffset;
                 }
             }
 
@@ -56,15 +56,15 @@ namespace Drasaren
             {
                 //Calculate chord slide factor.
                 int numActive = 0;
-                int mn=99, ms=99;
-                for (int i = 0; i < stringCount; i++) { if (midiValues[i]!=-1 && ms>midiValues[i]) ms=midiValues[i]; if (midiValues[i]>0) { numActive=numActive+1; if (mn>midiValues[i]) mn=midiValues[i]; } }
-                if (mn==99) mn=-1;
-                if (ms==99) ms=-1;
-                for (int i = 0; i < stringCount; i++) { if (ms>0 && midiValues[i]!=-1) { modifiedNote[i]=(sbyte)(midiValues[i]-ms+1); } else modifiedNote[i]=midiValues[i]; }
+                int lowestFretted=99, lowestPlayed=99;
+                for (int i = 0; i < stringCount; i++) { if (midiValues[i]!=-1 && lowestPlayed>midiValues[i]) lowestPlayed=midiValues[i]; if (midiValues[i]>0) { numActive=numActive+1; if (lowestFretted>midiValues[i]) lowestFretted=midiValues[i]; } }
+                if (lowestFretted==99) lowestFretted=-1;
+                if (lowestPlayed==99) lowestPlayed=-1;
+                for (int i = 0; i < stringCount; i++) { if (lowestPlayed>0 && midiValues[i]!=-1) { modifiedNote[i]=(sbyte)(midiValues[i]-lowestPlayed+1); } else modifiedNote[i]=midiValues[i]; }
                 int nvalue = NoteChordChipToNumber(modifiedNote);
 
                 activeStringCount = numActive;
-                lowestNoteAccountingForActiveStringsOnly = (sbyte)mn;
+                lowestNoteAccountingForActiveStringsOnly = (sbyte)lowestFretted;
                 pseudoHash = nvalue;
             }
 
@@ -75,121 +75,121 @@ namespace Drasaren
                 for (int i = 0; i < noteSequences.Length; i++) noteSequences[i] = false;
                 for (int i = 0; i < chordSequences.Length; i++) chordSequences[i] = false;
 
-                int previousX = 0;
-                sbyte previousA = 0;
+                int previousString = 0;
+                sbyte previousNote = 0;
                 sbyte previousLowestNote = 0;
 
-                for (int sv = 0; sv < count; sv++)
+                for (int eventIndex = 0; eventIndex < count; eventIndex++)
                 {
-                    for (int qd = 0; qd < featuresCount; qd++) features[sv, qd] = 0.0f;
+                    for (int feature = 0; feature < featuresCount; feature++) features[eventIndex, feature] = 0.0f;
 
-                    sbyte[] midiValues = song[sv].midiNoteValues;
+                    sbyte[] midiValues = song[eventIndex].midiNoteValues;
 
-                    features[sv, 0] = 1;
+                    features[eventIndex, (int)songFeatureId.biasTerm] = 1;
 
                     // the case of single note
-                    if (song[sv].activeStringCount == 1)
+                    if (song[eventIndex].activeStringCount == 1)
                     {
-                        int a = 0;
-                        for (; midiValues[a] == -1 && a + 1 < stringCount; a++) { }
-                        sbyte y = midiValues[a];
+                        int stringIndex = 0;
+                        for (; midiValues[stringIndex] == -1 && stringIndex + 1 < stringCount; stringIndex++) { }
+                        sbyte note = midiValues[stringIndex];
 
-                        features[sv, 4] = y;
-                        features[sv, 1] = Mathf.Min(a, 5 - a);
+                        features[eventIndex, (int)songFeatureId.noteDIByFret] = note;
+                        features[eventIndex, (int)songFeatureId.noteDIByString] = Mathf.Min(stringIndex, 5 - stringIndex);
 
-                        if (sv >= 2 && song[sv - 1].activeStringCount == 1 && song[sv - 2].activeStringCount == 1)
+                        if (eventIndex >= 2 && song[eventIndex - 1].activeStringCount == 1 && song[eventIndex - 2].activeStringCount == 1)
                         {
-                            int IEn = NoteChordChipToNumber(midiValues);
-                            int IEn1 = NoteChordChipToNumber(song[sv - 1].midiNoteValues);
-                            int IEn2 = NoteChordChipToNumber(song[sv - 2].midiNoteValues);
-                            int opn = (IEn + 2 * IEn1 + 3 * IEn2) % noteSequences.Length;
-                            if (!noteSequences[opn])
+                            int current = NoteChordChipToNumber(midiValues);
+                            int previous = NoteChordChipToNumber(song[eventIndex - 1].midiNoteValues);
+                            int beforePrevious = NoteChordChipToNumber(song[eventIndex - 2].midiNoteValues);
+                            int sequence = (current + 2 * previous + 3 * beforePrevious) % noteSequences.Length;
+                            if (!noteSequences[sequence])
                             {
-                                noteSequences[opn] = true;
-                                features[sv, 3] = 1;
+                                noteSequences[sequence] = true;
+                                features[eventIndex, (int)songFeatureId.noteSequenceIsNew] = 1;
                             }
                         }
 
-                        if (sv == 0)
+                        if (eventIndex == 0)
                         {
-                            features[sv, 5] = y;
-                            features[sv, 2] = Mathf.Min(a, 5 - a);
+                            features[eventIndex, (int)songFeatureId.noteDIByFretDiff] = note;
+                            features[eventIndex, (int)songFeatureId.noteDIByStringDiff] = Mathf.Min(stringIndex, 5 - stringIndex);
                         }
                         else
                         {
-                            if (song[sv - 1].activeStringCount > 1)
+                            if (song[eventIndex - 1].activeStringCount > 1)
                             {
-                                if (y > 0) features[sv, 5] = Mathf.Abs(y - previousLowestNote);
-                                features[sv, 2] = Mathf.Min(a, 5 - a);
+                                if (note > 0) features[eventIndex, (int)songFeatureId.noteDIByFretDiff] = Mathf.Abs(note - previousLowestNote);
+                                features[eventIndex, (int)songFeatureId.noteDIByStringDiff] = Mathf.Min(stringIndex, 5 - stringIndex);
                             }
-                            else if (song[sv - 1].activeStringCount == 1)
+                            else if (song[eventIndex - 1].activeStringCount == 1)
                             {
-                                if (y > 0) features[sv, 5] = Mathf.Abs(y - previousA);
-                                features[sv, 2] = Mathf.Abs(a - previousX);
+                                if (note > 0) features[eventIndex, (int)songFeatureId.noteDIByFretDiff] = Mathf.Abs(note - previousNote);
+                                features[eventIndex, (int)songFeatureId.noteDIByStringDiff] = Mathf.Abs(stringIndex - previousString);
                             }
                         }
 
-                        previousX = a;
-                        if (y > 0) previousA = y;
+                        previousString = stringIndex;
+                        if (note > 0) previousNote = note;
                     }
                     // the case of stretch
 
 
-                    else if (song[sv].activeStringCount >= 2)
+                    else if (song[eventIndex].activeStringCount >= 2)
                     {
-                        features[sv, 6] = (float)song[sv].activeStringCount;
+                        features[eventIndex, (int)songFeatureId.chordActiveStringCount] = song[eventIndex].activeStringCount;
 
-                        int hmax;
-                        sbyte ln;
-                        int IEot;
-                        MakePseudoNote(midiValues, out hmax, out ln, out IEot);
-                        if (ln == -1) ln = previousLowestNote;
-                        else features[sv, 8] = ln;
+                        int activeStrings;
+                        sbyte lowestNote;
+                        int chordNumber;
+                        MakePseudoNote(midiValues, out activeStrings, out lowestNote, out chordNumber);
+                        if (lowestNote == -1) lowestNote = previousLowestNote;
+                        else features[eventIndex, (int)songFeatureId.chordDIByFret] = lowestNote;
 
 
-                        IEot = IEot % chordSequences.Length;
-                        if (song[sv].activeStringCount >= 3 && !chordSequences[IEot])
+                        chordNumber = chordNumber % chordSequences.Length;
+                        if (song[eventIndex].activeStringCount >= 3 && !chordSequences[chordNumber])
                         {
-                            chordSequences[IEot] = true;
-                            features[sv, 7] = 1;
+                            chordSequences[chordNumber] = true;
+                            features[eventIndex, (int)songFeatureId.chordIsNew] = 1;
                         }
 
-                        if (sv == 0)
+                        if (eventIndex == 0)
                         {
-                            features[sv, 9] = ln;
+                            features[eventIndex, (int)songFeatureId.chordDIByFretDiff] = lowestNote;
                         }
                         else
                         {
-                            if (song[sv - 1].activeStringCount >= 2)
+                            if (song[eventIndex - 1].activeStringCount >= 2)
                             {
-                                features[sv, 9] = Mathf.Abs(ln - previousLowestNote);
+                                features[eventIndex, (int)songFeatureId.chordDIByFretDiff] = Mathf.Abs(lowestNote - previousLowestNote);
                             }
-                            else if (song[sv - 1].activeStringCount == 1)
+                            else if (song[eventIndex - 1].activeStringCount == 1)
                             {
-                                features[sv, 9] = Mathf.Abs(ln - previousA);
+                                features[eventIndex, (int)songFeatureId.chordDIByFretDiff] = Mathf.Abs(lowestNote - previousNote);
                             }
                         }
 
-                        previousLowestNote = ln;
+                        previousLowestNote = lowestNote;
                     }
 
                 }
 
 
                 float evaluationSum = 0;
-                float meanValue = 0;
+                float squareSum = 0;
 
-                for (int sv = 0; sv < count; sv++)
+                for (int eventIndex = 0; eventIndex < count; eventIndex++)
                 {
                     float calculatedValue = 0f;
                     for (int j = 0; j < featuresCount; j++)
                     {
-                        calculatedValue += features[sv, j] * weights[j];
+                        calculatedValue += features[eventIndex, j] * weights[j];
                     }
 
                     float dt;
-                    if (sv == 0) dt = epsilon;
-                    else dt = song[sv].timeInFile - song[sv - 1].timeInFile;
+                    if (eventIndex == 0) dt = epsilon;
+                    else dt = song[eventIndex].timeInFile - song[eventIndex - 1].timeInFile;
 
                     dt = dt < epsilon ? dt : epsilon;
                     calculatedValue /= pseudoNoteDuration + dt;
@@ -197,16 +197,16 @@ namespace Drasaren
 
 
                     evaluationSum += calculatedValue;
-                    meanValue += calculatedValue * calculatedValue;
+                    squareSum += calculatedValue * calculatedValue;
 
                 }
 
-                float std = evaluationSum / (float)count / Mathf.Sqrt(meanValue / (float)count);
-                float exfe = meanValue > 0 ? evaluationSum / (count * std) : 0f; // one event or none: Log(count) makes every value 0
+                float meanOverRms = evaluationSum / count / Mathf.Sqrt(squareSum / count);
+                float difficulty = squareSum > 0 ? evaluationSum / (count * meanOverRms) : 0f; // one event or none: Log(count) makes every value 0
 
                 // As song gets longer, difficulty value goes up. To keep difficulty in a 0-15 range, we need to normalize.
-                exfe = exfe <= maxDifficulty ? exfe : maxDifficulty;
-                return exfe;
+                difficulty = difficulty <= maxDifficulty ? difficulty : maxDifficulty;
+                return difficulty;
             }
 
         }

@@ -158,7 +158,7 @@ namespace Drasaren
                     sbyte buf = (sbyte)(tabFileFirstNoteValues[i] - tabFileSecondNoteValues[i]);
 
 
-                    if (midiNoteValues[i] != -1 && (sbyte)actionType[i] != 3 && (sbyte)actionType[i] != 6)
+                    if (midiNoteValues[i] != -1 && actionType[i] != ActionType.mutedStrum && actionType[i] != ActionType.percussiveEvent)
                     {
                         activeStringCount++;
                     }

@@ -97,7 +97,7 @@ public class GtrStringObjects : MonoBehaviour
 		// Offset downwards so that ball hit happens not at center of a string but at the edge.
 		transform.localPosition = new Vector3(0f, -0.4f, 0f);
 
-		SetStringCount(6);
+		SetStringCount(DrasarenData.STANDARD_GUITAR_STRING_COUNT);
 	}
 
 	private void Start()

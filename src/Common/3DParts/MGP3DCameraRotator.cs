@@ -43,10 +43,10 @@ public class MGP3DCameraRotator : SingletonBehaviour<MGP3DCameraRotator>
 		float vertDist = Mathf.Sin(tilt) * distance;
 
 		// Allow using of look at target.
-		Vector3 eulerRotOfCamera = Vector3.zero; // x is the target's, as the camera is only tilted
-		eulerRotOfCamera.y = vertDist;
-		eulerRotOfCamera.z = -horizDist; // Camera's directions is -Z.
-		cameraTransform.localPosition = eulerRotOfCamera + lookAtTarget;
+		Vector3 cameraOffset = Vector3.zero; // x is the target's, as the camera is only tilted
+		cameraOffset.y = vertDist;
+		cameraOffset.z = -horizDist; // Camera's directions is -Z.
+		cameraTransform.localPosition = cameraOffset + lookAtTarget;
 	}
 
 	// Moves the camera to show the contents, or to look away from them.

@@ -91,7 +91,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
 
     void UpdateAllMarkers(List<int> eventsToUpdate = null)
     {
-        TabBlocks tabBlocks = (TabBlocks) SingletonBehaviour<TabBlocks>.GetInstance();
+        TabBlocks tabBlocks = SingletonBehaviour<TabBlocks>.GetInstance();
         if(tabBlocks == null)
             return;
 

@@ -420,7 +420,7 @@ public class GuitarProExerciseLoader
 		// starts are). to get measure values and their lengths we need to lookup these in the gpfile instances
 		int rolloutMeasureCount = timeGrid.RolledOutMeasureIds.Length;
 		
-		float beatLengthIn16ths = 1;
+		float beatLengthIn4thNotes = 1;
 		int numerator = 4;
 		
 		for (int rolloutMeasureId = -4; rolloutMeasureId < rolloutMeasureCount; rolloutMeasureId++)
@@ -440,7 +440,7 @@ public class GuitarProExerciseLoader
 			var measure = gpFile.Body.Measures[barGuitarProId];
 			
 			// first we generate the beats for this measure Id
-			beatLengthIn16ths = (float)4 / measure.DenominatorSignature;
+			beatLengthIn4thNotes = 4f / measure.DenominatorSignature;
 			
 			measureStartIndices.Add(beatTimeSeconds.Count);
 			
@@ -449,7 +449,7 @@ public class GuitarProExerciseLoader
 			for (int beat = 0; beat < numerator; beat++)
 			{
 				// passing in negative measure Ids is ok (for Guitar Pro parts before start)
-				float timeInSeconds = timeGrid.GetAudioTimeForGuitarProTime(rolloutMeasureId, beat * beatLengthIn16ths);
+				float timeInSeconds = timeGrid.GetAudioTimeForGuitarProTime(rolloutMeasureId, beat * beatLengthIn4thNotes);
 				beatTimeSeconds.Add(timeInSeconds);
 			}
 		}
@@ -462,7 +462,7 @@ public class GuitarProExerciseLoader
 			// beat length and numerator is identical to the value the last rolled out measure was in.
 			for (int beat = 0; beat < numerator; beat++)
 			{
-				float timeInSeconds = timeGrid.GetAudioTimeForGuitarProTime(rolloutMeasureId, beat * beatLengthIn16ths);
+				float timeInSeconds = timeGrid.GetAudioTimeForGuitarProTime(rolloutMeasureId, beat * beatLengthIn4thNotes);
 				
 				beatTimeSeconds.Add(timeInSeconds);
 			}
@@ -481,16 +481,14 @@ public class GuitarProExerciseLoader
 	
 	public static void GetFretsAndActions(Beat beat, int gpTrackstringCount, sbyte[] frets, ActionType[] actions, int[] tiedNotes, sbyte[] fingers)
 	{
-		var evFrets = frets;
-		var evActions = actions;
-		int stringCount = evFrets.Length;
+		int stringCount = frets.Length;
 		
 		for (int i = 0; i < stringCount; i++)
 		{
-			evFrets[i] = -1;
+			frets[i] = -1;
 			if (tiedNotes != null)
 				tiedNotes[i] = -1;
-			evActions[i] = ActionType.none;
+			actions[i] = ActionType.none;
 			fingers[i] = -1;
 		}
 		
@@ -508,8 +506,8 @@ public class GuitarProExerciseLoader
 			
 			if (tiedNotes != null)
 				tiedNotes[stringIndex] = (note.IsTieNote ? 1 : 0);
-			evFrets[stringIndex] = (sbyte)note.FretNumber;
-            evActions[stringIndex] = (note.IsDeadNote ? ActionType.percussiveEvent : ActionType.strumAny);
+			frets[stringIndex] = (sbyte)note.FretNumber;
+            actions[stringIndex] = (note.IsDeadNote ? ActionType.percussiveEvent : ActionType.strumAny);
 			
 			switch (note.FingeringLeftHand)
 			{

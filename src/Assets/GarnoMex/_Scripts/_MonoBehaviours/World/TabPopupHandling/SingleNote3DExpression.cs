@@ -98,15 +98,15 @@ public class SingleNote3DExpression : MonoBehaviour
 	
 	public static string BendValueToLabel(int bendValue)
 	{
-		int fourest = Mathf.RoundToInt((float)bendValue * 0.04f);
-		int whole = fourest / 4;
+		int quarterTones = Mathf.RoundToInt(bendValue * 0.04f);
+		int whole = quarterTones / 4;
 		string label = string.Empty;
 		if(whole > 0)
 		{
 			label = whole.ToString();
 		}
 		
-		int quarters = fourest % 4;
+		int quarters = quarterTones % 4;
 		
 		switch(quarters)
 		{

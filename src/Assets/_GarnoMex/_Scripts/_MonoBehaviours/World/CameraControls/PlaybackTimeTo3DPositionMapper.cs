@@ -51,10 +51,10 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 		float[] beatPositions = tempoTrackRef.GetBeatPositions();
 		int numberOfBars = barStartIndices.Length;
 		
-		float[] beatSpeeds = new float[numberOfBars];
+		float[] barStartTimes = new float[numberOfBars];
 		for(int i = 0; i < numberOfBars; ++i)
 		{
-			beatSpeeds[i] = beatPositions[barStartIndices[i]];
+			barStartTimes[i] = beatPositions[barStartIndices[i]];
 		}
 		
 		float[] matchingSpeeds = new float[numberOfBars];
@@ -72,18 +72,18 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 				speed = noteSpeedMinimum;
 			}
 			
-			int beatIndex = 0;
+			int barIndex = 0;
 			int unused = 0;
-			ArrayHelpers.FindPriorAndNextElementsInIncreasingArray(beatSpeeds, 
-																	exerciseSongRef.getExerciseEventStartTime(i), out beatIndex, out unused);
-			if(beatIndex >= 0)
+			ArrayHelpers.FindPriorAndNextElementsInIncreasingArray(barStartTimes, 
+																	exerciseSongRef.getExerciseEventStartTime(i), out barIndex, out unused);
+			if(barIndex >= 0)
 			{
-				if(speed > matchingSpeeds[beatIndex])
+				if(speed > matchingSpeeds[barIndex])
 				{
-					matchingSpeeds[beatIndex] = speed;
+					matchingSpeeds[barIndex] = speed;
 					if(speed > noteSpeedMaximum)
 					{
-						matchingSpeeds[beatIndex] = 0.3f*(speed-noteSpeedMaximum) + noteSpeedMaximum;
+						matchingSpeeds[barIndex] = 0.3f*(speed-noteSpeedMaximum) + noteSpeedMaximum;
 					}
 				}
 			}
@@ -124,13 +124,13 @@ public class PlaybackTimeTo3DPositionMapper : MonoBehaviour {
 			
 			if(matchingSpeeds[i] > noteSpeedMaximum)
 			{
-				playbackTimesList.Add(beatSpeeds[i]);
+				playbackTimesList.Add(barStartTimes[i]);
 				speedsList.Add(matchingSpeeds[i]);
 				previousSpeed = matchingSpeeds[i];
 			}
 			else
 			{
-				playbackTimesList.Add(beatSpeeds[i]);
+				playbackTimesList.Add(barStartTimes[i]);
 				speedsList.Add(noteSpeedMaximum);
 				previousSpeed = noteSpeedMaximum;
 			}
