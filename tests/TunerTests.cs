@@ -121,12 +121,12 @@ public class TunerTests
 	[Fact]
 	public void NoteNamesFollowTheConvention()
 	{
-		Assert.Equal("A#", Tuner.apf(46, Tuner.Convention.English, true));
-		Assert.Equal("Bb", Tuner.apf(46, Tuner.Convention.English, false));
-		Assert.Equal("B", Tuner.apf(46, Tuner.Convention.German, false));
-		Assert.Equal("H", Tuner.apf(47, Tuner.Convention.German, true));
-		Assert.Equal("Sol", Tuner.apf(43, Tuner.Convention.NeoLatin, true));
-		Assert.Equal(2, Tuner.ࡀ(40));
-		Assert.Equal(1, Tuner.ࡀ(35));
+		Assert.Equal("A#", Tuner.getNote(46, Tuner.Convention.English, true));
+		Assert.Equal("Bb", Tuner.getNote(46, Tuner.Convention.English, false));
+		Assert.Equal("B", Tuner.getNote(46, Tuner.Convention.German, false));
+		Assert.Equal("H", Tuner.getNote(47, Tuner.Convention.German, true));
+		Assert.Equal("Sol", Tuner.getNote(43, Tuner.Convention.NeoLatin, true));
+		Assert.Equal(2, Tuner.getOctave(40));
+		Assert.Equal(1, Tuner.getOctave(35));
 	}
 }

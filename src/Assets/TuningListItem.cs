@@ -51,7 +51,7 @@ public class TuningListItem : MonoBehaviour
 		notesObj[7].gameObject.SetActive(false);
 		notesObj[8].gameObject.SetActive(false);
 		for(int i=0;i<6;i++)
-			notesLetter[i + 1].text = string.Empty +  Tuner.apf(midi[i], GUIChooser.conventionLanguage, GUIChooser.conventionSharp) ;
+			notesLetter[i + 1].text = string.Empty +  Tuner.getNote(midi[i], GUIChooser.conventionLanguage, GUIChooser.conventionSharp) ;
 		
 		headerTitle.gameObject.SetActive(false);		
 		
@@ -84,9 +84,9 @@ public class TuningListItem : MonoBehaviour
 			buttonBG.width = 65;
 			buttonBG.height = 65;
 			
-			ScrollButton tmp = background.transform.GetComponent<ScrollButton>();
-			if(tmp != null)
-				tmp.id = ButtonScript.Button.TuningStoreButton;
+			ScrollButton scrollButton = background.transform.GetComponent<ScrollButton>();
+			if(scrollButton != null)
+				scrollButton.id = ButtonScript.Button.TuningStoreButton;
 		}
 		else
 		{
@@ -94,9 +94,9 @@ public class TuningListItem : MonoBehaviour
 			buttonBG.width = 80;
 			buttonBG.height = 80;
 			
-			ScrollButton tmp = background.transform.GetComponent<ScrollButton>();
-			if(tmp != null)
-				tmp.id = ButtonScript.Button.ShowCustomeTuningList;	
+			ScrollButton scrollButton = background.transform.GetComponent<ScrollButton>();
+			if(scrollButton != null)
+				scrollButton.id = ButtonScript.Button.ShowCustomeTuningList;	
 		}
 		
 		title.gameObject.SetActive(false);
@@ -121,9 +121,9 @@ public class TuningListItem : MonoBehaviour
 			buttonBG.width = 65;
 			buttonBG.height = 65;
 			
-			ScrollButton tmp = background.transform.GetComponent<ScrollButton>();
-			if(tmp != null)
-				tmp.id = ButtonScript.Button.TuningStoreButton; // Store
+			ScrollButton scrollButton = background.transform.GetComponent<ScrollButton>();
+			if(scrollButton != null)
+				scrollButton.id = ButtonScript.Button.TuningStoreButton; // Store
 		}
 		else
 		{
@@ -132,9 +132,9 @@ public class TuningListItem : MonoBehaviour
 			buttonBG.width = 80;
 			buttonBG.height = 80;
 			
-			ScrollButton tmp = mTransform.Find("BG").GetComponent<ScrollButton>();
-			if(tmp != null)
-				tmp.id = ButtonScript.Button.HideTuningSubLevel;
+			ScrollButton scrollButton = mTransform.Find("BG").GetComponent<ScrollButton>();
+			if(scrollButton != null)
+				scrollButton.id = ButtonScript.Button.HideTuningSubLevel;
 		}
 	}
 	
@@ -149,9 +149,9 @@ public class TuningListItem : MonoBehaviour
 		{
 			for(int i = 0; i < midi.Length; i++)
 			{
-				notesLetter[i + 1].text = Tuner.apf(midi[i], GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
-				int tmp = Tuner.ࡀ(midi[i]);
-				switch(tmp)
+				notesLetter[i + 1].text = Tuner.getNote(midi[i], GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
+				int octave = Tuner.getOctave(midi[i]);
+				switch(octave)
 				{
 				case 0:
 					notesLetter[i + 1].text += '⁰';
@@ -195,9 +195,9 @@ public class TuningListItem : MonoBehaviour
 			
 			for(int i = 0; i < midi.Length; i++)
 			{
-				notesLetter[0].text += string.Empty +  Tuner.apf(midi[i], GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
-				int tmp = Tuner.ࡀ(midi[i]);
-				switch(tmp)
+				notesLetter[0].text += string.Empty +  Tuner.getNote(midi[i], GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
+				int octave = Tuner.getOctave(midi[i]);
+				switch(octave)
 				{
 				case 0:
 					notesLetter[0].text += '⁰';
@@ -318,9 +318,9 @@ public class TuningListItem : MonoBehaviour
 		{
 			for(int i = 0; i < midi.Length; i++)
 			{
-				notesLetter[i + 1].text = Tuner.apf(midi[i], GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
-				int tmp = Tuner.ࡀ(midi[i]);
-				switch(tmp)
+				notesLetter[i + 1].text = Tuner.getNote(midi[i], GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
+				int octave = Tuner.getOctave(midi[i]);
+				switch(octave)
 				{
 				case 0:
 					notesLetter[i + 1].text += '⁰';
@@ -364,9 +364,9 @@ public class TuningListItem : MonoBehaviour
 			
 			for(int i = 0; i < midi.Length; i++)
 			{
-				notesLetter[0].text += string.Empty +  Tuner.apf(midi[i], GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
-				int tmp = Tuner.ࡀ(midi[i]);
-				switch(tmp)
+				notesLetter[0].text += string.Empty +  Tuner.getNote(midi[i], GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
+				int octave = Tuner.getOctave(midi[i]);
+				switch(octave)
 				{
 				case 0:
 					notesLetter[0].text += '⁰';

@@ -29,7 +29,7 @@ namespace Drasaren.WelEvaluator
         private const float holdSeconds = 0.5f;
         private const float noNote = -9999f;
 
-        public static string apf(int midi, Convention convention, bool sharp)
+        public static string getNote(int midi, Convention convention, bool sharp)
         {
             int pitchClass = ((midi % 12) + 12) % 12;
             string[] names = naturals[(int)convention];
@@ -39,20 +39,10 @@ namespace Drasaren.WelEvaluator
             return names[naturalOfPitchClass[pitchClass] + 1] + "b";
         }
 
-        public static string getNote(int midi, Convention convention, bool sharp) { return apf(midi, convention, sharp); }
-
-        public static string getNotePrepare(int midi, Convention convention, bool sharp) { return apf(midi, convention, sharp); }
-
         // The octave digit of a MIDI note: 40 (E2) gives 2.
-        public static int ࡀ(int midi) { return Mathf.FloorToInt(midi / 12f) - 1; }
-
-        public static int getOctave(int midi) { return ࡀ(midi); }
-
-        public static int getPowOf(int midi) { return ࡀ(midi); }
+        public static int getOctave(int midi) { return Mathf.FloorToInt(midi / 12f) - 1; }
 
         public WelEvaluator welEvaluator { get; set; }
-        public WelEvaluator Evaluator { get { return welEvaluator; } set { welEvaluator = value; } }
-        public WelEvaluator microphoneStartedRecording { get { return welEvaluator; } }
 
         public float[] noteDeviationHistory = new float[64];
         public int historyIndex;

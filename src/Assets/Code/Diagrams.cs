@@ -289,7 +289,7 @@ public class Diagrams : MonoBehaviour {
 			synth.PlayChord (right);
 		}
 		else {
-			soundController.Play (SoundController.Sounds.GoodCLick);
+			soundController.PlayOneShot (SoundController.Sounds.GoodCLick);
 		}
 
 		if (Games.gameType != 6) {
@@ -349,7 +349,7 @@ public class Diagrams : MonoBehaviour {
 
 		currentDiagram.Shake ();
 		if (Games.gameType <= 3) {
-			soundController.Play (SoundController.Sounds.Fail);
+			soundController.PlayOneShot (SoundController.Sounds.Fail);
 		}
 
 	}

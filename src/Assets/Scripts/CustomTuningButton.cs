@@ -24,7 +24,7 @@ public class CustomTuningButton : MonoBehaviour {
     }
 
     public void Set(int midi) {
-        letter.text = Tuner.apf(midi, GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
+        letter.text = Tuner.getNote(midi, GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
     }
 
     public void Activate() {

@@ -12,9 +12,9 @@ public class CustomTuningListItem : MonoBehaviour {
 
     public void Generate(int midi) {
         this.midi = midi;
-        letter.text = Drasaren.WelEvaluator.Tuner.apf(midi, GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
+        letter.text = Drasaren.WelEvaluator.Tuner.getNote(midi, GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
 
-        int octave = Tuner.ࡀ(midi);
+        int octave = Tuner.getOctave(midi);
 
         switch (octave) {
             case 0:

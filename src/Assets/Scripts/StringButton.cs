@@ -42,13 +42,13 @@ public class StringButton : MonoBehaviour
         if (TunerGUI.customActive == 0)
         {
             mainGUI.stringButtons[int.Parse(mTransform.name)] = this;
-            int num = int.Parse(mTransform.name);
-            mainGUI.pegResizer[num] = sprite.gameObject.AddComponent<ThingsResizerManyTimes>();
-            mainGUI.pegResizer[num].animateOnStart = false;
-            mainGUI.pegResizer[num].oneValue = false;
-            mainGUI.pegResizer[num].resizeValue = -0.2f;
-            mainGUI.pegResizer[num].resizeValue2 = 0.4f;
-            mainGUI.pegResizer[num].speedStep = 0.25f;
+            int stringIndex = int.Parse(mTransform.name);
+            mainGUI.pegResizer[stringIndex] = sprite.gameObject.AddComponent<ThingsResizerManyTimes>();
+            mainGUI.pegResizer[stringIndex].animateOnStart = false;
+            mainGUI.pegResizer[stringIndex].oneValue = false;
+            mainGUI.pegResizer[stringIndex].resizeValue = -0.2f;
+            mainGUI.pegResizer[stringIndex].resizeValue2 = 0.4f;
+            mainGUI.pegResizer[stringIndex].speedStep = 0.25f;
         }
     }
 
@@ -59,10 +59,10 @@ public class StringButton : MonoBehaviour
         {
             mainGUI.DisableAutoButton();
         }
-        int num = int.Parse(mTransform.name);
-        mainGUI.tunerHistory.activeNote = num;
-        mainGUI.tunerHistory.notePressed = num;
-        mainGUI.AutoOrManualMode(num);
+        int stringIndex = int.Parse(mTransform.name);
+        mainGUI.tunerHistory.activeNote = stringIndex;
+        mainGUI.tunerHistory.notePressed = stringIndex;
+        mainGUI.AutoOrManualMode(stringIndex);
         Enable();
         if (!mainGUI.muteSound)
         {

@@ -82,7 +82,7 @@ public class TuningsAndInstruments : MonoBehaviour
 
     private void Start()
     {
-        if(tunerHistory.tunerObject != null && tunerHistory.tunerObject.microphoneStartedRecording != null)
+        if(tunerHistory.tunerObject != null && tunerHistory.tunerObject.welEvaluator != null)
         {
             ApplyTuning();
         }
@@ -455,47 +455,47 @@ public class TuningsAndInstruments : MonoBehaviour
     }
     public int HowManyStrings()
     {
-        int num = 0;
+        int stringCount = 0;
         switch (instrument)
         {
             case Instrument.Balalaika:
-                num = 3;
+                stringCount = 3;
                 break;
             case Instrument.Ukulele:
             case Instrument.Bass4:
             case Instrument.Violin:
             case Instrument.Banjo4:
             case Instrument.Cavaquinho:
-                num = 4;
+                stringCount = 4;
                 break;
             case Instrument.Bass5:
             case Instrument.Banjo5:
-                num = 5;
+                stringCount = 5;
                 break;
             case Instrument.Guitar:
             case Instrument.Bass6:
             case Instrument.GuitarElectric:
-                num = 6;
+                stringCount = 6;
                 break;
             case Instrument.Guitar7:
-                num = 7;
+                stringCount = 7;
                 break;
             case Instrument.Guitar8:
             case Instrument.Mandolin:
             case Instrument.Mandola:
-                num = 8;
+                stringCount = 8;
                 break;
             case Instrument.Guitar9:
-                num = 9;
+                stringCount = 9;
                 break;
             case Instrument.Guitar10:
-                num = 10;
+                stringCount = 10;
                 break;
             case Instrument.Guitar12:
-                num = 12;
+                stringCount = 12;
                 break;
         }
-        return num;
+        return stringCount;
     }
     #region Apply Tunings
     public void ApplyCustomTuning(string tuningName, int index, int[] midis)
@@ -702,8 +702,8 @@ public class TuningsAndInstruments : MonoBehaviour
         for (int i = 0; i < HowManyStrings(); i++)
         {
             freq[i] = ((float)GUIChooser.calibrateHz / 440.0f) * tunerHistory.tunerObject.calculateGroupFrequency(midi[i]);
-            groupName[i] = Drasaren.WelEvaluator.Tuner.getNotePrepare(midi[i], GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
-            powOf[i] = Drasaren.WelEvaluator.Tuner.getPowOf(midi[i]);
+            groupName[i] = Drasaren.WelEvaluator.Tuner.getNote(midi[i], GUIChooser.conventionLanguage, GUIChooser.conventionSharp);
+            powOf[i] = Drasaren.WelEvaluator.Tuner.getOctave(midi[i]);
         }
         tunerHistory.tunerObject.setMultConditions(freq, groupName, powOf);
     }
@@ -722,9 +722,9 @@ public class TuningsAndInstruments : MonoBehaviour
                 newMax = check;
             }
         }
-        if(tunerHistory.tunerObject != null && tunerHistory.tunerObject.microphoneStartedRecording != null)
+        if(tunerHistory.tunerObject != null && tunerHistory.tunerObject.welEvaluator != null)
         {
-            tunerHistory.tunerObject.microphoneStartedRecording.setMinAndMaxLevels(newMin, newMax);
+            tunerHistory.tunerObject.welEvaluator.setMinAndMaxLevels(newMin, newMax);
         }
         else
         {
@@ -733,9 +733,9 @@ public class TuningsAndInstruments : MonoBehaviour
     }
     public void LanguageApplyTuning()
     {
-        string str = Localization.Get(choosedTuning.Substring(4));
-        str = str.Replace("[b]", "b");
-        tunerGUI.displayTitle.text = str.ToUpper();
+        string title = Localization.Get(choosedTuning.Substring(4));
+        title = title.Replace("[b]", "b");
+        tunerGUI.displayTitle.text = title.ToUpper();
     }
     private void FlurryStuffApplyTuning()
     {

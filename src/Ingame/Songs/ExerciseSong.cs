@@ -880,7 +880,7 @@ public class ExerciseSong : MonoBehaviour
 			                                                 defaultMicSpottingDistanceTimeExtra_, false);
 
 		tuner = new Drasaren.WelEvaluator.Tuner();
-		tuner.Evaluator = mainEvaluator;
+		tuner.welEvaluator = mainEvaluator;
 
 		lastMicSamplingRate_ = defaultMicSignalFeeder_.GetSamplingRateHz();		
 	}

@@ -9,8 +9,6 @@ public class SoundController : MonoBehaviour
     public AudioSource effects;
     public AudioClip[] clips;
 
-    public void Play(Sounds sound) { PlayOneShot(sound); }
-
     public void PlayOneShot(Sounds sound) { effects.PlayOneShot(clips[(int)sound]); }
 
     public void Play() { music.Play(); }

@@ -20,7 +20,7 @@ public class ChordButton : MonoBehaviour
 	
 	public void Generate(int letter)
 	{
-		text.text = Tuner.apf(letter, GUIChooser.conventionLanguage, MainLibrary.sharp);
+		text.text = Tuner.getNote(letter, GUIChooser.conventionLanguage, MainLibrary.sharp);
 	}
 
 	public void Generate(ChordLibrary.ChordType quality)
