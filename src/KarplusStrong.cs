@@ -197,7 +197,7 @@ public class KarplusStrong : MonoBehaviour
 			decayMultiplier = DecayOn ? Mathf.Pow(0.001f, 1.0f/(fundamentalFrequency*decayTimeT60)) : 1.0f;
 
 			// Reset delay line.
-			VectorToolsAPI.VectorAPI.riuarbzg5d1(delayLine, 1, 0.0f, 0, delayLength);
+			VectorToolsAPI.VectorAPI.vfill(delayLine, 1, 0.0f, 0, delayLength);
 		}
 
 		readPos = 0;
@@ -234,7 +234,7 @@ public class KarplusStrong : MonoBehaviour
 	{
 		// When OnAudioFilterRead is called, data[] contains some value. Write zeros.
 		int dataLength = data.Length;
-		VectorToolsAPI.VectorAPI.riuarbzg5d1(data, 1, 0.0f, 0, dataLength);
+		VectorToolsAPI.VectorAPI.vfill(data, 1, 0.0f, 0, dataLength);
 
 		// Which amount of decaying is wanted in this sample frame?
 		float decayNow = (CurrentlyPlaying ? decayMultiplier : releaseDecay ); 

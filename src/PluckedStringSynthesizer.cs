@@ -217,7 +217,7 @@ public class PluckedStringSynthesizer : MonoBehaviour
 	{
 		// When OnAudioFilterRead is called, data[] contains some value. Write zeros.
 		int dataLength = data.Length;
-		VectorToolsAPI.VectorAPI.riuarbzg5d1(data, 1, 0.0f, 0, dataLength);
+		VectorToolsAPI.VectorAPI.vfill(data, 1, 0.0f, 0, dataLength);
 
 		// "Lazy sound release" 
 		float decayNow = (CurrentlyPlaying ? decayMultiplier : releaseDecay); 

@@ -252,7 +252,7 @@ public class GamesTests
 			var played = new[] { pack.First(c => c.name != shown[0].name) }.Concat(shown);
 			Wav.Write(wav, new float[44100].Concat(played.SelectMany(c => Strum(c, 1))).ToArray(), 44100, 1);
 			Environment.SetEnvironmentVariable("UNITY_MICROPHONE", wav);
-			GameObject.Find("MicSignalProcessor").GetComponent<Drasaren.Microphone.MicSignalFeeder>().StopMicCapture();
+			GameObject.Find("MicSignalProcessor").GetComponent<Drasaren.Microphone.MicSignalFeeder>().StopRecording();
 			Engine.Run(2f);
 			Assert.Equal("Play the chords as fast as you can", Label("Games/Root/Counter/Text"));
 			UICamera.Click(ShellTests.At("Games/Root/Counter"));

@@ -214,7 +214,7 @@ private void FindOnsetFrameIndex(ExerciseEvent[] events, int events_count, int e
     float limit_low;
     if (eval_mode == EvaluationMode.waitForNote)
     {
-        limit_low = fd[start_frame_index].ࡦ - max_time;
+        limit_low = fd[start_frame_index].time - max_time;
     }
     else
     {
@@ -222,7 +222,7 @@ private void FindOnsetFrameIndex(ExerciseEvent[] events, int events_count, int e
     }
 
     // limit back to exercise or back to some sensible number of frames
-    while (fd[index].ࡦ >= limit_low && index != boundary_frame_index && fd[index].ࡦ >= 0f)
+    while (fd[index].time >= limit_low && index != boundary_frame_index && fd[index].time >= 0f)
     {
         toi = index;
         index--;
@@ -239,7 +239,7 @@ private void FindOnsetFrameIndex(ExerciseEvent[] events, int events_count, int e
 
     // salience range around the base pitch
     int si = Mathf.Max(base_pitch_index - viterbi_back_limits_1_, 0);
-    int sf = Mathf.Min(base_pitch_index + analysis_fwd_frame_count_, fd[toi].akh.Length - 1);
+    int sf = Mathf.Min(base_pitch_index + analysis_fwd_frame_count_, fd[toi].salience.Length - 1);
 
     //--------------------------------------------------------
     if (eval_mode == EvaluationMode.global)
@@ -266,14 +266,14 @@ private void FindOnsetFrameIndex(ExerciseEvent[] events, int events_count, int e
 
         onset_sal_max = 0f;
         index = toi;
-        while (fd[index].ࡦ <= events[event_index].timeInFile + user_onset_tol && index != boundary_frame_index)
+        while (fd[index].time <= events[event_index].timeInFile + user_onset_tol && index != boundary_frame_index)
         {
             float sal = -1f;
             for (int i = si; i <= sf; i++)
             {
-                if (sal < fd[index].akh[i])
+                if (sal < fd[index].salience[i])
                 {
-                    sal = fd[index].akh[i];
+                    sal = fd[index].salience[i];
                 }
             }
             if (onset_sal_max < sal)
@@ -296,9 +296,9 @@ private void FindOnsetFrameIndex(ExerciseEvent[] events, int events_count, int e
     {
         for (int j = si; j <= sf; j++)
         {
-            if (onset_sal_max < fd[onset_index].akh[j])
+            if (onset_sal_max < fd[onset_index].salience[j])
             {
-                onset_sal_max = fd[onset_index].akh[j];
+                onset_sal_max = fd[onset_index].salience[j];
             }
         }
         return;
@@ -316,7 +316,7 @@ private float CalculateFramewiseReferenceSalience(int onset_index, int t, int br
     // calculate index in the buffer
     int index = (onset_index + t) % frames.Length;
     int si = Mathf.Max(base_pitch_index - viterbi_back_limits_1_, 0);
-    int sf = Mathf.Min(base_pitch_index + analysis_fwd_frame_count_, frames[onset_index].ࡸ.Length - 1);
+    int sf = Mathf.Min(base_pitch_index + analysis_fwd_frame_count_, frames[onset_index].salience.Length - 1);
 
     float max = -1f;
     max_position = 0;
@@ -324,9 +324,9 @@ private float CalculateFramewiseReferenceSalience(int onset_index, int t, int br
     // maximum search across the range
     for (int i = si; i <= sf; i++)
     {
-        if (max < frames[index].ࡸ[i])
+        if (max < frames[index].salience[i])
         {
-            max = frames[index].ࡸ[i];
+            max = frames[index].salience[i];
             max_position = i;
         }
     }
@@ -364,11 +364,11 @@ private bool ViterbiBacktracking(int state_index_start, int states_num, int actu
     {
         viterbi_forward_variable_index_final_[actual_frames] = actual_bck_state_index;
         viterbi_state_index_final_[actual_frames] = actual_event_index;
-        viterbi_forward_variable_final_[actual_frames] = frames[index].ࡸ[actual_bck_state_index - displacement];
-        viterbi_path_frame_values_final_[actual_frames] = frames[index].akn;
+        viterbi_forward_variable_final_[actual_frames] = frames[index].salience[actual_bck_state_index - displacement];
+        viterbi_path_frame_values_final_[actual_frames] = frames[index].pitchFuzziness;
     }
 
-    if (evaluate_salience_bias && !isAboveSalienceBias(frames[index].ࡸ[actual_bck_state_index - displacement], frame_reference_salience_[actual_frames]))
+    if (evaluate_salience_bias && !isAboveSalienceBias(frames[index].salience[actual_bck_state_index - displacement], frame_reference_salience_[actual_frames]))
     {
         processed_above_th = false;
     }
@@ -390,11 +390,11 @@ private bool ViterbiBacktracking(int state_index_start, int states_num, int actu
             // save viterbi path
             viterbi_forward_variable_index_final_[actual_frames] = actual_bck_state_index;
             viterbi_state_index_final_[actual_frames] = actual_event_index;
-            viterbi_forward_variable_final_[actual_frames] = frames[index].ࡸ[actual_bck_state_index - displacement];
-            viterbi_path_frame_values_final_[actual_frames] = frames[index].akn;
+            viterbi_forward_variable_final_[actual_frames] = frames[index].salience[actual_bck_state_index - displacement];
+            viterbi_path_frame_values_final_[actual_frames] = frames[index].pitchFuzziness;
         }
 
-        if (evaluate_salience_bias && !isAboveSalienceBias(frames[index].ࡸ[actual_bck_state_index - displacement], frame_reference_salience_[actual_frames]))
+        if (evaluate_salience_bias && !isAboveSalienceBias(frames[index].salience[actual_bck_state_index - displacement], frame_reference_salience_[actual_frames]))
         {
             processed_above_th = false;
         }
@@ -442,7 +442,7 @@ public float updateViterbiForwardVariables(
         delta_cur[i + odd_even_index] = -88888;
 
         // check whether local entry condition is bigger than the percentage of the maximum
-        if (frames[index].ࡸ[i - displacement] < lim * reference_salience[actual_frames])
+        if (frames[index].salience[i - displacement] < lim * reference_salience[actual_frames])
         {
             continue;
         }
@@ -490,7 +490,7 @@ public float updateViterbiForwardVariables(
         }
 
         // add salience for this frame
-        delta_cur[i + odd_even_index] += frames[index].ࡸ[i - displacement];
+        delta_cur[i + odd_even_index] += frames[index].salience[i - displacement];
 
         // cherry-pick maximal value
         if (max < delta_cur[i + odd_even_index])
@@ -501,8 +501,8 @@ public float updateViterbiForwardVariables(
     }
 
     // mark positions outside of the state limits as invalid, backtrack will not work into them
-    Drasaren.VectorToolsAPI.VectorAPI.riuarbzg5d1(delta_cur, 1, -88888, odd_even_index, lower_);
-    Drasaren.VectorToolsAPI.VectorAPI.riuarbzg5d1(delta_cur, 1, -88888, upper_ + 1 + odd_even_index, analysis_all_frame_count_ - (upper_ + 1));
+    Drasaren.VectorToolsAPI.VectorAPI.vfill(delta_cur, 1, -88888, odd_even_index, lower_);
+    Drasaren.VectorToolsAPI.VectorAPI.vfill(delta_cur, 1, -88888, upper_ + 1 + odd_even_index, analysis_all_frame_count_ - (upper_ + 1));
 
     // returns max value
     return max;
@@ -522,11 +522,11 @@ private bool analyzeNoteStart(ExerciseEvent[] events, int event_index, int expre
     int i = onset_frame_index_;
 
     // average features over 80 ms from the onset
-    while (frames[i].ࡦ <= frames[onset_frame_index_].ࡦ + 0.08f)
+    while (frames[i].time <= frames[onset_frame_index_].time + 0.08f)
     {
-        fuzzy_salience += frames[i].ࡸ[final_bend_position[n] - displacement] / frames[i].salienceSum;
+        fuzzy_salience += frames[i].salience[final_bend_position[n] - displacement] / frames[i].salienceSum;
         yin_salience += frames[i].yinSalience / frames[i].salienceSum;
-        pitch_fuzziness_factor += frames[i].akn / (frames[i].pitchFuzzinessNorm + epsilon_);
+        pitch_fuzziness_factor += frames[i].pitchFuzziness / (frames[i].pitchFuzzinessNorm + epsilon_);
 
         n++;
         i++;
@@ -539,14 +539,14 @@ private bool analyzeNoteStart(ExerciseEvent[] events, int event_index, int expre
     yin_salience /= n + epsilon_;
     pitch_fuzziness_factor /= n + epsilon_;
 
-    int user_ev_akd = events[event_index].previousIndexToHash;
+    int parameter_set_index = events[event_index].previousIndexToHash;
     int pf_index = EvaluatorParameters.expressionParameterCount;
 
-    float tonal_features = expected_pitch + saliency_bias * EvaluatorParameters.bendParameters[expression_index + 30 * user_ev_akd];
+    float tonal_features = expected_pitch + saliency_bias * EvaluatorParameters.bendParameters[expression_index + 30 * parameter_set_index];
 
-    float fuzzy_saliency1 = EvaluatorParameters.bendParameters[expression_index + pf_index + 30 * user_ev_akd];
+    float fuzzy_saliency1 = EvaluatorParameters.bendParameters[expression_index + pf_index + 30 * parameter_set_index];
 
-    float fuzzy_saliency2 = EvaluatorParameters.bendParameters[expression_index + 2 * pf_index + 30 * user_ev_akd];
+    float fuzzy_saliency2 = EvaluatorParameters.bendParameters[expression_index + 2 * pf_index + 30 * parameter_set_index];
 
     float fuzzy_salience_probability = tonal_features * fuzzy_salience + fuzzy_saliency1 * yin_salience + fuzzy_saliency2 * 1.0f;
 
@@ -562,9 +562,9 @@ private bool analyzeNoteStart(ExerciseEvent[] events, int event_index, int expre
 
     // set output properties
     events[event_index].pitchFuzzinessFactor = pitch_fuzziness_factor;
-    events[event_index].evaluationTimestamp = frames[onset_frame_index_].ࡦ;
+    events[event_index].evaluationTimestamp = frames[onset_frame_index_].time;
     // onset of the expression
-    events[event_index].bendOnsetTimes[expression_index] = frames[onset_frame_index_].ࡦ;
+    events[event_index].bendOnsetTimes[expression_index] = frames[onset_frame_index_].time;
     // bend probability out of 100%
     events[event_index].bendProbabilities[expression_index] = fuzzy_salience_probability;
     events[event_index].salienceRatioAtWindowMax = pitch_at_window_max;
@@ -620,7 +620,7 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
     // wait for end of the exercise event | skip if bend for this expression was evaluated
     if (eval_mode == EvaluationMode.global)
     {
-        if (frames[latest_frame_index].ࡦ <= events[event_index].timeInFile + max_note_offset_time || events[event_index].expressionsForPadding[expression_index].evaluated)
+        if (frames[latest_frame_index].time <= events[event_index].timeInFile + max_note_offset_time || events[event_index].expressionsForPadding[expression_index].evaluated)
         {
             return;
         }
@@ -668,7 +668,7 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
         // init state limits
         for (int j = 0; j < states_num; j++)
         {
-            state_limits_[j].ReCalculateLimits(prototype.bend_state_[j], prototype.state_min_durations_[j], base_pitch_index, offset, bins_per_semitone, viterbi_back_limits_1_, analysis_fwd_frame_count_, frames[0].ࡸ.Length, displacement, bend_eval_mode);
+            state_limits_[j].ReCalculateLimits(prototype.bend_state_[j], prototype.state_min_durations_[j], base_pitch_index, offset, bins_per_semitone, viterbi_back_limits_1_, analysis_fwd_frame_count_, frames[0].salience.Length, displacement, bend_eval_mode);
         }
 
         // init viterbi
@@ -708,7 +708,7 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
             {
                 for (int n = state_limits_[j].pitch_lower_limit_; n <= state_limits_[j].pitch_upper_limit_; n++)
                 {
-                    delta_cur[n + odd_even_index] = frames[onset_frame_index_].ࡸ[n - displacement];
+                    delta_cur[n + odd_even_index] = frames[onset_frame_index_].salience[n - displacement];
                     sftd_targets[n + abs_displacement] = -1;
                     pp_viterbi[n + abs_displacement] = -1;
                 }
@@ -727,7 +727,7 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
 
     // analysis forward
     while (index != buffer_boundary_index && current_frame_index < viterbi_backtrack_max_frame_count_
-           && frames[index].ࡦ <= frames[onset_frame_index_].ࡦ + bend_eval_period_)
+           && frames[index].time <= frames[onset_frame_index_].time + bend_eval_period_)
     {
 
         frame_reference_salience_[current_frame_index] = CalculateFramewiseReferenceSalience(onset_frame_index_, current_frame_index, bend_salience_back_, base_pitch_index, frames, out max_position);
@@ -772,7 +772,7 @@ public void EvaluateBend(ExerciseEvent[] events, int events_count, int event_ind
             }
         }
 
-        if (global_salience_max_onset_base_criterion_ == false && frames[index].ࡦ > frames[onset_frame_index_].ࡦ + 0.08f)
+        if (global_salience_max_onset_base_criterion_ == false && frames[index].time > frames[onset_frame_index_].time + 0.08f)
         {
             if (max_real > 0)
             {

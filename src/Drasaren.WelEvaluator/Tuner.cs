@@ -74,7 +74,6 @@ namespace Drasaren.WelEvaluator
             ResetDetection();
         }
 
-        public string getGroupNamePrepare(int stringIndex) { return stringNames[stringIndex]; }
         public string getStringNote(int stringIndex) { return stringNames[stringIndex]; }
         public int getSemitone(int stringIndex) { return stringOctaves[stringIndex]; }
 
@@ -91,10 +90,6 @@ namespace Drasaren.WelEvaluator
             chosenString = stringIndex;
             ResetDetection();
         }
-
-        public void SetStringIndex(int stringIndex) { setActiveString(stringIndex); }
-
-        public void timerCounter(int stringIndex) { setActiveString(stringIndex); }
 
         public int ExtractStringIndex() { return chosenString >= 0 ? chosenString : heardString; }
         public int ExtractStringIndexWrong() { return wrongString; }

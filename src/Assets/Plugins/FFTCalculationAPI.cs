@@ -4,7 +4,7 @@ namespace Drasaren.FFT
 {
 	/// <summary>
 	/// A real FFT of one power-of-two length, in place, packed as [0] = DC, [1] = Nyquist, [2k], [2k+1] = Re, Im of
-	/// bin k; the inverse (ࡦ) takes that packing back to the samples.
+	/// bin k; the inverse takes that packing back to the samples.
 	/// </summary>
 	public class FFTHandle
 	{
@@ -29,7 +29,7 @@ namespace Drasaren.FFT
 		}
 
 		/// <summary>Forward real FFT, in place.</summary>
-		public void ࢢ(float[] data)
+		public void Forward(float[] data)
 		{
 			for (int i = 0; i < size; i++) { re[i] = data[i]; im[i] = 0; }
 			Transform(1);
@@ -38,8 +38,8 @@ namespace Drasaren.FFT
 			for (int k = 1; k < size / 2; k++) { data[2 * k] = (float)re[k]; data[2 * k + 1] = (float)im[k]; }
 		}
 
-		/// <summary>Inverse real FFT of the packed spectrum, in place: ࢢ then ࡦ gives the samples back.</summary>
-		public void ࡦ(float[] data)
+		/// <summary>Inverse real FFT of the packed spectrum, in place: Forward then Inverse gives the samples back.</summary>
+		public void Inverse(float[] data)
 		{
 			re[0] = data[0]; im[0] = 0;
 			re[size / 2] = data[1]; im[size / 2] = 0;
@@ -95,7 +95,7 @@ namespace Drasaren.FFT
 		/// <summary>Forward real FFT of the first init(n) samples, in place.</summary>
 		public static void rfft(float[] data)
 		{
-			handle.ࢢ(data);
+			handle.Forward(data);
 		}
 
 		public static void vvsqrtf_Drasaren(float[] source, float[] destination, int count)

@@ -27,23 +27,14 @@ namespace Drasaren.VectorToolsAPI
 			for (int i = 0; i < count; i++) x[i] *= scale;
 		}
 
-		/// <summary>The fill under its other name.</summary>
-		public static void riuarbzg5d1(float[] x, int stride, float value, int offset, int count) { vfill(x, stride, value, offset, count); }
-
-		/// <summary>The multiply under its other name.</summary>
-		public static void vlj7honf75g(float[] a, float[] b, float[] destination, int count) { vmul(a, b, destination, count); }
-
 		/// <summary>destination[destinationOffset + i] += source[sourceOffset + i].</summary>
 		public static void VectorAdd(float[] source, int sourceOffset, float[] destination, int destinationOffset, int count)
 		{
 			for (int i = 0; i < count; i++) destination[destinationOffset + i] += source[sourceOffset + i];
 		}
 
-		/// <summary>The add in place under its other name.</summary>
-		public static void t5diis12cb5(float[] source, int sourceOffset, float[] destination, int destinationOffset, int count) { VectorAdd(source, sourceOffset, destination, destinationOffset, count); }
-
 		/// <summary>Interleaved complex bins firstBin.. to (magnitude, phase), in place.</summary>
-		public static void ࠓ(float[] data, int firstBin, int count)
+		public static void vpolar(float[] data, int firstBin, int count)
 		{
 			for (int k = firstBin; k < firstBin + count; k++)
 			{
@@ -54,7 +45,7 @@ namespace Drasaren.VectorToolsAPI
 		}
 
 		/// <summary>(magnitude, phase) bins firstBin.. back to interleaved complex, in place.</summary>
-		public static void ࡥ(float[] data, int firstBin, int count)
+		public static void vrect(float[] data, int firstBin, int count)
 		{
 			for (int k = firstBin; k < firstBin + count; k++)
 			{

@@ -33,12 +33,6 @@ namespace Drasaren
             public float[] salience;
             public float windowSalienceMax, salienceSum, yinSalience, pitchFuzziness, pitchFuzzinessNorm;
 
-            // Under the names the bend evaluator uses.
-            public float ࡦ { get { return time; } }
-            public float[] ࡸ { get { return salience; } }
-            public float[] akh { get { return salience; } }
-            public float akn { get { return pitchFuzziness; } }
-
             public FrameData(int expressionCount, int stringCount, int numberMapping0, int totalExpressions, int exerciseEvaluationsCount, int exerciseExpectationsMapping)
             {
                 time = -1.0f;

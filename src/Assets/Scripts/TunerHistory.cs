@@ -116,7 +116,7 @@ public class TunerHistory : MonoBehaviour
     {
         if (micRecorder != null && tunerObject != null)
         {
-            if (!micRecorder.GetRecording())
+            if (!micRecorder.IsRecording())
             {
                 micRecorder.StartRecording();
             }
@@ -127,7 +127,7 @@ public class TunerHistory : MonoBehaviour
     {
         if (micRecorder != null && tunerObject != null)
         {
-            if (micRecorder.GetRecording())
+            if (micRecorder.IsRecording())
             {
                 micRecorder.StopRecording();
             }
@@ -152,20 +152,20 @@ public class TunerHistory : MonoBehaviour
 
                 tunerObject = new Tuner();
 
-                tunerObject.welEvaluator = new WelEvaluator(this.micRecorder.GetRecordingSampleRate(), 0.1f, SingletonBehaviour<GUIChooser>.Instance.accuracyHelp, SingletonBehaviour<GUIChooser>.Instance.accuracy, false);
+                tunerObject.welEvaluator = new WelEvaluator(this.micRecorder.GetSamplingRateHz(), 0.1f, SingletonBehaviour<GUIChooser>.Instance.accuracyHelp, SingletonBehaviour<GUIChooser>.Instance.accuracy, false);
 
                 SignalSinkAdd();
 
 
-                if (!this.micRecorder.GetRecording())
+                if (!this.micRecorder.IsRecording())
                 {
                     this.micRecorder.StartRecording();
                 }
 
-                tunerObject.SetStringIndex(-1);
+                tunerObject.setActiveString(-1);
 
 
-                Debug.Log("Recording Sample Rate: " + this.micRecorder.GetRecordingSampleRate());
+                Debug.Log("Recording Sample Rate: " + this.micRecorder.GetSamplingRateHz());
 
 
                 iosAudio.RerouteAudioToSpeaker();

@@ -637,14 +637,14 @@ public class TuningsAndInstruments : MonoBehaviour
                     i++;
                     if (kvp.Key != stringg && kvp.Value == dictOfSameNotes[stringg] && kvp.Key < stringg)
                     {
-                        tunerHistory.tunerObject.timerCounter(kvp.Key);
+                        tunerHistory.tunerObject.setActiveString(kvp.Key);
                         tunerHistory.notePressed = kvp.Key;
                         tunerHistory.activeNote = kvp.Key;
                         i = -100;
                     }
                     else if (i >= 0 && i == dictOfSameNotes.Count)
                     {
-                        tunerHistory.tunerObject.timerCounter(stringg);
+                        tunerHistory.tunerObject.setActiveString(stringg);
                         tunerHistory.notePressed = stringg;
                         tunerHistory.activeNote = stringg;
                     }
@@ -652,14 +652,14 @@ public class TuningsAndInstruments : MonoBehaviour
             }
             else
             {
-                tunerHistory.tunerObject.timerCounter(stringg);
+                tunerHistory.tunerObject.setActiveString(stringg);
                 tunerHistory.notePressed = stringg;
                 tunerHistory.activeNote = stringg;
             }
         }
         else
         {
-            tunerHistory.tunerObject.timerCounter(stringg);
+            tunerHistory.tunerObject.setActiveString(stringg);
             tunerHistory.notePressed = stringg;
             tunerHistory.activeNote = stringg;
         }
@@ -794,7 +794,7 @@ public class TuningsAndInstruments : MonoBehaviour
     {
         for(int i = 0; i < HowManyStrings(); i++)
         {
-            string note = tunerHistory.tunerObject.getGroupNamePrepare(i);
+            string note = tunerHistory.tunerObject.getStringNote(i);
             tunerGUI.stringButtons[i].ChangeLetter(note, midi[i]);
         }
     }

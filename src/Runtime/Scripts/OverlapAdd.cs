@@ -28,7 +28,7 @@ public class OverlapAdd : IReadableBuffer
     public int Write(float[] source)
     {
         // window it
-        VectorAPI.vlj7honf75g(source, window, source, windowSize);
+        VectorAPI.vmul(source, window, source, windowSize);
         // overlap add
         int written = BufferExtensions.PerformReadingArrayOperation(new ReadableArrayWrapper(source, 0, int.MaxValue), buffer, WriteOpDelegate, windowSize);
         int committed = System.Math.Min(written, hop);
@@ -59,6 +59,6 @@ public class OverlapAdd : IReadableBuffer
 
     static void WriteOp(float[] source, int sourceOffset, float[] destination, int destinationOffset, int count)
     {
-        VectorAPI.t5diis12cb5(source, sourceOffset, destination, destinationOffset, count);
+        VectorAPI.VectorAdd(source, sourceOffset, destination, destinationOffset, count);
     }
 }

@@ -87,8 +87,8 @@ public class PhaseVocoder
 
         // process
         WriteNewDataToBuffer(workBuffer, hops, firstBin, lastBin);
-        VectorAPI.ࡥ(workBuffer, firstBin, binsToProcess);
-        fft.ࡦ(workBuffer);
+        VectorAPI.vrect(workBuffer, firstBin, binsToProcess);
+        fft.Inverse(workBuffer);
         fftShift(workBuffer);
 
         // write
@@ -111,14 +111,14 @@ public class PhaseVocoder
         Array.Copy(data.Data, data.Offset, currFFT, 0, frameSize);
 
         // apply window
-        VectorAPI.vlj7honf75g(currFFT, windowFunction, currFFT, frameSize);
+        VectorAPI.vmul(currFFT, windowFunction, currFFT, frameSize);
         fftShift(currFFT);
 
         // compute fft
-        fft.ࢢ(currFFT);
+        fft.Forward(currFFT);
 
         // compute magnitude/phase
-        VectorAPI.ࠓ(currFFT, firstBin, totalBins);
+        VectorAPI.vpolar(currFFT, firstBin, totalBins);
     }
 
     void fftShift(float[] data)

@@ -38,10 +38,10 @@ public class GuitarSignalProcessor : MonoBehaviour
             ExerciseAPI.initializeMicAudioProcessing();
             feeder = ExerciseAPI.getMicSignalFeeder();
         }
-        chroma = new Chroma(feeder.GetRecordingSampleRate(), windowSize);
+        chroma = new Chroma(feeder.GetSamplingRateHz(), windowSize);
         sink = new MicSignalFeeder.AudioSignalSink(ProcessAudio);
         feeder.AddAudioSignalSink(sink);
-        if (!feeder.GetRecording())
+        if (!feeder.IsRecording())
         {
             feeder.StartRecording();
         }
@@ -78,7 +78,7 @@ public class GuitarSignalProcessor : MonoBehaviour
             window[filled++] = samples[i];
             if (filled == windowSize)
             {
-                Decide(WelEvaluator.ChromaAboveMean(chroma, window, feeder.GetRecordingSampleRate()));
+                Decide(WelEvaluator.ChromaAboveMean(chroma, window, feeder.GetSamplingRateHz()));
                 System.Array.Copy(window, windowSize / 2, window, 0, windowSize / 2);
                 filled = windowSize / 2;
             }

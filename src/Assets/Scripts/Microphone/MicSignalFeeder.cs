@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Drasaren.Microphone
 {
     // The microphone feeder of the tuner and the play-along: MicSignalFeederOld with its sinks kept by delegate
-    // instead of by tag, and the names its callers use.
+    // instead of by tag.
     public class MicSignalFeeder : MicSignalFeederOld
     {
         public float playbackSpeed = 1f;
@@ -33,10 +33,6 @@ namespace Drasaren.Microphone
         }
 
         public int GetAudioSignalSinkCount() { return sinkTags.Count; }
-        public bool GetRecording() { return IsRecording(); }
-        public int GetRecordingSampleRate() { return GetSamplingRateHz(); }
-        public bool RestartRecordingSession() { return StartRecording(); }
-        public void StopMicCapture() { StopRecording(); }
 
         // Counts the frames in which the device has delivered nothing new.
         void LateUpdate()

@@ -23,7 +23,7 @@ public class MicrophoneRecordingKicker : MonoBehaviour
 		{
 			if (!mic.IsRecording() && mic.numFramesRecordingButNoData > 60)
 			{
-				bool microphoneSuccessfullyStartedRecording = mic.RestartRecordingSession();
+				bool microphoneSuccessfullyStartedRecording = mic.StartRecording();
 				Debug.Log("MicrophoneRecordingKicker, microphoneSuccessfullyStartedRecording = " + microphoneSuccessfullyStartedRecording);
 			}
 			framesToKickRecording = 0;
@@ -43,7 +43,7 @@ public class MicrophoneRecordingKicker : MonoBehaviour
 		if (!shouldBeRecording && mic != null)
 		{
 			Debug.Log("MicrophoneRecordingKicker stopping recording");
-			mic.StopMicCapture();
+			mic.StopRecording();
 		}
 	}
 }
