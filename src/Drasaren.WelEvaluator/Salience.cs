@@ -833,8 +833,7 @@ namespace Drasaren.WelEvaluator
                         {
                             maxvalue = 1;
                         }
-                        float tmp2 = 1.0f / maxvalue;
-                        VectorAPI.vsmul(sfc, tmp2, m_painoArvot);
+                        VectorAPI.vsmul(sfc, 1.0f / maxvalue, m_painoArvot);
                         break;
                     }
                 case 1:
@@ -851,8 +850,7 @@ namespace Drasaren.WelEvaluator
                         {
                             maxvalue = 1f;
                         }
-                        float tmp3 = 1.0f / maxvalue;
-                        VectorAPI.vsmul(sfc, tmp3, m_painoArvot);
+                        VectorAPI.vsmul(sfc, 1.0f / maxvalue, m_painoArvot);
                         break;
                     }
                 case 2:
@@ -867,8 +865,7 @@ namespace Drasaren.WelEvaluator
                         {
                             maxvalue = 1.5f;
                         }
-                        float tmp4 = 1.0f / maxvalue;
-                        VectorAPI.vsmul(sfc, tmp4, m_painoArvot);
+                        VectorAPI.vsmul(sfc, 1.0f / maxvalue, m_painoArvot);
                         break;
                     }
             }

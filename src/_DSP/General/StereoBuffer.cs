@@ -92,18 +92,18 @@ public class StereoBuffer
     
     public int ReadStereo(IWritableBuffer left, IWritableBuffer right)
     {
-        int num = left.Write(leftBuffer);
-        int right2 = right.Write(rightBuffer);
-        monoBuffer.Discard(num);
-        return num;
+        int written = left.Write(leftBuffer);
+        right.Write(rightBuffer);
+        monoBuffer.Discard(written);
+        return written;
     }
     
     public int ReadTo(StereoBuffer other)
     {
-        int num = leftBuffer.Read(other.leftBuffer);
-        int num2 = rightBuffer.Read(other.rightBuffer);
-        int num3 = monoBuffer.Read(other.monoBuffer);
-        return num;
+        int read = leftBuffer.Read(other.leftBuffer);
+        rightBuffer.Read(other.rightBuffer);
+        monoBuffer.Read(other.monoBuffer);
+        return read;
     }
 
     // Static Methods
