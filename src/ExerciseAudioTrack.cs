@@ -164,7 +164,7 @@ public class ExerciseAudioTrack : MonoBehaviour {
 	double _averageRuntimeSec;
 
 	void UpdateAverageRuntimeAccountant() {
-		double runtimeSec = LanleTor.ExerciseAPI.GetExerciseSong().GetRuntimeAccountant().AverageRuntimeSec;
+		double runtimeSec = LanleTor.ExerciseAPI.getSong().GetRuntimeAccountant().AverageRuntimeSec;
 		_averageRuntimeSec = 0.99 * _averageRuntimeSec + (1.0 - 0.99) * runtimeSec;
 	}
 	
@@ -213,11 +213,11 @@ public class ExerciseAudioTrack : MonoBehaviour {
 	}
 
 	public void SetStartPositionSec(float startTime) {
-		ExerciseSong exerciseSong = LanleTor.ExerciseAPI.GetExerciseSong();
+		ExerciseSong exerciseSong = LanleTor.ExerciseAPI.getSong();
 		float ExerciseStartTime = exerciseSong.getExerciseEventStartTime(0);
 		float ExerciseEndTime = exerciseSong.getExerciseEventEndTime(exerciseSong.getNumberOfTrackEvents() - 1);
 		startTime = Mathf.Clamp(startTime, ExerciseStartTime, ExerciseEndTime - 4f);
-		TempoTrack track = LanleTor.ExerciseAPI.GetTempoTrack();
+		TempoTrack track = LanleTor.ExerciseAPI.getTempoTrack();
 		if (track != null)
 			startTime = track.FindNearestAtMeasureStartTime(startTime);
 		_songStartSongPositionSec = Mathf.Clamp(startTime, ExerciseStartTime, ExerciseEndTime);
@@ -229,11 +229,11 @@ public class ExerciseAudioTrack : MonoBehaviour {
 	}
 
 	public void SetEndPositionSec(float endTime) {
-		ExerciseSong exerciseSong = LanleTor.ExerciseAPI.GetExerciseSong();
+		ExerciseSong exerciseSong = LanleTor.ExerciseAPI.getSong();
 		float ExerciseStartTime = exerciseSong.getExerciseEventStartTime(0);
 		float ExerciseEndTime = exerciseSong.getExerciseEventEndTime(exerciseSong.getNumberOfTrackEvents() - 1);
 		endTime = Mathf.Clamp(endTime, ExerciseStartTime + 4f, ExerciseEndTime);
-		TempoTrack track = LanleTor.ExerciseAPI.GetTempoTrack();
+		TempoTrack track = LanleTor.ExerciseAPI.getTempoTrack();
 		if (track != null)
 			endTime = track.FindNearestAtMeasureStartTime(endTime);
 		_songEndSongPosition = Mathf.Clamp(endTime, ExerciseStartTime, ExerciseEndTime);
@@ -425,7 +425,7 @@ public class ExerciseAudioTrack : MonoBehaviour {
 	public void SetSongPositionSec(float newSongPosition) {	
 		_songPositionSec = newSongPosition;
 		_audioSource.time = newSongPosition;
-		ExerciseSong exercise = LanleTor.ExerciseAPI.GetExerciseSong();
+		ExerciseSong exercise = LanleTor.ExerciseAPI.getSong();
 		if (exercise != null)
 			exercise.resetExerciseEvaluation();
 		this.ReEstimateStartTimeNextFrame();
@@ -469,7 +469,7 @@ public class ExerciseAudioTrack : MonoBehaviour {
 	public void SetPlaybackSpeed(float speed) {
 		_pitchShiftFilter.SetPlaybackSpeed(speed);
 		_audioSource.pitch = speed;
-		Drasaren.Microphone.MicSignalFeeder feeder = LanleTor.ExerciseAPI.GetMicFeeder ();
+		Drasaren.Microphone.MicSignalFeeder feeder = LanleTor.ExerciseAPI.getMicSignalFeeder();
 		if (feeder != null)
 			feeder.playbackSpeed = speed;
 		PlaybackSpeedInverse = 1.0 / speed;

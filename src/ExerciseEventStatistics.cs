@@ -11,7 +11,7 @@ public class ExerciseEventStatistics : MonoBehaviour {
 
 	public void UpdateFretboardHeatMap(bool singleNotesOnly = false)
 	{
-		ExerciseSong currentExerciseSong = LanleTor.ExerciseAPI.GetExerciseSong();
+		ExerciseSong currentExerciseSong = LanleTor.ExerciseAPI.getSong();
 		if (currentExerciseSong == null) {
 			return;
 		}

@@ -95,12 +95,12 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 			tabColors = FindObjectOfType<TabColors>();
 		}
 
-        while (ExerciseAPI.IsInitialized() == false) {
+        while (ExerciseAPI.microphoneIsInitialized() == false) {
             yield return null;
         }
 
-        exerciseAudioTrack = ExerciseAPI.GetExerciseAudioTrack();
-        exerciseSong = ExerciseAPI.GetExerciseSong();
+        exerciseAudioTrack = ExerciseAPI.getExerciseAudioTrack();
+        exerciseSong = ExerciseAPI.getSong();
 
 		exerciseAudioTrack.OnSongPositionInSecondsSet += HandleOnSongPositionInSecondsSet;
 
@@ -141,7 +141,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 
         int eventCount = exerciseSong.getNumberOfTrackEvents();
         int latestChordNameEventId = -1;
-        TempoTrack tempoTrack = ExerciseAPI.GetTempoTrack();
+        TempoTrack tempoTrack = ExerciseAPI.getTempoTrack();
 
         // Chord name labels are measure specific, and they're added on top of the gtr strings.
         // For the first chord in each measure a label should be shown.
@@ -214,7 +214,7 @@ public class TabBlocks : SingletonBehaviour<TabBlocks>
 		if (eventCount > 0) {
 
 			float firstEventTime = exerciseSong.getExerciseEventStartTime(0) - 0.1f;
-			TempoTrack tempoTrack = ExerciseAPI.GetTempoTrack();
+			TempoTrack tempoTrack = ExerciseAPI.getTempoTrack();
 			float[] beatPositions = tempoTrack.GetBeatPositions();
 
 			for (int i = 0; i < beatPositions.Length; ++i) {

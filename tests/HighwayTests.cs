@@ -35,8 +35,8 @@ public class HighwayTests
 			// the strings' lights are linked: the next note's string is lit
 			var lights = GameObject.Find("World/Lights/Bass").GetComponent<GuitarStringLightSetterToRenderer>();
 			Assert.All(lights.stringLightRenderers.Take(6), r => Assert.NotNull(r));
-			int next = ExerciseAPI.GetExerciseSong().getNextExerciseEventIndex();
-			int lit = Array.FindIndex(ExerciseAPI.GetExerciseSong().getFrets(next), f => f >= 0);
+			int next = ExerciseAPI.getSong().getNextExerciseEventIndex();
+			int lit = Array.FindIndex(ExerciseAPI.getSong().getFrets(next), f => f >= 0);
 			Assert.True(lights.stringLightRenderers[lit].enabled);
 
 			// the parts' names at their first bars, just right of the bar line

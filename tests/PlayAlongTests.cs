@@ -31,8 +31,8 @@ public class PlayAlongTests
 		ExerciseAPI.uninitializeMicAudioProcessing(); // the last test's objects are gone with its engine
 		ExerciseAPI.initializeMicAudioProcessing();
 		Engine.Step();
-		ExerciseSong song = ExerciseAPI.GetExerciseSong();
-		ExerciseAPI.GetExerciseAudioTrack().SetAudioSourceClip(null);
+		ExerciseSong song = ExerciseAPI.getSong();
+		ExerciseAPI.getExerciseAudioTrack().SetAudioSourceClip(null);
 		Assert.True(song.loadExerciseDefinition(ini));
 		song.applyExerciseDefinition();
 		return song;
@@ -138,7 +138,7 @@ public class PlayAlongTests
 		string ini = Head.Replace("endTime=4", "endTime=16");
 		for (int n = 1; n <= 8; n++) ini += Note(n, (n - 1) * 4, 0, 3);
 		ExerciseSong song = Start(ini);
-		ExerciseAudioTrack track = ExerciseAPI.GetExerciseAudioTrack();
+		ExerciseAudioTrack track = ExerciseAPI.getExerciseAudioTrack();
 		var clip = AudioClip.Create("A4", 44100 * 20, 1, 44100, false);
 		clip.SetData(Enumerable.Range(0, 44100 * 20).Select(i => (float)(0.5 * Math.Sin(2 * Math.PI * 440 * i / 44100))).ToArray(), 0);
 		track.SetAudioSourceClip(clip);

@@ -158,7 +158,7 @@ public class SongsTests
 			PlayAlongTests.RunInRealTime(3f);
 			Assert.Equal(0, ScoringHandler.Instance.scoreCalculator.Lives);
 			Assert.True(ShellTests.At(Song + "EndScreen").activeSelf);
-			Assert.True(ExerciseAPI.GetExerciseSong().getNextExerciseEventIndex() >= 0);
+			Assert.True(ExerciseAPI.getSong().getNextExerciseEventIndex() >= 0);
 			Assert.False(ShellTests.At(Song + "EndScreen/Songs/Stars/0").activeSelf);
 			Assert.Equal(0, PlayerPrefs.GetInt("song_open-strings"));
 			TestEngine.Assert.NoErrors();
@@ -178,18 +178,18 @@ public class SongsTests
 			PlayAlongTests.RunInRealTime(0.5f);
 			Assert.True(ShellTests.At(Song + "PauseMenu").activeSelf);
 			Assert.False(MainGameplayController.Instance.IsPlaying());
-			float pausedAt = ExerciseAPI.GetExerciseAudioTrack().CurrentSongPositionSec();
+			float pausedAt = ExerciseAPI.getExerciseAudioTrack().CurrentSongPositionSec();
 
 			UICamera.Click(ShellTests.At(Song + "PauseMenu/Continue"));
 			PlayAlongTests.RunInRealTime(0.5f);
 			Assert.False(ShellTests.At(Song + "PauseMenu").activeSelf);
-			Assert.True(ExerciseAPI.GetExerciseAudioTrack().CurrentSongPositionSec() > pausedAt + 0.3f);
+			Assert.True(ExerciseAPI.getExerciseAudioTrack().CurrentSongPositionSec() > pausedAt + 0.3f);
 
 			UICamera.Click(ShellTests.At(Song + "Main/Pause"));
 			UICamera.Click(ShellTests.At(Song + "PauseMenu/Restart"));
 			PlayAlongTests.RunInRealTime(0.5f);
 			Assert.True(MainGameplayController.Instance.IsPlaying());
-			Assert.InRange(ExerciseAPI.GetExerciseAudioTrack().CurrentSongPositionSec(), 0.2f, 0.6f);
+			Assert.InRange(ExerciseAPI.getExerciseAudioTrack().CurrentSongPositionSec(), 0.2f, 0.6f);
 
 			UICamera.Click(ShellTests.At(Song + "Main/Pause"));
 			UICamera.Click(ShellTests.At(Song + "PauseMenu/Quit"));
@@ -203,7 +203,7 @@ public class SongsTests
 			UICamera.Click(ShellTests.At("Songs/Song1"));
 			PlayAlongTests.RunInRealTime(1f);
 			Assert.Equal("First Frets", Label(Song + "Loading/Title"));
-			Assert.Equal(12, ExerciseAPI.GetExerciseSong().getNumberOfTrackEvents());
+			Assert.Equal(12, ExerciseAPI.getSong().getNumberOfTrackEvents());
 			var frets = GameObject.Find("World/TabBlocks/Blocks").transform.Cast<Transform>().Select(b => b.Find("Note(Clone)/FretLabel").GetComponent<TextMesh>().text);
 			// First Frets fingers frets 2 and 3; Open Strings' blocks (fret 0) are gone
 			Assert.NotEmpty(frets);
@@ -223,8 +223,8 @@ public class SongsTests
 			{
 				OpenSongs();
 				StartFirstSong();
-				Assert.Equal(inputLatency, ExerciseAPI.GetExerciseAudioTrack().audioInputLatencySeconds, 3);
-				Assert.Equal(playbackToMicDelay, ExerciseAPI.GetExerciseSong().getMainEvaluator().defaultPlaybackToMicDelaySec, 3);
+				Assert.Equal(inputLatency, ExerciseAPI.getExerciseAudioTrack().audioInputLatencySeconds, 3);
+				Assert.Equal(playbackToMicDelay, ExerciseAPI.getSong().getMainEvaluator().defaultPlaybackToMicDelaySec, 3);
 				TestEngine.Assert.NoErrors();
 			}
 			finally { SystemInfo.deviceModel = "iPhone7,2"; }

@@ -55,7 +55,7 @@ public class GuitarStringLighter : SingletonBehaviour<GuitarStringLighter>
 			return;
 		}
 
-		ExerciseSong exerciseSong = LanleTor.ExerciseAPI.CurrentExerciseDefinition();
+		ExerciseSong exerciseSong = LanleTor.ExerciseAPI.getSong();
 		if(exerciseSong == null)
 		{
 			return;
@@ -92,7 +92,7 @@ public class GuitarStringLighter : SingletonBehaviour<GuitarStringLighter>
 		if(activeBallEventId >= 0)
 		{
 			float eventStartTime = exerciseSong.getExerciseEventStartTime(activeBallEventId);
-			ExerciseAudioTrack track = LanleTor.ExerciseAPI.CurrentExerciseAudioTrack();
+			ExerciseAudioTrack track = LanleTor.ExerciseAPI.getExerciseAudioTrack();
 			float glowRatio = (track.CurrentSongPositionSec() - eventStartTime) * 2f;
 			glowRatio = Mathf.Clamp(glowRatio, 0f, 0.8f);
 			sbyte[] ballCenterStringIds = exerciseSong.getFrets(activeBallEventId);

@@ -57,7 +57,7 @@ public class Lyrics3D : MonoBehaviour
 			return;
 		}
 
-		ExerciseAudioTrack exerciseAudioTrack = ExerciseAPI.CurrentExerciseAudioTrack();
+		ExerciseAudioTrack exerciseAudioTrack = ExerciseAPI.getExerciseAudioTrack();
 		float currentPlaybackTime = exerciseAudioTrack.CurrentSongPositionSec();
 
 		int index = textTimesInSeconds.BinarySearch(currentPlaybackTime);

@@ -35,7 +35,7 @@ public class Measure3DBoundaries : MonoBehaviour
 
 	private void EnsureCorrectPoolSize()
 	{
-		TempoTrack tempoTrack = ExerciseAPI.GetCurrentExerciseTempoTrack();
+		TempoTrack tempoTrack = ExerciseAPI.getTempoTrack();
 		if(tempoTrack == null)
 		{
 			return;
@@ -56,7 +56,7 @@ public class Measure3DBoundaries : MonoBehaviour
 
 	private void UpdateMeasurePositions()
 	{
-		TempoTrack tempoTrack = ExerciseAPI.GetCurrentExerciseTempoTrack();
+		TempoTrack tempoTrack = ExerciseAPI.getTempoTrack();
 		if(tempoTrack == null)
 		{
 			return;

@@ -181,7 +181,7 @@ public class ExerciseSong : MonoBehaviour
 				++trackIndex;
 			}
 
-			string instrumentType = ExerciseAPI.GetInstance().getInstrumentType();
+			string instrumentType = ExerciseAPI.getSong().getInstrumentType();
 			mainEvaluator.setInstrumentType(instrumentType);
 
 			float[] beatTimes;

@@ -50,7 +50,7 @@ public class DSPSettingsHandler : MonoBehaviour
 
     private void PutOnDefaultSettings()
     {
-        var exerciseTrack = LanleTor.ExerciseAPI.GetExerciseAudioTrack();
+        var exerciseTrack = LanleTor.ExerciseAPI.getExerciseAudioTrack();
 
         exerciseTrack.audioInputLatencySeconds = CalculateAudioInputLatencySeconds();
         Debug.Log("Set ExerciseAudioTrack audioInputLatencySeconds to " + exerciseTrack.audioInputLatencySeconds +
@@ -124,12 +124,12 @@ public class DSPSettingsHandler : MonoBehaviour
     {
         if (audioInputLatenciesPerDeviceModel.ContainsKey(deviceModel))
         {
-            var exerciseTrack = LanleTor.ExerciseAPI.GetExerciseAudioTrack();
+            var exerciseTrack = LanleTor.ExerciseAPI.getExerciseAudioTrack();
             exerciseTrack.audioInputLatencySeconds = audioInputLatenciesPerDeviceModel[deviceModel];
         }
         if (defaultPlaybackToMicDelayPerDeviceModel.ContainsKey(deviceModel))
         {
-            var welEvaluator = LanleTor.ExerciseAPI.GetExerciseSong().getMainEvaluator();
+            var welEvaluator = LanleTor.ExerciseAPI.getSong().getMainEvaluator();
             welEvaluator.defaultPlaybackToMicDelaySec = (float) defaultPlaybackToMicDelayPerDeviceModel[deviceModel];
             FoundDevicePlaybackToMicDelayFromServer = true;
         }
@@ -144,14 +144,14 @@ public class DSPSettingsHandler : MonoBehaviour
 
         GUILayout.Box("Device model: " + SystemInfo.deviceModel);
 
-        var exerciseTrack = LanleTor.ExerciseAPI.GetExerciseAudioTrack();
+        var exerciseTrack = LanleTor.ExerciseAPI.getExerciseAudioTrack();
         if (exerciseTrack != null)
         {
             GUILayout.Box("audioInputLatencySeconds: " + (int)(1000.0 * exerciseTrack.audioInputLatencySeconds + 0.5f) + " ms");
             exerciseTrack.audioInputLatencySeconds = GUILayout.HorizontalSlider((float)exerciseTrack.audioInputLatencySeconds, -0.4f, 0.4f);
         }
 
-        var welEvaluator = LanleTor.ExerciseAPI.GetExerciseSong().getMainEvaluator();
+        var welEvaluator = LanleTor.ExerciseAPI.getSong().getMainEvaluator();
         if (welEvaluator != null)
         {
             var source = " (est. " + (int)(1000.0 * welEvaluator.estimatedPlaybackToMicDelaySec + 0.5) + " rel. " + (int)(1000.0 * welEvaluator.relativePlaybackToMicDelaySec + 0.5) + ")";

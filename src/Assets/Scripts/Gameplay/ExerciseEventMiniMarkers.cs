@@ -40,7 +40,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
         if (SingletonBehaviour<MainGameplayController>.Instance.NoFeedbackToUser)
             return;
 
-        ExerciseSong ces = LanleTor.ExerciseAPI.GetExerciseSong();
+        ExerciseSong ces = LanleTor.ExerciseAPI.getSong();
 
         List<int> lastUpdatedNotes = ces.getTrackEventIndicesEvaluated();
 		UpdateAllMarkers(lastUpdatedNotes);
@@ -74,7 +74,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
     {		        
         float lineWidth = markersTexture.width;
 		
-		ExerciseSong ces = LanleTor.ExerciseAPI.GetExerciseSong();
+		ExerciseSong ces = LanleTor.ExerciseAPI.getSong();
         int numSections = ces.getNumberOfSongParts();
         for (int sectionId = 0; sectionId < numSections; ++ sectionId)
         {
@@ -95,7 +95,7 @@ public class ExerciseEventMiniMarkers : MonoBehaviour
         if(tabBlocks == null)
             return;
 
-		ExerciseSong ces = LanleTor.ExerciseAPI.GetExerciseSong();
+		ExerciseSong ces = LanleTor.ExerciseAPI.getSong();
 		
         float texWidthFloat = markersTexture.width;
         if (eventsToUpdate == null)

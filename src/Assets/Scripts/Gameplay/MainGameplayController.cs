@@ -64,7 +64,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         GameObjectUtility.AddComponentIfDoesNotExist(gameObject, ref guitarProFilePlayer);
         RegisterSingleton();
 
-        var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
+        var exerciseAudioTrack = ExerciseAPI.getExerciseAudioTrack();
         exerciseAudioTrack.ResetTransform();
         exerciseAudioTrack.SetPlaybackSpeed(1);
 
@@ -178,17 +178,17 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public bool IsPlaying()
     {
-        return ExerciseAPI.IsExercisePlaying();        
+        return ExerciseAPI.isPlaying();        
     }
 
     private void Update()
     {
         if (IsPlaying())
         {
-            var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
+            var exerciseAudioTrack = ExerciseAPI.getExerciseAudioTrack();
             var playbackTimeSeconds = exerciseAudioTrack.CurrentSongPositionSec();
 
-            if (playbackTimeSeconds > ExerciseAPI.ExerciseSong.GetExerciseDuration())
+            if (playbackTimeSeconds > ExerciseAPI.getSong().GetExerciseDuration())
             {
                 if (InPracticeMode)
                     Restart();
@@ -229,7 +229,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public bool Restart()
     {
-        StartCoroutine(ExerciseAPI.ExerciseSong.startExercise(false));
+        StartCoroutine(ExerciseAPI.getSong().startExercise(false));
 
         if (pauseMenuController.IsOpened())
             pauseMenuController.Close();
@@ -254,7 +254,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         }
         else
         {
-            var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
+            var exerciseAudioTrack = ExerciseAPI.getExerciseAudioTrack();
             exerciseAudioTrack.PlayBackAudioTrack(true);
 
             if (pauseMenuController.IsOpened())
@@ -267,7 +267,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public void Pause()
     {
-        var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
+        var exerciseAudioTrack = ExerciseAPI.getExerciseAudioTrack();
         exerciseAudioTrack.PausePlayback();
 
         if (!InTuner)
@@ -279,7 +279,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public void Stop()
     {
-        var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
+        var exerciseAudioTrack = ExerciseAPI.getExerciseAudioTrack();
         exerciseAudioTrack.StopPlayback();
 
         if (OnPlayStatusChanged != null)
@@ -290,12 +290,12 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
     public void ClearSongData()
     {
-        var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
+        var exerciseAudioTrack = ExerciseAPI.getExerciseAudioTrack();
         exerciseAudioTrack.SetAudioSourceClip(null);
 
         guitarProFilePlayer.LoadGuitarProFile(null, 0, 0f);
 
-        var exerciseSong = ExerciseAPI.ExerciseSong;
+        var exerciseSong = ExerciseAPI.getSong();
         exerciseSong.Stop();
 
         LoadedSongData = null;
@@ -326,15 +326,15 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
 
         guitarProFilePlayer.LoadGuitarProFile(songData.GuitarProFile, activeGpTrackNumber, addSilenceAtStart);
 
-        var exerciseAudioTrack = ExerciseAPI.ExerciseAudioTrack;
+        var exerciseAudioTrack = ExerciseAPI.getExerciseAudioTrack();
         exerciseAudioTrack.SetAudioSourceClip(songData.SongAudioClip);
 
-        var exerciseSong = ExerciseAPI.ExerciseSong;
+        var exerciseSong = ExerciseAPI.getSong();
         exerciseSong.Stop();
         GuitarProExerciseLoader.LoadTempoTrackFromGuitarPro(
             songData.GuitarProFile,
             guitarProFilePlayer.GpTimeGrid,
-            ExerciseAPI.ExerciseTempoTrack);
+            ExerciseAPI.getTempoTrack());
 
         if (timeSectionIds == null)
         {
@@ -426,12 +426,12 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         GuitarProFileTool.ProcessFingers(allBeats);
         guitarProFilePlayer.LoadGuitarProFile(songData.GuitarProFile, activeGpTrackNumber, 0);
 
-        var exerciseSong = ExerciseAPI.ExerciseSong;
+        var exerciseSong = ExerciseAPI.getSong();
         exerciseSong.Stop();
         GuitarProExerciseLoader.LoadTempoTrackFromGuitarPro(
             songData.GuitarProFile,
             guitarProFilePlayer.GpTimeGrid,
-            ExerciseAPI.ExerciseTempoTrack);
+            ExerciseAPI.getTempoTrack());
 
         if (timeSectionIds == null)
         {
@@ -480,7 +480,7 @@ public class MainGameplayController : SingletonBehaviour<MainGameplayController>
         var diff = 15f;
         try
         {
-            diff = ExerciseAPI.ExerciseSong.getExerciseDifficultyEstimate();
+            diff = ExerciseAPI.getSong().getExerciseDifficultyEstimate();
         }
         catch (Exception)
         {

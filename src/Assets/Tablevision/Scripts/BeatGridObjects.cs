@@ -120,7 +120,7 @@ public class BeatGridObjects : MonoBehaviour
     
     void UpdateGridObjects()
     {    
-        TempoTrack track = ExerciseAPI.GetActiveTrack();
+        TempoTrack track = ExerciseAPI.getTempoTrack();
         if( track == null )
             return;
 
@@ -236,7 +236,7 @@ public class BeatGridObjects : MonoBehaviour
     
     public float GetTimeForBeatId( int beatId )
     {
-        TempoTrack track = ExerciseAPI.GetActiveTrack();
+        TempoTrack track = ExerciseAPI.getTempoTrack();
         if( track == null )
             return 0f;
         
@@ -252,7 +252,7 @@ public class BeatGridObjects : MonoBehaviour
         if( gridObjects[0] == null )
             return false;
         
-        TempoTrack track = ExerciseAPI.GetActiveTrack();
+        TempoTrack track = ExerciseAPI.getTempoTrack();
         if( track == null )
             return false;
         
@@ -291,7 +291,7 @@ public class BeatGridObjects : MonoBehaviour
     
     void SetBlockForGridObject( int blockIndex, int beatIndex )
     {    
-        TempoTrack track = ExerciseAPI.GetActiveTrack();
+        TempoTrack track = ExerciseAPI.getTempoTrack();
         if( track == null )
             return;
 

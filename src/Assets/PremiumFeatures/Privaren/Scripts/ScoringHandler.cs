@@ -48,7 +48,7 @@ public class ScoringHandler : SingletonBehaviour<ScoringHandler> {
 		if (MainGameplayController.Instance.NoFeedbackToUser)
 			return;
 
-		ExerciseSong exerciseSong = ExerciseAPI.GetExerciseSong();
+		ExerciseSong exerciseSong = ExerciseAPI.getSong();
 		List<int> eventIndices = exerciseSong.getTrackEventIndicesEvaluated();
 		bool finishedPartDuringThisCall = false;
 		for (int i = 0; i < eventIndices.Count; ++i) {

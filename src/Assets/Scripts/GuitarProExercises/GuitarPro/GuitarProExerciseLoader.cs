@@ -531,7 +531,7 @@ public class GuitarProExerciseLoader
 	
 	public static void ReassignFingeringsForExerciseData()
 	{
-		ExerciseSong exerciseSong = ExerciseAPI.GetSong();
+		ExerciseSong exerciseSong = ExerciseAPI.getSong();
 		WelEvaluator wel = exerciseSong.getMainEvaluator();
 		
 		int chordCount = exerciseSong.getNumberOfTrackEvents();

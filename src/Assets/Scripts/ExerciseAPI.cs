@@ -79,35 +79,19 @@ namespace LanleTor
         }
 
         public static ExerciseSong parentGetSong() {
-            return (ExerciseSong)getSong();
+            return getSong();
         }
 
         public static TempoTrack parentGetTempoTrack() {
-            return (TempoTrack)getTempoTrack();
+            return getTempoTrack();
         }
 
         public static ExerciseAudioTrack parentGetExerciseAudioTrack() {
-            return (ExerciseAudioTrack)getExerciseAudioTrack();
+            return getExerciseAudioTrack();
         }
 
         public static MicSignalFeeder parentGetMicSignalFeeder() {
-            return (MicSignalFeeder)getMicSignalFeeder();
+            return getMicSignalFeeder();
         }
-
-        public static ExerciseSong GetExerciseSong() { return song; }
-        public static ExerciseSong GetSong() { return song; }
-        public static ExerciseSong CurrentExerciseDefinition() { return song; }
-        public static ExerciseAudioTrack GetExerciseAudioTrack() { return exeSong; }
-        public static ExerciseAudioTrack CurrentExerciseAudioTrack() { return exeSong; }
-        public static TempoTrack GetTempoTrack() { return tempoTrack; }
-        public static TempoTrack GetCurrentExerciseTempoTrack() { return tempoTrack; }
-        public static TempoTrack GetActiveTrack() { return tempoTrack; }
-        public static MicSignalFeeder GetMicFeeder() { return audioPro; }
-        public static bool IsInitialized() { return microphoneIsInitialized(); }
-        public static bool IsExercisePlaying() { return isPlaying(); }
-        public static ExerciseSong GetInstance() { return song; }
-        public static ExerciseSong ExerciseSong { get { return song; } }
-        public static ExerciseAudioTrack ExerciseAudioTrack { get { return exeSong; } }
-        public static TempoTrack ExerciseTempoTrack { get { return tempoTrack; } }
     }
 }
