@@ -24,15 +24,15 @@ public class WarningPopUp : MonoBehaviour
 				warningRoot = gameObject.transform;
 			}
 		}
-		if (!(warningRoot != null))
+		if (warningRoot == null)
 		{
 			return;
 		}
 		warningActive = show;
 		if (warningTransform == null)
 		{
-			GameObject gameObject2 = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Popups/Warning"), Vector3.zero, Quaternion.identity) as GameObject;
-			warningTransform = gameObject2.transform;
+			GameObject warning = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Popups/Warning"), Vector3.zero, Quaternion.identity) as GameObject;
+			warningTransform = warning.transform;
 			warningTransform.parent = warningRoot;
 			warningTransform.localScale = Vector3.one;
 			warningTransform.localPosition = new Vector3(0f, 0f, -150f);
@@ -45,20 +45,19 @@ public class WarningPopUp : MonoBehaviour
 		{
 			return;
 		}
-		Transform transform = null;
-		transform = warningTransform.Find("Title");
-		UILabel component = transform.GetComponent<UILabel>();
-		component.text = "[80C900]" + Localization.Get(title) + "[-]";
+		Transform transform = warningTransform.Find("Title");
+		UILabel label = transform.GetComponent<UILabel>();
+		label.text = "[80C900]" + Localization.Get(title) + "[-]";
 		transform = warningTransform.Find("Text");
-		component = transform.GetComponent<UILabel>();
-		component.text = Localization.Get(text);
+		label = transform.GetComponent<UILabel>();
+		label.text = Localization.Get(text);
 		transform = warningTransform.Find("Button");
 		if (transform != null)
 		{
-			ButtonScript component2 = transform.GetComponent<ButtonScript>();
-			if (component2 != null)
+			ButtonScript button = transform.GetComponent<ButtonScript>();
+			if (button != null)
 			{
-				component2.id = ButtonScript.Button.CloseWarningWindow;
+				button.id = ButtonScript.Button.CloseWarningWindow;
 			}
 		}
 	}

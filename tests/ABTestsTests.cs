@@ -5,7 +5,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-// J14: A/B texts from the server stand-in, clicks posted
+// A/B texts from the server stand-in, clicks posted
 public class ABTestsTests
 {
 	static void ClearTexts()

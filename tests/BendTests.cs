@@ -4,7 +4,7 @@ using Drasaren.WelEvaluator;
 using PhoneGuitarTab.Tablature.GuitarPro;
 using Xunit;
 
-// J22: bend evaluation and the evaluation windows
+// Bend evaluation and the evaluation windows
 public class BendTests
 {
 	// The evaluator's frames: a frame every WelEvaluator.frameSeconds, its salience in WelEvaluator.binsPerSemitone bins a semitone.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Xunit;
 using static ChordLibrary;
 
-// J9: chord theory and scale calls
+// Chord theory and scale calls
 public class ChordTheoryTests
 {
 	[Fact]

@@ -3,7 +3,7 @@ using System.Linq;
 using Drasaren.WelEvaluator;
 using Xunit;
 
-// J21: chroma and salience
+// Chroma and salience
 public class ChromaTests
 {
 	static float[] Tone(double hz, int rate, int length)

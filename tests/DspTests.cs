@@ -5,7 +5,7 @@ using Drasaren.DSPUtilities;
 using UnityEngine;
 using Xunit;
 
-// J21: the DSP calls; J19's speed change
+// The DSP calls; the speed change of the song clock
 public class DspTests
 {
 	// Frequency of the signal: the shortest lag whose autocorrelation is near the best (lags of 1 ms to half the signal, at most 20 ms).

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using Xunit;
 
-// J18: exercise definitions in .ini form, the tempo track, LilyPond
+// Exercise definitions in .ini form, the tempo track, LilyPond
 public class ExerciseModelTests
 {
 	static string Event(int n, string body) { return "[event" + n + "]\n" + body + "\n"; }

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J10: chord games; J11: the custom game
+// Chord games; the custom game
 public class GamesTests
 {
 	const string Game = "Games/Root/Diagrams/Game/";

@@ -4,7 +4,7 @@ using System.Linq;
 using PhoneGuitarTab.Tablature.GuitarPro;
 using Xunit;
 
-// J17: Guitar Pro files, their timing grid and sections
+// Guitar Pro files, their timing grid and sections
 public class GuitarProTests
 {
 	static readonly (int, bool, int, int, (int, int, bool, int)[]) Quarter = (0, false, 0, 0, new[] { (2, 2, false, 0) });

@@ -5,7 +5,7 @@ using LanleTor;
 using UnityEngine;
 using Xunit;
 
-// J16's view: the 3D tab highway of a loaded song; J22: the event mini-marker strip
+// The 3D tab highway of a loaded song; the event mini-marker strip
 public class HighwayTests
 {
 	[Fact]

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J8: the chord library
+// The chord library
 public class LibraryTests
 {
 	// The frets a diagram shows, high E first: x for a muted string, 0 for an open one, else the dot's fret.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// J12: the metronome
+// The metronome
 public class MetronomeTests
 {
 	[Fact]

@@ -5,7 +5,7 @@ using Drasaren.MicrophoneOld;
 using UnityEngine;
 using Xunit;
 
-// J25: the older microphone path records 4 s and plays it back
+// The older microphone path records 4 s and plays it back
 public class OldMicrophoneTests
 {
 	[Fact]

@@ -5,7 +5,7 @@ using LanleTor;
 using UnityEngine;
 using Xunit;
 
-// J16's core: a song's notes evaluated from the microphone; J19: the song clock; J22: the fretboard heat map
+// A song's notes evaluated from the microphone; the song clock; the fretboard heat map
 public class PlayAlongTests
 {
 	const string Head = "[format]\nversionMajor=2\n[song]\nbeatLength=192\nstartTime=0\nendTime=4\ntuning=40,45,50,55,59,64\n[event0]\ntype=3\ntime=0\ntempo=120\n";
@@ -209,7 +209,7 @@ public class PlayAlongTests
 		TestEngine.Assert.NoErrors();
 	}
 
-	// J18's difficulty, which loading an exercise logs: slow notes on open strings are easier than fast changing chords
+	// The exercise difficulty, which loading an exercise logs: slow notes on open strings are easier than fast changing chords
 	[Fact]
 	public void FastChangingChordsAreHarderThanSlowOpenStringsWithinZeroToFifteen()
 	{

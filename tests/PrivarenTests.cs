@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J20: the Privaren screen
+// The Privaren screen
 public class PrivarenTests
 {
 	[Fact]

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// J24: message bus and web-view message parsing
+// Message bus and web-view message parsing
 public class ServicesTests
 {
 	[Fact]

@@ -4,7 +4,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-// J6: tuner settings; J7: rate and feedback, links
+// Tuner settings; rate and feedback, links
 public class SettingsTests
 {
 	const string Menus = "Tuner/Menus/";

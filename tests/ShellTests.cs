@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J1: app start and tool switching; J24: reminders, popups
+// App start and tool switching; reminders, popups
 public class ShellTests
 {
 	internal static GameObject At(string path)

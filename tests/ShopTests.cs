@@ -4,7 +4,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-// J13: price parsing and the receipt check
+// Price parsing and the receipt check
 public class ShopTests
 {
 	[Fact]

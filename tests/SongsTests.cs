@@ -5,7 +5,7 @@ using LanleTor;
 using UnityEngine;
 using Xunit;
 
-// J15: the songs screen from the song server; J16: a song played along to its end screen; J23: the device's latencies
+// The songs screen from the song server; a song played along to its end screen; the device's latencies
 public class SongsTests
 {
 	const string Song = "GamePlay/";

@@ -5,7 +5,7 @@ using Drasaren.WelEvaluator;
 using UnityEngine;
 using Xunit;
 
-// J2: tune by microphone; J3: pick a string by hand, auto mode, reference tone
+// Tune by microphone; pick a string by hand, auto mode, reference tone
 public class TunerTests
 {
 	internal static TunerGUI StartTuner(float hz, float seconds = 4f, Action setUp = null)

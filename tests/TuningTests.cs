@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J4: choose instrument and tuning; J5: custom tunings
+// Choose instrument and tuning; custom tunings
 public class TuningTests
 {
 	const string List = "Tuner/Menus/TuningList(Clone)/Main/ScrollList/ScrollList/Grid/";

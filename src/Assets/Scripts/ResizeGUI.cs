@@ -74,10 +74,10 @@ public class ResizeGUI : MonoBehaviour
 
 	private void Resize()
 	{
-		float num = 2f;
+		float scale = 2f;
 		if (deviceType)
 		{
-			num = 2f;
+			scale = 2f;
 			defaultScreenWidth = 1024f;
 			defaultScreenHeight = 768f;
 			if (UnityEngine.Screen.width > UnityEngine.Screen.height)
@@ -93,7 +93,7 @@ public class ResizeGUI : MonoBehaviour
 		}
 		else
 		{
-			num = 1.6f;
+			scale = 1.6f;
 			defaultScreenWidth = 640f;
 			defaultScreenHeight = 960f;
 			if (UnityEngine.Screen.width > UnityEngine.Screen.height)
@@ -135,7 +135,7 @@ public class ResizeGUI : MonoBehaviour
 					{
 						mTransform.localScale = new Vector3(currentScale.x * deltaScreenHeight, currentScale.y * deltaScreenHeight, 1f);
 					}
-					mTransform.localScale *= num;
+					mTransform.localScale *= scale;
 				}
 				break;
 			case Type.Normal:
@@ -143,15 +143,15 @@ public class ResizeGUI : MonoBehaviour
 				{
 				case Relatively.Both:
 					mTransform.localScale = new Vector3(currentScale.x * deltaScreenWidth, currentScale.y * deltaScreenHeight, 1f);
-					mTransform.localScale *= num;
+					mTransform.localScale *= scale;
 					break;
 				case Relatively.X:
 					mTransform.localScale = new Vector3(currentScale.x * deltaScreenWidth, currentScale.y * deltaScreenWidth, currentScale.x * deltaScreenWidth);
-					mTransform.localScale *= num;
+					mTransform.localScale *= scale;
 					break;
 				case Relatively.Y:
 					mTransform.localScale = new Vector3(currentScale.x * deltaScreenHeight, currentScale.y * deltaScreenHeight, currentScale.x * deltaScreenHeight);
-					mTransform.localScale *= num;
+					mTransform.localScale *= scale;
 					break;
 				case Relatively.No:
 					break;
@@ -165,27 +165,27 @@ public class ResizeGUI : MonoBehaviour
 		if (moveActive)
 		{
 			Transform transform = mTransform.parent;
-			float num2 = transform.localScale.x;
-			float num3 = transform.localScale.y;
+			float scaleX = transform.localScale.x;
+			float scaleY = transform.localScale.y;
 			while (transform.name != "Anchor")
 			{
 				transform = transform.parent;
-				num2 /= transform.localScale.x;
-				num3 /= transform.localScale.y;
+				scaleX /= transform.localScale.x;
+				scaleY /= transform.localScale.y;
 			}
 			switch (moveFrom)
 			{
 			case From.Up:
-				mTransform.localPosition = new Vector3(mTransform.localPosition.x, (float)UnityEngine.Screen.height * 0.5f / num3 - pixels * deltaScreenHeight / num3, mTransform.localPosition.z);
+				mTransform.localPosition = new Vector3(mTransform.localPosition.x, (float)UnityEngine.Screen.height * 0.5f / scaleY - pixels * deltaScreenHeight / scaleY, mTransform.localPosition.z);
 				break;
 			case From.Bottom:
-				mTransform.localPosition = new Vector3(mTransform.localPosition.x, (float)UnityEngine.Screen.height * -0.5f / num3 + pixels * deltaScreenHeight / num3, mTransform.localPosition.z);
+				mTransform.localPosition = new Vector3(mTransform.localPosition.x, (float)UnityEngine.Screen.height * -0.5f / scaleY + pixels * deltaScreenHeight / scaleY, mTransform.localPosition.z);
 				break;
 			case From.Right:
-				mTransform.localPosition = new Vector3((float)UnityEngine.Screen.width * 0.5f / num2 - pixels * deltaScreenWidth / num2, mTransform.localPosition.y, mTransform.localPosition.z);
+				mTransform.localPosition = new Vector3((float)UnityEngine.Screen.width * 0.5f / scaleX - pixels * deltaScreenWidth / scaleX, mTransform.localPosition.y, mTransform.localPosition.z);
 				break;
 			case From.Left:
-				mTransform.localPosition = new Vector3((float)UnityEngine.Screen.width * -0.5f / num2 + pixels * deltaScreenWidth / num2, mTransform.localPosition.y, mTransform.localPosition.z);
+				mTransform.localPosition = new Vector3((float)UnityEngine.Screen.width * -0.5f / scaleX + pixels * deltaScreenWidth / scaleX, mTransform.localPosition.y, mTransform.localPosition.z);
 				break;
 			}
 		}
